@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using BTSTACKSERVERLib;
 using wbtapiM;
 using System.Windows.Interop;
 using System.Windows.Media;

@@ -1,7 +1,5 @@
 namespace BTWUIExt
 {
-    using BTSTACKSERVERLib;
-    using PimLogging;
     using System;
     using System.Linq;
     using System.Text;
@@ -12,7 +10,6 @@ namespace BTWUIExt
     using System.Windows.Input;
     using System.Windows.Media;
     using wbtapiM;
-    using BTE_SCMS;
 
     /// <summary>
     /// Interaction logic for mainWindow.xmal

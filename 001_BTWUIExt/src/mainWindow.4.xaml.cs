@@ -12,7 +12,6 @@ using wbtapiM;
 using System.Security.Principal;
 using Point = System.Windows.Point;
 using MessageBox = System.Windows.MessageBox;
-using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 

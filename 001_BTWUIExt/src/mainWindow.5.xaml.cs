@@ -10,16 +10,8 @@ namespace BTWUIExt
     using System.Windows.Interop;
     using System.Windows.Threading;
     using Microsoft.Win32;
-    using Sounder;
-    using Sounder.COMProxies;
-    using Sounder.Controls;
-    using Sounder.Managers;
-    using Sounder.Phone.Device;
-    using Sounder.TSBluetooth;
-    using Sounder.Utilities;
     using wbtapiM;
 
-    using Outlook = Microsoft.Office.Interop.Outlook;
 
     /// <summary>
     /// Interaction logic for mainWindow.xaml
