@@ -1,0 +1,52 @@
+using BTWUIExt;
+using Xunit;
+
+namespace BTWUIExt.Tests
+{
+    /// <summary>
+    /// The choice of what a drop of data other than files becomes (objectDropThread): the kind,
+    /// which SavePIMObjectsToFiles takes as its format id, and the format the data is read with.
+    /// </summary>
+    public class DragFormatTests
+    {
+        private readonly AllowedDataTypes m_allowed = new AllowedDataTypes();
+
+        [Fact]
+        public void OutlookItemsDropIsReadAsOutlookData()
+        {
+            string[] offered = { "RenPrivateSourceFolder", "RenPrivateMessages", "FileGroupDescriptorW", "FileContents", "UnicodeText", "Csv" };
+
+            dragDSFormat format = m_allowed.isAllowedUpdate(offered);
+
+            Assert.Equal(dragDSFormat.dsOutlook, format);
+            Assert.Equal(1u, (uint)(int)format);
+            Assert.Contains(m_allowed.getDragReadFormat(format), offered);
+        }
+
+        [Fact]
+        public void CsvIsAcceptedWhateverCaseTheSourceRegisteredItIn()
+        {
+            string[] offered = { "Biff8", "Text", "Csv" };
+
+            dragDSFormat format = m_allowed.isAllowedUpdate(offered);
+
+            Assert.Equal(dragDSFormat.dsCSV, format);
+            Assert.Equal(2u, (uint)(int)format);
+            Assert.Equal("csv", m_allowed.getDragReadFormat(format).ToLowerInvariant());
+        }
+
+        [Fact]
+        public void TheSourcesFirstAllowedFormatWins()
+        {
+            Assert.Equal(dragDSFormat.dsCSV, m_allowed.isAllowedUpdate(new[] { "CSV", "RenPrivateMessages" }));
+        }
+
+        [Fact]
+        public void OtherDataIsRefusedAndHasNoReadFormat()
+        {
+            Assert.Equal(dragDSFormat.dsUnknown, m_allowed.isAllowedUpdate(new[] { "UnicodeText", "Text", "FileContents" }));
+            Assert.Equal(dragDSFormat.dsUnknown, m_allowed.isAllowedUpdate(new string[0]));
+            Assert.Null(m_allowed.getDragReadFormat(dragDSFormat.dsUnknown));
+        }
+    }
+}
