@@ -190,9 +190,9 @@ namespace BTWUIExt
 
 
             m_btwConfig.ODS(false, "MainWindow.UICustomizeIcons.  Creating Directory .\\resources\\");
-            // This path is relative to the current working directory, not to the assembly folder.
+            // This is the application folder, which the siteoforigin pack URIs read from.
             // Create() does nothing if the folder already exists.
-            DirectoryInfo rootPath2 = new DirectoryInfo(".\\resources\\");
+            DirectoryInfo rootPath2 = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory + "resources\\");
             IntPtr pIcon = IntPtr.Zero;
 
             rootPath2.Create();
@@ -339,7 +339,7 @@ namespace BTWUIExt
             {
                 // The window icon at 303 reads this file back, so this write must happen first.
                 // FileMode.Create overwrites an .ico left by an earlier run.
-                FileStream fs = new FileStream(".\\resources\\" + deviceFile + ".ico", FileMode.Create);
+                FileStream fs = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "resources\\" + deviceFile + ".ico", FileMode.Create);
                 icon.Save(fs);
                 icon.Dispose();
                 fs.Close();

@@ -298,7 +298,7 @@ namespace BTWUIExt
                 btnConnectDisconnectVDPSource.Content = App.GetString(App.BTWUIExtResourceIDS.stringConnect);
             }
 
-            if (BTW_CONFIG_RETCODE.BTW_CONFIG_VDP_STACK_NOAVCTPCONNECTION != retCode)
+            if (BTW_CONFIG_RETCODE.BTW_CONFIG_VDP_STACK_NOAVCTPCONNECTION == retCode)
             {
                 testResult = TESTRESULT.TEST_FAIL;
                 if (testShowErrorMsg)

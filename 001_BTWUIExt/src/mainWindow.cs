@@ -694,11 +694,10 @@ namespace BTWUIExt
                 hicon = (IntPtr)m_wbtosUtils.LoadIconFrombtrez(16001);
 
                 ico = System.Drawing.Icon.FromHandle(hicon);
-                // The icon is written under the current working directory but read back below from
-                // the site of origin. Both refer to the same file only when the process starts in
-                // the application folder. Any failure here is ignored, and whatever copy of the
-                // file already exists is loaded.
-                ico.ToBitmap().Save(".\\resources\\Proximityicon.bmp");
+                // The icon is written to the application folder, the site of origin it is read back
+                // from below. Any failure here is ignored, and whatever copy of the file already
+                // exists is loaded.
+                ico.ToBitmap().Save(AppDomain.CurrentDomain.BaseDirectory + "resources\\Proximityicon.bmp");
             }
             catch(Exception ex)
             {
@@ -729,7 +728,7 @@ namespace BTWUIExt
                 hicon = (IntPtr)m_wbtosUtils.LoadIconFrombtrez(20758);
 
                 ico = System.Drawing.Icon.FromHandle(hicon);
-                ico.ToBitmap().Save(".\\resources\\SMSicon.bmp");
+                ico.ToBitmap().Save(AppDomain.CurrentDomain.BaseDirectory + "resources\\SMSicon.bmp");
             }
             catch (Exception ex)
             {
@@ -760,9 +759,9 @@ namespace BTWUIExt
             try
             {               
                 // The file name is the service key plus "icon.bmp", e.g. "sync" gives
-                // .\resources\syncicon.bmp. A failed save leaves any earlier copy in place to be
-                // loaded below.
-                ico.ToBitmap().Save(".\\resources\\" + strService + "icon.bmp");
+                // resources\syncicon.bmp in the application folder. A failed save leaves any earlier
+                // copy in place to be loaded below.
+                ico.ToBitmap().Save(AppDomain.CurrentDomain.BaseDirectory + "resources\\" + strService + "icon.bmp");
             }
             catch
             {
