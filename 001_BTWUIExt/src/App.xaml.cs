@@ -99,6 +99,11 @@ namespace BTWUIExt
         public static bool m_testHangupCall = false;
         public static bool m_testFilenames = false;
         public static bool m_testClose = false;
+        /// <summary>
+        /// Set by any /test argument: the window then runs the job instead of waiting for the
+        /// user, and a failure ends the run with its exit code instead of showing a message.
+        /// </summary>
+        public static bool m_testMode = false;
 
         public static System.Windows.Controls.Image m_imageDevice = null;
         /// <summary>
@@ -138,6 +143,7 @@ namespace BTWUIExt
                     // A /test value not listed here is ignored. Each argument sets one switch, so
                     // several switches need several /test arguments.
                     case "/test":
+                        m_testMode = true;
                         switch (m.Groups["argvalue"].Value)
                         {
                             case "BrowseFiles":

@@ -9,7 +9,7 @@ namespace BTWUIExt.Tests
     /// </summary>
     public class DragFormatTests
     {
-        private readonly AllowedDataTypes m_allowed = new AllowedDataTypes();
+        private readonly AllowedDragFormats m_allowed = new AllowedDragFormats();
 
         [Fact]
         public void OutlookItemsDropIsReadAsOutlookData()

@@ -8,12 +8,12 @@ namespace BTWUIExt.Tests
     /// RefreshPhoneMRUCombo). A list with no device address is kept in memory, so the registry
     /// is not needed.
     /// </summary>
-    public class PhoneNumberListTests
+    public class DialedNumberListTests
     {
         [Fact]
         public void RedialledNumberMovesToTheFrontWithoutRepeating()
         {
-            PhoneNumberList list = new PhoneNumberList(null);
+            DialedNumberList list = new DialedNumberList(null);
             list.AddItemtoList("111");
             list.AddItemtoList("222");
             list.AddItemtoList("333");
@@ -26,14 +26,14 @@ namespace BTWUIExt.Tests
         [Fact]
         public void OldestNumbersDropOffBeyondTheCap()
         {
-            PhoneNumberList list = new PhoneNumberList(null);
-            for (int i = 0; i <= PhoneNumberList.MaxNumbers; i++)
+            DialedNumberList list = new DialedNumberList(null);
+            for (int i = 0; i <= DialedNumberList.MaxNumbers; i++)
             {
                 list.AddItemtoList("n" + i);
             }
 
-            Assert.Equal(PhoneNumberList.MaxNumbers, list.Count);
-            Assert.Equal("n" + PhoneNumberList.MaxNumbers, (string)list[0]);
+            Assert.Equal(DialedNumberList.MaxNumbers, list.Count);
+            Assert.Equal("n" + DialedNumberList.MaxNumbers, (string)list[0]);
             Assert.DoesNotContain("n0", list.ToArray());
         }
     }

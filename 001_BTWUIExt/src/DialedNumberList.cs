@@ -7,7 +7,7 @@ namespace BTWUIExt
     /// The numbers last dialled through the device, newest first, that fill the dial combo box.
     /// Each device keeps its own list in the current user's registry between runs.
     /// </summary>
-    public class PhoneNumberList : ArrayList
+    public class DialedNumberList : ArrayList
     {
         /// <summary>The most numbers kept; the oldest go first.</summary>
         public const int MaxNumbers = 10;
@@ -19,7 +19,7 @@ namespace BTWUIExt
         /// Loads the list of this device address. A null address gives a list that is kept in
         /// memory only.
         /// </summary>
-        public PhoneNumberList(string deviceAddr)
+        public DialedNumberList(string deviceAddr)
         {
             if (deviceAddr == null)
             {

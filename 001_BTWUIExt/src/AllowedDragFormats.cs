@@ -17,7 +17,7 @@ namespace BTWUIExt
     /// The drag-and-drop data formats that objectDrop accepts besides files: Outlook items and
     /// CSV contacts. Both are read as a MemoryStream of the raw data.
     /// </summary>
-    public class AllowedDataTypes
+    public class AllowedDragFormats
     {
         /// <summary>The format that Outlook offers with dragged items.</summary>
         private const string strOutlookFormat = "RenPrivateMessages";
