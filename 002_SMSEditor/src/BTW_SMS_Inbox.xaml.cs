@@ -1514,7 +1514,7 @@ namespace SMSEditor
         private void InboxMessageExitButton_Click(object sender, RoutedEventArgs e)
         {
             App.LogTrace(false, "+BTW_SMS_Inbox.InboxMessageExitButton_Click", false);
-            if (Application.Current.StartupUri.AbsoluteUri.Contains("BTW_SMS_Inbox"))
+            if (Application.Current.StartupUri.OriginalString.Contains("BTW_SMS_Inbox"))
             {
                 SafeClose();
                 this.Close();
@@ -2899,6 +2899,8 @@ namespace SMSEditor
             Contacts_UsrCtrl_InsideBorder.Tag = ContactsUsrCtrl;
             ContactsCloseButton.Click += new RoutedEventHandler(ContactsCloseButton_Click);
             ContactsDoneButton.Click += new RoutedEventHandler(ContactsDoneButton_Click);
+            ContactsSearchButton.Click += new RoutedEventHandler(ContactsSearchButton_Click);
+            ContactsSearchTextBox.TextChanged += new TextChangedEventHandler(ContactsSearchTextBox_TextChanged);
             App.LogTrace(false, "-BTW_SMS_Inbox.InitContactsGrid", false);
         }
 
@@ -2922,6 +2924,21 @@ namespace SMSEditor
             // Done and Close both return to the create panel.
             ShowCreateNewMesaageGrid();
             App.LogTrace(false, "-BTW_SMS_Inbox.ContactsDoneButton_Click", false);
+        }
+
+        /// <summary>
+        /// The contacts search filters the contact list as the text changes, and on the button.
+        /// </summary>
+        private void ContactsSearchButton_Click(object sender, RoutedEventArgs e)
+        {
+            App.LogTrace(false, "+BTW_SMS_Inbox.ContactsSearchButton_Click", false);
+            Contact.GetAllContactLists(ContactsSearchTextBox.Text, listSMSMessage);
+            App.LogTrace(false, "-BTW_SMS_Inbox.ContactsSearchButton_Click", false);
+        }
+
+        private void ContactsSearchTextBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            ContactsSearchButton_Click(sender, e);
         }
 
         private void ContactsCloseButton_Click(object sender, RoutedEventArgs e)
@@ -3273,11 +3290,12 @@ namespace SMSEditor
                 App.LogTrace(false, "Got broadcasted SMS Editor connect message.", false);
 
                 // ConvertMsgBdaToString reads address bytes 0–2 from the low 24 bits of lParam and
-                // bytes 3–5 from the low 24 bits of wParam. The local address is packed the same
-                // way just below, so the same device gives equal strings from the same conversion.
+                // bytes 3–5 from the low 24 bits of wParam. The local address bytes, parsed from
+                // the hex text, are packed the same way just below, so the same device gives equal
+                // strings from the same conversion.
                 string panu_bda = ConvertMsgBdaToString(wParam.ToInt32(), lParam.ToInt32());
-                int xxx = (App.m_sdeviceAddr[3] << 16) + (App.m_sdeviceAddr[4] << 8) + App.m_sdeviceAddr[5];  // BDA low
-                int xxy = (App.m_sdeviceAddr[0] << 16) + (App.m_sdeviceAddr[1] << 8) + App.m_sdeviceAddr[2];  // BDA high
+                int xxx = (int)(UInt64.Parse(App.m_sdeviceAddr, System.Globalization.NumberStyles.AllowHexSpecifier) & 0xFFFFFF);  // BDA low
+                int xxy = (int)((UInt64.Parse(App.m_sdeviceAddr, System.Globalization.NumberStyles.AllowHexSpecifier) >> 24) & 0xFFFFFF);  // BDA high
                 string nap_bda = ConvertMsgBdaToString(xxx, xxy);
 
                 if (string.Compare(panu_bda, nap_bda) == 0)
