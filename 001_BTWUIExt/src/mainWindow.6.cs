@@ -29,7 +29,7 @@ namespace BTWUIExt
         /// HKCU key of the saved window placement. The device address is appended, so each
         /// device's window opens where it was last closed.
         /// </summary>
-        private const string strWindowPosSubKey = @"Software\Talvalio\BTWUIExt\WindowPos\";
+        private const string strWindowPosSubKey = @"Software\BTWUIExt\WindowPos\";
         private const string strWindowStateValueName = "WindowState";
         private const string strLeftValueName = "Left";
         private const string strTopValueName = "Top";
@@ -324,7 +324,9 @@ namespace BTWUIExt
         private void InitHidContent()
         {
             m_btwConfig.ODS(false, "+MainWindow.InitHidContent");
-            txtHidAction.Text = string.Format("Use {0} as a keyboard and mouse", m_btwConfig.getDeviceName());
+            // No string resource names the HID service, so the title keeps its markup text and
+            // only the device name is filled in here.
+            txtHidAction.Text = string.Format("Use {0} as a remote control for this computer", m_btwConfig.getDeviceName());
             m_bHidConnected = m_btwConfig.IsHidServiceConnected(false);
             SetHidDeviceConnectButtonContent(m_bHidConnected);
             m_btwConfig.ODS(false, "-MainWindow.InitHidContent");
