@@ -1,0 +1,300 @@
+namespace BTWUIExt
+{
+    using System;
+    using System.Windows;
+    using System.Windows.Threading;
+    using wbtapiM;
+
+    /// <summary>
+    /// The connect buttons that UISetDeviceState labels from the service states, and the test
+    /// mode that runs one job given on the command line.
+    /// </summary>
+    public partial class mainWindow
+    {
+        #region Connect and disconnect buttons
+
+        /// <summary>
+        /// called when the user clicks on connect/disConnect button for the device's audio
+        /// (stereo audio, or the mono headset for a device without it). The button shows
+        /// Disconnect while either audio service is connected.
+        /// </summary>
+        public void onClickConnectDisconnect(object sender, RoutedEventArgs e)
+        {
+            m_btwConfig.ODS(false, "+MainWindow.onClickConnectDisconnect");
+            BTW_CONFIG_RETCODE retCode = BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS;
+            testResult = TESTRESULT.TEST_PASS;
+
+            if (m_btwConfig.getStereoHeadsetServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED)
+            {
+                retCode = m_btwConfig.DisconnectStereoHeadset();
+            }
+            else if (m_btwConfig.getHeadsetServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED)
+            {
+                retCode = m_btwConfig.DisconnectHeadset();
+            }
+            else if (m_btwConfig.isAudioSinkInstalled())
+            {
+                if (m_btwConfig.getStereoHeadsetServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_UNCONNECTED)
+                {
+                    retCode = m_btwConfig.ConnectStereoHeadset();
+                }
+            }
+            else if (m_btwConfig.getHeadsetServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_UNCONNECTED)
+            {
+                retCode = m_btwConfig.ConnectHeadset();
+            }
+
+            UIConnectResult(retCode);
+            m_btwConfig.ODS(false, "-MainWindow.onClickConnectDisconnect");
+        }
+
+        /// <summary>
+        /// called when the user clicks on connect/disConnect button for the headset (hands-free)
+        /// </summary>
+        public void onClickConnectDisconnectHeadset(object sender, RoutedEventArgs e)
+        {
+            m_btwConfig.ODS(false, "+MainWindow.onClickConnectDisconnectHeadset");
+            BTW_CONFIG_RETCODE retCode = BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS;
+            testResult = TESTRESULT.TEST_PASS;
+
+            if (m_btwConfig.getHeadsetServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_UNCONNECTED)
+            {
+                retCode = m_btwConfig.ConnectHeadset();
+            }
+            else if (m_btwConfig.getHeadsetServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED)
+            {
+                retCode = m_btwConfig.DisconnectHeadset();
+            }
+
+            UIConnectResult(retCode);
+            m_btwConfig.ODS(false, "-MainWindow.onClickConnectDisconnectHeadset");
+        }
+
+        /// <summary>
+        /// called when the user clicks on connect/disConnect button for the audio source
+        /// (this computer as the speaker system of the device)
+        /// </summary>
+        public void onClickConnectDisconnectAudioSource(object sender, RoutedEventArgs e)
+        {
+            m_btwConfig.ODS(false, "+MainWindow.onClickConnectDisconnectAudioSource");
+            BTW_CONFIG_RETCODE retCode = BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS;
+            testResult = TESTRESULT.TEST_PASS;
+
+            if (m_btwConfig.getAudioSourceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_UNCONNECTED)
+            {
+                retCode = m_btwConfig.ConnectAudioSource();
+            }
+            else if (m_btwConfig.getAudioSourceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED)
+            {
+                retCode = m_btwConfig.DisconnectAudioSource();
+            }
+
+            UIConnectResult(retCode);
+            m_btwConfig.ODS(false, "-MainWindow.onClickConnectDisconnectAudioSource");
+        }
+
+        /// <summary>
+        /// called when the user clicks on connect/disConnect button (or the link) for ActiveSync
+        /// </summary>
+        public void onClickConnectDisconnectActiveSync(object sender, RoutedEventArgs e)
+        {
+            m_btwConfig.ODS(false, "+MainWindow.onClickConnectDisconnectActiveSync");
+            BTW_CONFIG_RETCODE retCode = BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS;
+            testResult = TESTRESULT.TEST_PASS;
+
+            if (m_btwConfig.getActiveSyncState() == BTW_ITEM_STATE.BTW_ITEM_STATE_UNCONNECTED)
+            {
+                retCode = m_btwConfig.ConnectActiveSync();
+            }
+            else if (m_btwConfig.getActiveSyncState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED)
+            {
+                retCode = m_btwConfig.DisconnectActiveSync();
+            }
+
+            UIConnectResult(retCode);
+            m_btwConfig.ODS(false, "-MainWindow.onClickConnectDisconnectActiveSync");
+        }
+
+        /// <summary>
+        /// called when the user clicks on connect/disConnect button for SMS. The MAP session's
+        /// state comes back through App.MAPStateCallBackEvent, which relabels the button; the
+        /// session is closed with the handle that event brought.
+        /// </summary>
+        public void onClickSMSConnect(object sender, RoutedEventArgs e)
+        {
+            m_btwConfig.ODS(false, "+MainWindow.onClickSMSConnect");
+            BTW_CONFIG_RETCODE retCode = BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS;
+            testResult = TESTRESULT.TEST_PASS;
+
+            if (m_btwConfig.getMapServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED)
+            {
+                retCode = m_btwConfig.MAPDisconnectMessageServer(m_MapHandle);
+            }
+            else if (m_btwConfig.getMapServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_UNCONNECTED)
+            {
+                retCode = m_btwConfig.MAPConnectMessageServer();
+            }
+
+            UIConnectResult(retCode);
+            m_btwConfig.ODS(false, "-MainWindow.onClickSMSConnect");
+        }
+
+        /// <summary>
+        /// called when the user clicks on the Find Me button: the device alerts
+        /// </summary>
+        public void onClickFindMe(object sender, RoutedEventArgs e)
+        {
+            m_btwConfig.ODS(false, "+MainWindow.onClickFindMe");
+            testResult = TESTRESULT.TEST_PASS;
+            UIConnectResult(m_btwConfig.FindMeAlert());
+            m_btwConfig.ODS(false, "-MainWindow.onClickFindMe");
+        }
+
+        /// <summary>
+        /// called when the user clicks on the proximity Reconnect button, shown while the
+        /// proximity link reconnects; the new link state arrives through OnProximityChange.
+        /// </summary>
+        public void onClickProximityReconnect(object sender, RoutedEventArgs e)
+        {
+            ProxODS("+MainWindow.onClickProximityReconnect");
+            testResult = TESTRESULT.TEST_PASS;
+            btnProximityReconnect.IsEnabled = false;
+            UIConnectResult(m_btwConfig.ProximityReconnect());
+            ProxODS("-MainWindow.onClickProximityReconnect");
+        }
+
+        /// <summary>
+        /// called when the user clicks on connect/disConnect button for the remote HID
+        /// </summary>
+        public void onClickHidConnect(object sender, RoutedEventArgs e)
+        {
+            m_btwConfig.ODS(false, "+MainWindow.onClickHidConnect");
+            BTW_CONFIG_RETCODE retCode;
+            testResult = TESTRESULT.TEST_PASS;
+
+            if (m_btwConfig.IsHidServiceConnected(false))
+            {
+                retCode = m_btwConfig.DisconnectHidDevice();
+            }
+            else
+            {
+                retCode = m_btwConfig.ConnectHidDevice();
+            }
+
+            UIConnectResult(retCode);
+            m_btwConfig.ODS(false, "-MainWindow.onClickHidConnect");
+        }
+
+        /// <summary>
+        /// A failed call fails the test and shows the connection error, or ends a test run
+        /// (UIShowMessage); the buttons are then relabelled from the service states.
+        /// </summary>
+        private void UIConnectResult(BTW_CONFIG_RETCODE retCode)
+        {
+            if (retCode != BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS)
+            {
+                m_btwConfig.ODS(false, "MainWindow.UIConnectResult: " + retCode.ToString());
+                UIShowMessage();
+            }
+            UISetDeviceState();
+        }
+
+        #endregion
+
+        #region Test mode
+
+        /// <summary>
+        /// Test mode runs the job that /test=&lt;job&gt; chose, once the window is shown. Its
+        /// result is the exit code (UIShutdown): a failure ends the run at once, a connection
+        /// ends it when its service status arrives (OnServiceStatusChangeInt), and any other job
+        /// ends it here when it returns.
+        /// </summary>
+        private void UIRunTestJob()
+        {
+            m_btwConfig.ODS(false, "+MainWindow.UIRunTestJob");
+            bool bWaitForStatus = false;
+            testResult = TESTRESULT.TEST_PASS;
+
+            if (App.m_testBrowseFiles)
+            {
+                onClickBrowse(this, null);
+            }
+            else if (App.m_testSendFiles)
+            {
+                if (App.m_testFilenames)
+                {
+                    SendFiles(App.m_Filenames);
+                }
+                else
+                {
+                    testResult = TESTRESULT.TEST_INVALID_ARGS;
+                }
+            }
+            else if (App.m_testCallNumber)
+            {
+                if (App.m_testSetNumber)
+                {
+                    comboLastDialedNumbers.Text = App.m_callingNumber;
+                    onClickDialNumber(this, null);
+                    bWaitForStatus = true;
+                }
+                else
+                {
+                    testResult = TESTRESULT.TEST_INVALID_ARGS;
+                }
+            }
+            else if (App.m_testHangupCall)
+            {
+                onClickHangup(this, null);
+                bWaitForStatus = true;
+            }
+            else if (App.m_testBackUpContactsAndCalendar)
+            {
+                onClickBackup(this, null);
+            }
+            else if (App.m_testRestoreBackedUpContacts)
+            {
+                onClickRestore(this, null);
+            }
+            else if (App.m_testSyncronizeContactsAndCalendar)
+            {
+                SynctoComputer(true, true, false, false);
+            }
+            else if (App.m_testUseCompAsSpeakerPhone)
+            {
+                onClickSpeakerPhone(this, null);
+                bWaitForStatus = true;
+            }
+            else if (App.m_testPlayAudioOnMyCompThroughOtherComp)
+            {
+                onClickConnectDisconnect(this, null);
+                bWaitForStatus = true;
+            }
+            else if (App.m_testPlayAudioOnOtherCompThroughMyComp)
+            {
+                onClickConnectDisconnectAudioSource(this, null);
+                bWaitForStatus = true;
+            }
+            else if (App.m_testUsePhoneToConnectToInternetAutoDial || App.m_testUsePhoneToConnectToInternetManualDial)
+            {
+                rbAutoDial.IsChecked = App.m_testUsePhoneToConnectToInternetAutoDial;
+                rbManualDial.IsChecked = !App.m_testUsePhoneToConnectToInternetAutoDial;
+                onClickConnectDisconnectDialup(this, null);
+                bWaitForStatus = true;
+            }
+            else if (App.m_testBrowseFileExchangeSettingsFolder)
+            {
+                onBrowse(this, null);
+            }
+
+            // A job that a service status follows is ended by that status, unless it failed.
+            if (!bWaitForStatus || testResult != TESTRESULT.TEST_PASS)
+            {
+                UIShutdown();
+            }
+            m_btwConfig.ODS(false, "-MainWindow.UIRunTestJob");
+        }
+
+        #endregion
+    }
+}
