@@ -124,6 +124,7 @@ namespace wbtapiM
                 return BTW_CONFIG_RETCODE.BTW_CONFIG_DEVICE_NOT_FOUND;
             }
             m_fInitialized = true;
+            s_radioOff += OnRadioOff;
             // Unpairing the device (removing its section) is reported as the device going away.
             m_devicesWatcher = new FileSystemWatcher(Path.GetDirectoryName(Path.GetFullPath(DevicesFile)), Path.GetFileName(DevicesFile));
             m_devicesWatcher.Changed += delegate
@@ -140,6 +141,7 @@ namespace wbtapiM
         public BTW_CONFIG_RETCODE Uninitialize()
         {
             m_fInitialized = false;
+            s_radioOff -= OnRadioOff;
             if (m_devicesWatcher != null)
             {
                 m_devicesWatcher.Dispose();
