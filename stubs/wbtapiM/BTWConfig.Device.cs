@@ -143,7 +143,7 @@ namespace wbtapiM
         // ---- The device ----
 
         /// <summary>The device's type: devices.ini "type", a BTW_DEVICE_TYPE name with or without its prefix.</summary>
-        public BTW_DEVICE_TYPE getDeviceType()
+        public BTW_DEVICE_TYPE GetDeviceType()
         {
             string name = DeviceValue("type", "");
             BTW_DEVICE_TYPE type;
@@ -184,7 +184,7 @@ namespace wbtapiM
 
         public int GetDeviceIconIndex()
         {
-            return wbtOSUtils.DeviceIconId(getDeviceType());
+            return wbtOSUtils.DeviceIconId(GetDeviceType());
         }
 
         public string GetLocalDeviceIconFilename()
@@ -232,8 +232,8 @@ namespace wbtapiM
         }
 
         /// <summary>
-        /// The proximity support of the device: devices.ini "proximity", 0 none, 1 through its
-        /// audio link, 2 through link loss (headset), 3 through signal strength.
+        /// The proximity support of the device: devices.ini "proximity", 0 none, 1 the loss of its
+        /// audio link, 2 its headset link, 3 its signal strength.
         /// </summary>
         internal int ProximityLevel
         {

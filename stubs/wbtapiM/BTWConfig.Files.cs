@@ -2,8 +2,8 @@
 // calls, on real files. The remote device's storage is a folder: its root folder setting, else
 // devices.ini "rootfolder", else %APPDATA%\wbtapiM\<address>\Files. Files sent to the device are
 // copied there and browsing opens it. PIM objects dragged onto the window are written as files
-// under %TEMP%\wbtapiM\PIM for sending. The computer's PIM stores are folders under
-// %APPDATA%\wbtapiM\PIM.
+// under %TEMP%\wbtapiM\PIM for sending. The computer's PIM items to sync are the files of the
+// folders Contacts, Calendar, Messages and Notes under %APPDATA%\wbtapiM\PIM.
 using System;
 using System.Collections;
 using System.Diagnostics;
@@ -19,15 +19,16 @@ namespace wbtapiM
         private const uint PIM_FORMAT_OUTLOOK = 1;
         private const uint PIM_FORMAT_CSV = 2;
 
-        /// <summary>The computer's PIM stores that a sync can use, one list per kind of item.</summary>
-        public ArrayList m_PhoneStorePIMs = PimStores("Contacts");
-        public ArrayList m_CalendarStorePIMs = PimStores("Calendar");
-        public ArrayList m_MessageStorePIMs = PimStores("Messages");
-        public ArrayList m_NotesStorePIMs = PimStores("Notes");
+        /// <summary>The computer's PIM items that a sync can send (their files), one list per kind.</summary>
+        public ArrayList m_PhoneStorePIMs = PimStore("Contacts");
+        public ArrayList m_CalendarStorePIMs = PimStore("Calendar");
+        public ArrayList m_MessageStorePIMs = PimStore("Messages");
+        public ArrayList m_NotesStorePIMs = PimStore("Notes");
 
-        private static ArrayList PimStores(string kind)
+        private static ArrayList PimStore(string kind)
         {
-            return new ArrayList { Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "wbtapiM", "PIM", kind) };
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "wbtapiM", "PIM", kind);
+            return new ArrayList(Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0]);
         }
 
         // ---- File exchange ----
@@ -101,6 +102,15 @@ namespace wbtapiM
         public int GetAcceptCalendarItems() { return SettingInt("acceptcalendar", 1); }
         public int GetAcceptEmailMessages() { return SettingInt("acceptemail", 1); }
         public int GetAcceptNotes() { return SettingInt("acceptnotes", 1); }
+        public void SetAcceptBizCards(int accept) { SetSetting("acceptbizcards", accept); }
+        public void SetAcceptCalendarItems(int accept) { SetSetting("acceptcalendar", accept); }
+        public void SetAcceptEmailMessages(int accept) { SetSetting("acceptemail", accept); }
+        public void SetAcceptNotes(int accept) { SetSetting("acceptnotes", accept); }
+
+        public void WritePIMSyncSettings()
+        {
+            SaveSettings();
+        }
 
         /// <summary>
         /// Writes dragged PIM objects (count bytes, one boxed byte an element) to files and adds

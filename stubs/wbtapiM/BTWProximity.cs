@@ -132,8 +132,8 @@ namespace wbtapiM
 
         /// <summary>
         /// The monitor's state, the device holding proximity (the lock holder, else the unlock
-        /// holder), the proximity support of devAddr (0 none, 1 audio link, 2 link loss, 3 signal
-        /// strength) and whether devAddr's proximity link is up (1).
+        /// holder), the proximity support of devAddr (0 none, 1 the loss of its audio link, 2 its
+        /// headset link, 3 its signal strength) and whether devAddr's proximity link is up (1).
         /// </summary>
         public void ProximityIsEnabled(out int state, out long proxAddr, long devAddr, out int supported, out int isConnected)
         {
