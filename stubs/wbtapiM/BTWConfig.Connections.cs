@@ -72,7 +72,7 @@ namespace wbtapiM
                 {
                     m_states[svc] = (connect && reached && endState) ? BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED : BTW_ITEM_STATE.BTW_ITEM_STATE_UNCONNECTED;
                 }
-                ODS(!reached, "BTWConfig: " + svc + (reached ? (connect ? " connected" : " disconnected") : " could not reach " + getDeviceName()));
+                ODS(!reached, "BTWConfig: " + svc + (!reached ? " could not reach " + getDeviceName() : !connect ? " disconnected" : endState ? " connected" : " done"));
                 PostServiceStatus(reached ? 0 : STATUS_TIMEOUT);
             });
             return BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS;

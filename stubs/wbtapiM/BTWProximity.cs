@@ -20,6 +20,9 @@ namespace wbtapiM
         /// <summary>The threshold that means the device gives no signal strength to lock on.</summary>
         private const double NO_RSSI_LOCK = 2;
 
+        /// <summary>The lock threshold of a device until one is set.</summary>
+        private const double DEFAULT_RSSI_LOCK = 1;
+
         private static readonly object s_lock = new object();
         private static readonly List<BTWProximity> s_monitors = new List<BTWProximity>();
         private _onProximityChangeCallback m_callback = null;
@@ -159,7 +162,7 @@ namespace wbtapiM
                 string value;
                 lock (s_lock)
                 {
-                    threshold = Load().TryGetValue("rssi." + addr.ToString("X12"), out value) ? double.Parse(value, CultureInfo.InvariantCulture) : 0;
+                    threshold = Load().TryGetValue("rssi." + addr.ToString("X12"), out value) ? double.Parse(value, CultureInfo.InvariantCulture) : DEFAULT_RSSI_LOCK;
                 }
             }
         }

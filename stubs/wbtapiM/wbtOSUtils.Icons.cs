@@ -105,7 +105,10 @@ namespace wbtapiM
                 }
                 else
                 {
-                    g.FillEllipse(new SolidBrush(Color.FromArgb(0, 112, 192)), 1, 1, 30, 30);
+                    using (SolidBrush disc = new SolidBrush(Color.FromArgb(0, 112, 192)))
+                    {
+                        g.FillEllipse(disc, 1, 1, 30, 30);
+                    }
                     using (Font font = new Font("Arial", label.Length > 2 ? 8f : 10f, FontStyle.Bold, GraphicsUnit.Pixel))
                     using (StringFormat center = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center })
                     {
