@@ -81,17 +81,23 @@ namespace wbtapiM
             m_MapState = BTW_ITEM_STATE.BTW_STATE_CONNECTING;
             Post(delegate
             {
+                // The phone's message access instance keeps its handle for a reconnect.
+                if (m_mapHandle == -1)
+                {
+                    m_mapHandle = System.Threading.Interlocked.Increment(ref s_lastMapHandle);
+                }
+                if (!InRange())
+                {
+                    m_MapState = BTW_ITEM_STATE.STATE_NOSESSION;
+                    PostMapState(m_mapHandle, MAP_STATUS_DISCONNECTED);
+                    return;
+                }
                 lock (m_phoneLock)
                 {
                     m_inbox.Clear();
                     m_inboxLinesRead = 0;
                     ReadNewInboxLines();
                     m_listing = new List<PhoneMessage>(m_inbox);
-                    // The phone's message access instance keeps its handle for a reconnect.
-                    if (m_mapHandle == -1)
-                    {
-                        m_mapHandle = System.Threading.Interlocked.Increment(ref s_lastMapHandle);
-                    }
                     m_MapState = BTW_ITEM_STATE.BTW_STATE_CONNECTED;
                 }
                 WatchInbox(true);
@@ -112,17 +118,32 @@ namespace wbtapiM
             {
                 return BTW_CONFIG_RETCODE.BTW_CONFIG_FAILED;
             }
+            DropMapSession();
+            return BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS;
+        }
+
+        /// <summary>Ends the session (a disconnect, or the phone going out of range) and reports it.</summary>
+        private void DropMapSession()
+        {
+            if (m_MapState != BTW_ITEM_STATE.BTW_STATE_CONNECTED)
+            {
+                return;
+            }
             WatchInbox(false);
             m_MapState = BTW_ITEM_STATE.STATE_NOSESSION;
             m_mapNotify = false;
+            PostMapState(m_mapHandle, MAP_STATUS_DISCONNECTED);
+        }
+
+        private void PostMapState(int handle, int status)
+        {
             Post(delegate
             {
                 if (m_mapStateCallback != null)
                 {
-                    m_mapStateCallback(m_bda, Convert.ToUInt32(DeviceValue("cod", "0"), 16), getDeviceName(), handle, MAP_STATUS_DISCONNECTED, m_mapStateUserData);
+                    m_mapStateCallback(m_bda, Convert.ToUInt32(DeviceValue("cod", "0"), 16), getDeviceName(), handle, status, m_mapStateUserData);
                 }
             });
-            return BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS;
         }
 
         /// <summary>Turns the phone's new-message notifications on (1) or off.</summary>

@@ -125,13 +125,18 @@ namespace wbtapiM
             }
             m_fInitialized = true;
             s_radioOff += OnRadioOff;
-            // Unpairing the device (removing its section) is reported as the device going away.
+            // Unpairing the device (removing its section) is reported as the device going away; one
+            // going out of range (inrange=0) drops its message session.
             m_devicesWatcher = new FileSystemWatcher(Path.GetDirectoryName(Path.GetFullPath(DevicesFile)), Path.GetFileName(DevicesFile));
             m_devicesWatcher.Changed += delegate
             {
                 if (ReadDevice(DevicesFile, m_bda) == null)
                 {
                     PostDeviceStatus();
+                }
+                else if (!InRange())
+                {
+                    DropMapSession();
                 }
             };
             m_devicesWatcher.EnableRaisingEvents = true;
