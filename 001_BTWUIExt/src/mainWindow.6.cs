@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -311,6 +310,93 @@ namespace BTWUIExt
                 }
                 System.Windows.Forms.MessageBox.Show(ftpMsg);
             }
+        }
+
+        /// <summary>
+        /// This computer's folder for the device's PIM backup; each device has its own, named by
+        /// its address.
+        /// </summary>
+        private string PIMBackupFolder()
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BTWUIExt", "Backup", App.m_sdeviceAddr);
+        }
+
+        /// <summary>
+        /// Backup link: the device's contacts and calendar items are saved as files in its backup
+        /// folder on this computer, from which the restore link sends them back.
+        /// </summary>
+        public void onClickBackup(object sender, RoutedEventArgs e)
+        {
+            m_btwConfig.ODS(false, "+MainWindow.onClickBackup");
+            testResult = TESTRESULT.TEST_PASS;
+
+            // A running sync holds the device's PIM service.
+            if (!CheckIfSyncStarted())
+            {
+                return;
+            }
+
+            BTW_CONFIG_RETCODE retCode = m_btwConfig.BackupPIMItems(PIMBackupFolder());
+            if (retCode != BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS)
+            {
+                testResult = TESTRESULT.TEST_FAIL;
+                if (testShowErrorMsg)
+                {
+                    App.ShowMessage(this, App.GetString(App.BTWUIExtResourceIDS.stringConnectionError),
+                        String.Format(App.GetString(App.BTWUIExtResourceIDS.stringErrorConnectingDevice), m_btwConfig.getDeviceName()),
+                        MessageBoxButton.OK);
+                }
+                else
+                {
+                    UIShutdown();
+                }
+            }
+            m_btwConfig.ODS(false, "-MainWindow.onClickBackup");
+        }
+
+        /// <summary>
+        /// Restore link: the contacts (vCards) of the device's last backup are sent back to it,
+        /// as the send link sends files.
+        /// </summary>
+        public void onClickRestore(object sender, RoutedEventArgs e)
+        {
+            m_btwConfig.ODS(false, "+MainWindow.onClickRestore");
+            testResult = TESTRESULT.TEST_PASS;
+
+            if (!CheckIfSyncStarted())
+            {
+                return;
+            }
+
+            string folder = PIMBackupFolder();
+            string sFileNames = "";
+            if (Directory.Exists(folder))
+            {
+                foreach (string file in Directory.GetFiles(folder, "*.vcf"))
+                {
+                    sFileNames += "\"" + file + "\" ";
+                }
+            }
+
+            if (sFileNames.Length > 0)
+            {
+                SendFiles(sFileNames);
+            }
+            else
+            {
+                testResult = TESTRESULT.TEST_FAIL;
+                if (testShowErrorMsg)
+                {
+                    App.ShowMessage(this, App.GetString(App.BTWUIExtResourceIDS.stringGeneralMessageCaption),
+                        String.Format("No backup of {0} was found on this computer.", m_btwConfig.getDeviceName()),
+                        MessageBoxButton.OK);
+                }
+                else
+                {
+                    UIShutdown();
+                }
+            }
+            m_btwConfig.ODS(false, "-MainWindow.onClickRestore");
         }
 
         #endregion
