@@ -124,13 +124,19 @@ namespace wbtapiM
                 return BTW_CONFIG_RETCODE.BTW_CONFIG_DEVICE_NOT_FOUND;
             }
             m_fInitialized = true;
-            // Unpairing the device (removing its section) is reported as the device going away.
+            s_radioOff += OnRadioOff;
+            // Unpairing the device (removing its section) is reported as the device going away; one
+            // going out of range (inrange=0) drops its message session.
             m_devicesWatcher = new FileSystemWatcher(Path.GetDirectoryName(Path.GetFullPath(DevicesFile)), Path.GetFileName(DevicesFile));
             m_devicesWatcher.Changed += delegate
             {
                 if (ReadDevice(DevicesFile, m_bda) == null)
                 {
                     PostDeviceStatus();
+                }
+                else if (!InRange())
+                {
+                    DropMapSession();
                 }
             };
             m_devicesWatcher.EnableRaisingEvents = true;
@@ -140,6 +146,7 @@ namespace wbtapiM
         public BTW_CONFIG_RETCODE Uninitialize()
         {
             m_fInitialized = false;
+            s_radioOff -= OnRadioOff;
             if (m_devicesWatcher != null)
             {
                 m_devicesWatcher.Dispose();
