@@ -132,7 +132,7 @@ namespace BTWUIExt
                 m = Regex.Match(arg, strPattern);
                 if (!m.Success)
                 {
-                    this.Shutdown(EXIT_INVALID_ARGS);
+                    RefuseCommandLine();
                     return;
                 }
                 switch (m.Groups["argname"].Value)
@@ -207,7 +207,7 @@ namespace BTWUIExt
             // Every use of the window parses the address, so there is no start without one.
             if (m_sdeviceAddr == null)
             {
-                this.Shutdown(EXIT_INVALID_ARGS);
+                RefuseCommandLine();
                 return;
             }
             // The address is parsed as hex, e.g. "0A1B2C3D4E5F" becomes 0x0A1B2C3D4E5F, and cast
@@ -230,6 +230,19 @@ namespace BTWUIExt
             }
             this.StartupUri = new Uri("mainWindow.xaml", UriKind.Relative);
             m_btwConfig.ODS(false, "-App.app_Startup");
+        }
+
+        /// <summary>
+        /// Ends a start whose command line is missing or malformed. The usage is shown unless a
+        /// test run asked for no message boxes.
+        /// </summary>
+        private void RefuseCommandLine()
+        {
+            if (!m_testMode)
+            {
+                MessageBox.Show("Usage: BTWUIExt.exe /deviceAddr=<12 hex digits of the device's address> [/test=<job>]", "BTWUIExt");
+            }
+            this.Shutdown(EXIT_INVALID_ARGS);
         }
 
         /// <summary>
