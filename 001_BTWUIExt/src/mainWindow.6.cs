@@ -226,7 +226,12 @@ namespace BTWUIExt
 
             m_bWindowInitialized = true;
 
-            // Test mode: the job given by /test=<job> is run here, once the window is set up.
+            // Test mode: the job given by /test=<job> runs once the window is shown, so that a
+            // message it shows has a visible owner.
+            if (App.m_testMode)
+            {
+                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new ExitDelegate(UIRunTestJob));
+            }
 
             m_btwConfig.ODS(false, "-MainWindow.mainWindow");
         }

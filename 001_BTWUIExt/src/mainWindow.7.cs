@@ -2,7 +2,6 @@ namespace BTWUIExt
 {
     using System;
     using System.Windows;
-    using System.Windows.Threading;
     using wbtapiM;
 
     /// <summary>
