@@ -103,8 +103,8 @@ namespace SMSEditor
 
 		 /// <summary>
 		 /// Another instance counts as running when its command line contains this process name and
-		 /// the device address argument. The first match is brought to the front, and true is
-		 /// returned so the caller can exit.
+		 /// the device address argument, in any case. The first match is brought to the front, and
+		 /// true is returned so the caller can exit.
 		 /// </summary>
 		 public static bool IsAppAlreadyRunning()
 		{
@@ -114,7 +114,7 @@ namespace SMSEditor
 
 			if (App.m_sdeviceAddr != null)
 			{
-				processIdArgv = App.m_sdeviceAddr;
+				processIdArgv = App.m_sdeviceAddr.ToLower();
 			}
 
 			Process currentProcess = Process.GetCurrentProcess();

@@ -92,10 +92,10 @@ namespace wbtapiM
                     PostMapState(m_mapHandle, MAP_STATUS_DISCONNECTED);
                     return;
                 }
+                // The phone keeps its inbox from one session to the next (a deleted message stays
+                // deleted, a read one read); lines added to the file in between join it.
                 lock (m_phoneLock)
                 {
-                    m_inbox.Clear();
-                    m_inboxLinesRead = 0;
                     ReadNewInboxLines();
                     m_listing = new List<PhoneMessage>(m_inbox);
                     m_MapState = BTW_ITEM_STATE.BTW_STATE_CONNECTED;
@@ -342,7 +342,17 @@ namespace wbtapiM
         {
             lock (m_phoneLock)
             {
-                foreach (PhoneMessage msg in ReadNewInboxLines())
+                List<PhoneMessage> added;
+                try
+                {
+                    added = ReadNewInboxLines();
+                }
+                catch (IOException)
+                {
+                    // The writer still holds the file; its next change reads the lines.
+                    return;
+                }
+                foreach (PhoneMessage msg in added)
                 {
                     m_listing.Add(msg);
                     if (m_mapNotify)
