@@ -3321,6 +3321,10 @@ namespace SMSEditor
             return IntPtr.Zero;
         }
 
+        /// <summary>
+        /// The XAML wires this to Closing, not Closed: by Closed the window has no handle left, so
+        /// HwndSource.FromHwnd would throw.
+        /// </summary>
         private void Window_Closed(object sender, EventArgs e)
         {
             IntPtr mWnd = new WindowInteropHelper(this).Handle;
