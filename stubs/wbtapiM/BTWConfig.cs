@@ -130,13 +130,20 @@ namespace wbtapiM
             m_devicesWatcher = new FileSystemWatcher(Path.GetDirectoryName(Path.GetFullPath(DevicesFile)), Path.GetFileName(DevicesFile));
             m_devicesWatcher.Changed += delegate
             {
-                if (ReadDevice(DevicesFile, m_bda) == null)
+                try
                 {
-                    PostDeviceStatus();
+                    if (ReadDevice(DevicesFile, m_bda) == null)
+                    {
+                        PostDeviceStatus();
+                    }
+                    else if (!InRange())
+                    {
+                        DropMapSession();
+                    }
                 }
-                else if (!InRange())
+                catch (IOException)
                 {
-                    DropMapSession();
+                    // The writer still holds the file; its next change is read.
                 }
             };
             m_devicesWatcher.EnableRaisingEvents = true;
