@@ -297,7 +297,7 @@ namespace BTWUIExt
 
         /// <summary>
         /// Sends quoted file names to the device, or tells the user that a transfer is already
-        /// running (btrez 11032, or its English text).
+        /// running (btrez 11032, or its English text); a test run fails instead, with no message.
         /// </summary>
         private void SendFiles(string sFileNames)
         {
@@ -313,7 +313,10 @@ namespace BTWUIExt
                 {
                     ftpMsg = "FTP in progress...Please try again later.";
                 }
-                System.Windows.Forms.MessageBox.Show(ftpMsg);
+                if (testShowErrorMsg)
+                {
+                    System.Windows.Forms.MessageBox.Show(ftpMsg);
+                }
             }
         }
 
@@ -406,6 +409,32 @@ namespace BTWUIExt
 
         #endregion
 
+        #region Settings check boxes
+
+        /// <summary>
+        /// A click on a notification, SCMS-T or hands-free calls check box enables the Apply
+        /// button of its group, as onClickRB does for the radio buttons; Apply saves the change.
+        /// </summary>
+        public void onClickSettingsCheckBox(object sender, RoutedEventArgs e)
+        {
+            m_btwConfig.ODS(false, "+MainWindow.onClickSettingsCheckBox");
+            if (sender == chkboxaudioNotify || sender == chkboxvisualNotify)
+            {
+                btnApplyNotificationInfo.IsEnabled = true;
+            }
+            else if (sender == chkboxSCMS)
+            {
+                btnApplySCMS.IsEnabled = true;
+            }
+            else if (sender == chkboxAllowHFCalls)
+            {
+                btnApplyAuthorizationInfo.IsEnabled = true;
+            }
+            m_btwConfig.ODS(false, "-MainWindow.onClickSettingsCheckBox");
+        }
+
+        #endregion
+
         #region Remote HID group
 
         /// <summary>
@@ -437,6 +466,17 @@ namespace BTWUIExt
         }
 
         #endregion
+
+        /// <summary>
+        /// The wake-up settings link of the proximity power-save options: Windows' power options,
+        /// where the computer's sleep and wake-up behaviour is set.
+        /// </summary>
+        public void onClickChangeWakeUpSettings(object sender, RoutedEventArgs e)
+        {
+            m_btwConfig.ODS(false, "+MainWindow.onClickChangeWakeUpSettings");
+            System.Diagnostics.Process.Start("control.exe", "powercfg.cpl");
+            m_btwConfig.ODS(false, "-MainWindow.onClickChangeWakeUpSettings");
+        }
 
         /// <summary>Proximity trace, through the stack's debug output.</summary>
         private void ProxODS(string text)

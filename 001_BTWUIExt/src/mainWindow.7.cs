@@ -205,8 +205,8 @@ namespace BTWUIExt
         /// <summary>
         /// Test mode runs the job that /test=&lt;job&gt; chose, once the window is shown. Its
         /// result is the exit code (UIShutdown): a failure ends the run at once, a connection
-        /// ends it when its service status arrives (OnServiceStatusChangeInt), and any other job
-        /// ends it here when it returns.
+        /// that the stack is setting up ends it when its service status arrives
+        /// (OnServiceStatusChangeInt), and any other job ends it here when it returns.
         /// </summary>
         private void UIRunTestJob()
         {
@@ -235,7 +235,6 @@ namespace BTWUIExt
                 {
                     comboLastDialedNumbers.Text = App.m_callingNumber;
                     onClickDialNumber(this, null);
-                    bWaitForStatus = true;
                 }
                 else
                 {
@@ -245,7 +244,6 @@ namespace BTWUIExt
             else if (App.m_testHangupCall)
             {
                 onClickHangup(this, null);
-                bWaitForStatus = true;
             }
             else if (App.m_testBackUpContactsAndCalendar)
             {
@@ -262,24 +260,24 @@ namespace BTWUIExt
             else if (App.m_testUseCompAsSpeakerPhone)
             {
                 onClickSpeakerPhone(this, null);
-                bWaitForStatus = true;
+                bWaitForStatus = IsSettling(m_btwConfig.getAGServiceState());
             }
             else if (App.m_testPlayAudioOnMyCompThroughOtherComp)
             {
                 onClickConnectDisconnect(this, null);
-                bWaitForStatus = true;
+                bWaitForStatus = IsSettling(m_btwConfig.getStereoHeadsetServiceState()) || IsSettling(m_btwConfig.getHeadsetServiceState());
             }
             else if (App.m_testPlayAudioOnOtherCompThroughMyComp)
             {
                 onClickConnectDisconnectAudioSource(this, null);
-                bWaitForStatus = true;
+                bWaitForStatus = IsSettling(m_btwConfig.getAudioSourceState());
             }
             else if (App.m_testUsePhoneToConnectToInternetAutoDial || App.m_testUsePhoneToConnectToInternetManualDial)
             {
                 rbAutoDial.IsChecked = App.m_testUsePhoneToConnectToInternetAutoDial;
                 rbManualDial.IsChecked = !App.m_testUsePhoneToConnectToInternetAutoDial;
                 onClickConnectDisconnectDialup(this, null);
-                bWaitForStatus = true;
+                bWaitForStatus = IsSettling(m_btwConfig.getDialupConnectionState());
             }
             else if (App.m_testBrowseFileExchangeSettingsFolder)
             {
@@ -292,6 +290,16 @@ namespace BTWUIExt
                 UIShutdown();
             }
             m_btwConfig.ODS(false, "-MainWindow.UIRunTestJob");
+        }
+
+        /// <summary>
+        /// Whether a service is connecting or disconnecting: only then does a status follow, when
+        /// it settles. A call that changed nothing (refused, declined, the speakerphone's first
+        /// click) or that is done at once (dialling, hanging up) sends none to wait for.
+        /// </summary>
+        private static bool IsSettling(BTW_ITEM_STATE state)
+        {
+            return state == BTW_ITEM_STATE.BTW_STATE_CONNECTING || state == BTW_ITEM_STATE.BTW_STATE_DISCONNECTING;
         }
 
         #endregion
