@@ -136,15 +136,28 @@ namespace wbtapiM
             return ChangeService(Svc.Headset, false, isHandsFreeInstalled() || isHeadsetInstalled(), BTW_CONFIG_RETCODE.BTW_CONFIG_SERVICE_NOT_SUPPORTED);
         }
 
-        /// <summary>The computer as the device's speakerphone: a link to its audio gateway.</summary>
+        /// <summary>
+        /// The computer as the device's speakerphone: a link to its audio gateway that brings the
+        /// call audio (SCO) to the computer, so GetNeedSCO is nonzero while it is in use.
+        /// </summary>
         public BTW_CONFIG_RETCODE StartComputerSpeakerPhone()
         {
-            return ChangeService(Svc.AG, true, isHeadsetAudioGatewayInstalled(), BTW_CONFIG_RETCODE.BTW_CONFIG_SERVICE_NOT_SUPPORTED);
+            BTW_CONFIG_RETCODE retCode = ChangeService(Svc.AG, true, isHeadsetAudioGatewayInstalled(), BTW_CONFIG_RETCODE.BTW_CONFIG_SERVICE_NOT_SUPPORTED);
+            if (retCode == BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS)
+            {
+                m_needSCO = 1;
+            }
+            return retCode;
         }
 
         public BTW_CONFIG_RETCODE StopComputerSpeakerPhone()
         {
-            return ChangeService(Svc.AG, false, isHeadsetAudioGatewayInstalled(), BTW_CONFIG_RETCODE.BTW_CONFIG_SERVICE_NOT_SUPPORTED);
+            BTW_CONFIG_RETCODE retCode = ChangeService(Svc.AG, false, isHeadsetAudioGatewayInstalled(), BTW_CONFIG_RETCODE.BTW_CONFIG_SERVICE_NOT_SUPPORTED);
+            if (retCode == BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS)
+            {
+                m_needSCO = 0;
+            }
+            return retCode;
         }
 
         /// <summary>The computer as the speaker system of the device's audio source.</summary>

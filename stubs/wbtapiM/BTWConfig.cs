@@ -25,6 +25,9 @@ namespace wbtapiM
         private object m_devUserData = null;
         private FileSystemWatcher m_devicesWatcher = null;
 
+        /// <summary>How long a change of the devices file is given to be written in full.</summary>
+        private const int ChangeSettleMs = 200;
+
         public BTWConfig(long bda)
         {
             m_bda = bda;
@@ -47,7 +50,10 @@ namespace wbtapiM
             }
         }
 
-        /// <summary>Reads the [address] section of an ini file: key=value lines, ';' starts a comment.</summary>
+        /// <summary>
+        /// Reads the [address] section of an ini file: key=value lines, ';' starts a comment. The
+        /// file is read while others may hold it open, as an editor does while saving it.
+        /// </summary>
         public static Dictionary<string, string> ReadDevice(string file, long bda)
         {
             string section = "[" + bda.ToString("X12") + "]";
@@ -56,7 +62,16 @@ namespace wbtapiM
             {
                 return null;
             }
-            foreach (string raw in File.ReadAllLines(file))
+            List<string> lines = new List<string>();
+            using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+            {
+                string read;
+                while ((read = reader.ReadLine()) != null)
+                {
+                    lines.Add(read);
+                }
+            }
+            foreach (string raw in lines)
             {
                 string line = raw.Trim();
                 if (line.Length == 0 || line.StartsWith(";"))
@@ -128,15 +143,25 @@ namespace wbtapiM
             // Unpairing the device (removing its section) is reported as the device going away; one
             // going out of range (inrange=0) drops its message session.
             m_devicesWatcher = new FileSystemWatcher(Path.GetDirectoryName(Path.GetFullPath(DevicesFile)), Path.GetFileName(DevicesFile));
+            // The change is told while the editor still writes the file: it is read once the
+            // write is done, and a change that cannot be read is left for the next one.
             m_devicesWatcher.Changed += delegate
             {
-                if (ReadDevice(DevicesFile, m_bda) == null)
+                Thread.Sleep(ChangeSettleMs);
+                try
                 {
-                    PostDeviceStatus();
+                    if (ReadDevice(DevicesFile, m_bda) == null)
+                    {
+                        PostDeviceStatus();
+                    }
+                    else if (!InRange())
+                    {
+                        DropMapSession();
+                    }
                 }
-                else if (!InRange())
+                catch (IOException e)
                 {
-                    DropMapSession();
+                    ODS(true, "BTWConfig: " + DevicesFile + ": " + e.Message);
                 }
             };
             m_devicesWatcher.EnableRaisingEvents = true;
