@@ -347,7 +347,7 @@ namespace BTWUIExt
             BTW_CONFIG_RETCODE retCode = m_btwConfig.BackupPIMItems(PIMBackupFolder());
             if (retCode != BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS)
             {
-                testResult = TESTRESULT.TEST_FAIL;
+                testResult = (retCode == BTW_CONFIG_RETCODE.BTW_CONFIG_SERVICE_NOT_SUPPORTED) ? TESTRESULT.TEST_SERVICE_NOT_SUPPORTED : TESTRESULT.TEST_FAIL;
                 if (testShowErrorMsg)
                 {
                     App.ShowMessage(this, App.GetString(App.BTWUIExtResourceIDS.stringConnectionError),

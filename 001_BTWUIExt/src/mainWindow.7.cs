@@ -220,13 +220,18 @@ namespace BTWUIExt
             }
             else if (App.m_testSendFiles)
             {
-                if (App.m_testFilenames)
+                if (!App.m_testFilenames)
                 {
-                    SendFiles(App.m_Filenames);
+                    testResult = TESTRESULT.TEST_INVALID_ARGS;
+                }
+                else if (!m_btwConfig.isFTPInstalled() && !m_btwConfig.isOPPInstalled() && !m_btwConfig.isBIPInstalled())
+                {
+                    // The send link is shown only with one of these services (UISetDeviceOperationsByServices).
+                    testResult = TESTRESULT.TEST_SERVICE_NOT_SUPPORTED;
                 }
                 else
                 {
-                    testResult = TESTRESULT.TEST_INVALID_ARGS;
+                    SendFiles(App.m_Filenames);
                 }
             }
             else if (App.m_testCallNumber)
