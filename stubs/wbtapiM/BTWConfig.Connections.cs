@@ -257,8 +257,10 @@ namespace wbtapiM
         }
 
         /// <summary>
-        /// Dials a number (dial 1) or hangs up (dial 0) through the device. The call goes over the
-        /// device's audio gateway link, the call manager, which must be up.
+        /// Dials a number (dial 1) or hangs up (dial 0) through the device, at once and with no
+        /// status report. The call is placed by the device's audio gateway, the call manager, which
+        /// the device must offer; the stack sets up the link for it, as the window dials (and its
+        /// test mode runs a call) with no link set up first.
         /// </summary>
         public BTW_CONFIG_RETCODE DialNumber(string number, int dial)
         {
@@ -266,9 +268,13 @@ namespace wbtapiM
             {
                 return BTW_CONFIG_RETCODE.BTW_CONFIG_DUN_STACK_NOINTCONNECTION;
             }
-            if (State(Svc.AG) != BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED)
+            if (!isHeadsetAudioGatewayInstalled())
             {
                 return BTW_CONFIG_RETCODE.BTW_CONFIG_DUN_STACK_NOCALLMANAGER;
+            }
+            if (!m_fInitialized || !InRange())
+            {
+                return BTW_CONFIG_RETCODE.BTW_CONFIG_FAILED;
             }
             if (dial == 1)
             {
