@@ -20,7 +20,7 @@ namespace wbtapiM
                 ODS(true, "BTWConfig.BackupPIMItems: " + getDeviceName() + " offers no PIM sync");
                 return BTW_CONFIG_RETCODE.BTW_CONFIG_SERVICE_NOT_SUPPORTED;
             }
-            if (!InRange())
+            if (!InRange(m_bda))
             {
                 ODS(true, "BTWConfig.BackupPIMItems: could not reach " + getDeviceName());
                 return BTW_CONFIG_RETCODE.BTW_CONFIG_FAILED;

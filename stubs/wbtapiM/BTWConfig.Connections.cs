@@ -67,7 +67,7 @@ namespace wbtapiM
             ThreadPool.QueueUserWorkItem(delegate
             {
                 Thread.Sleep(LinkSetupMs);
-                bool reached = !connect || InRange();
+                bool reached = !connect || InRange(m_bda);
                 lock (m_states)
                 {
                     m_states[svc] = (connect && reached && endState) ? BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED : BTW_ITEM_STATE.BTW_ITEM_STATE_UNCONNECTED;
@@ -272,7 +272,7 @@ namespace wbtapiM
             {
                 return BTW_CONFIG_RETCODE.BTW_CONFIG_DUN_STACK_NOCALLMANAGER;
             }
-            if (!m_fInitialized || !InRange())
+            if (!m_fInitialized || !InRange(m_bda))
             {
                 return BTW_CONFIG_RETCODE.BTW_CONFIG_FAILED;
             }

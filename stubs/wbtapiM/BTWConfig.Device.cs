@@ -168,10 +168,10 @@ namespace wbtapiM
             return Environment.MachineName;
         }
 
-        /// <summary>Whether the device is within reach: devices.ini "inrange" (1 unless 0), read afresh.</summary>
-        private bool InRange()
+        /// <summary>Whether a device is within reach: devices.ini "inrange" (1 unless 0), read afresh.</summary>
+        internal static bool InRange(long bda)
         {
-            Dictionary<string, string> device = ReadDevice(DevicesFile, m_bda);
+            Dictionary<string, string> device = ReadDevice(DevicesFile, bda);
             string value;
             return s_radioOn && device != null && !(device.TryGetValue("inrange", out value) && value == "0");
         }
@@ -260,7 +260,7 @@ namespace wbtapiM
         public uint ProxGetBatteryLevel()
         {
             int level = DeviceInt("batterylevel", 0);
-            return (ProximityLevel > 0 && level > 0 && InRange()) ? (uint)level : 1359u;
+            return (ProximityLevel > 0 && level > 0 && InRange(m_bda)) ? (uint)level : 1359u;
         }
 
         // ---- Local adapter ----

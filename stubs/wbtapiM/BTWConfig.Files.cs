@@ -69,7 +69,7 @@ namespace wbtapiM
         /// <summary>Copies files, given as quoted paths ("a" "b"), to the device's storage.</summary>
         public void SendFileToDevice(string quotedPaths)
         {
-            if (!(isFTPInstalled() || isOPPInstalled() || isBIPInstalled()) || !InRange())
+            if (!(isFTPInstalled() || isOPPInstalled() || isBIPInstalled()) || !InRange(m_bda))
             {
                 ODS(true, "BTWConfig.SendFileToDevice: " + getDeviceName() + " cannot take files");
                 return;

@@ -86,7 +86,7 @@ namespace wbtapiM
                 {
                     m_mapHandle = System.Threading.Interlocked.Increment(ref s_lastMapHandle);
                 }
-                if (!InRange())
+                if (!InRange(m_bda))
                 {
                     m_MapState = BTW_ITEM_STATE.STATE_NOSESSION;
                     PostMapState(m_mapHandle, MAP_STATUS_DISCONNECTED);

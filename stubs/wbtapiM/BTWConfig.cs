@@ -154,7 +154,7 @@ namespace wbtapiM
                     {
                         PostDeviceStatus();
                     }
-                    else if (!InRange())
+                    else if (!InRange(m_bda))
                     {
                         DropMapSession();
                     }

@@ -61,24 +61,12 @@ namespace wbtapiM
             return values.TryGetValue(key, out value) ? long.Parse(value, NumberStyles.HexNumber) : 0;
         }
 
-        private static Dictionary<string, string> Device(long addr)
-        {
-            return addr == 0 ? null : BTWConfig.ReadDevice(BTWConfig.DevicesFile, addr);
-        }
-
         private static int Level(long addr)
         {
-            Dictionary<string, string> device = Device(addr);
+            Dictionary<string, string> device = addr == 0 ? null : BTWConfig.ReadDevice(BTWConfig.DevicesFile, addr);
             string value;
             int level;
             return (device != null && device.TryGetValue("proximity", out value) && int.TryParse(value, out level)) ? level : 0;
-        }
-
-        private static bool InRange(long addr)
-        {
-            Dictionary<string, string> device = Device(addr);
-            string value;
-            return BTWConfig.IsDeviceEnabled() && device != null && !(device.TryGetValue("inrange", out value) && value == "0");
         }
 
         /// <summary>Registers the callback told of every proximity change.</summary>
@@ -123,7 +111,7 @@ namespace wbtapiM
         /// <summary>The lock holder's link is set up again: active when in range, else still reconnecting.</summary>
         private static void ReportLink(long addr)
         {
-            if (InRange(addr))
+            if (BTWConfig.InRange(addr))
             {
                 Report(addr, BTWConfig.BTW_PROXIMITY_CONNECTION_STATE_CONNECTED, STATE_ACTIVE);
             }
@@ -146,7 +134,7 @@ namespace wbtapiM
                 values = Load();
             }
             long lockAddr = Address(values, "lock");
-            bool linkUp = lockAddr != 0 && InRange(lockAddr);
+            bool linkUp = lockAddr != 0 && BTWConfig.InRange(lockAddr);
             state = lockAddr == 0 ? BTWConfig.BTW_PROXIMITY_CONNECTION_STATE_OFF : (linkUp ? STATE_ACTIVE : BTWConfig.BTW_PROXIMITY_CONNECTION_STATE_RECONNECTING);
             proxAddr = lockAddr != 0 ? lockAddr : Address(values, "unlock");
             supported = Level(devAddr);
