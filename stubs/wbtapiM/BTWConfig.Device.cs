@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 
 namespace wbtapiM
 {
@@ -100,18 +99,12 @@ namespace wbtapiM
         /// <summary>Writes the settings to the device's settings file, as an [address] section.</summary>
         private void SaveSettings()
         {
-            StringBuilder text = new StringBuilder("[" + m_bda.ToString("X12") + "]\r\n");
-            lock (m_settingsLock)
-            {
-                foreach (KeyValuePair<string, string> pair in Settings)
-                {
-                    text.Append(pair.Key).Append('=').Append(pair.Value).Append("\r\n");
-                }
-            }
             try
             {
-                Directory.CreateDirectory(DeviceDataFolder);
-                File.WriteAllText(SettingsFile, text.ToString());
+                lock (m_settingsLock)
+                {
+                    WriteDevice(SettingsFile, m_bda, Settings);
+                }
             }
             catch (Exception e)
             {

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using System.Threading;
 
 namespace wbtapiM
@@ -97,6 +98,18 @@ namespace wbtapiM
                 }
             }
             return values;
+        }
+
+        /// <summary>Writes values as the [address] section of an ini file, which it replaces.</summary>
+        internal static void WriteDevice(string file, long bda, Dictionary<string, string> values)
+        {
+            StringBuilder text = new StringBuilder("[" + bda.ToString("X12") + "]\r\n");
+            foreach (KeyValuePair<string, string> pair in values)
+            {
+                text.Append(pair.Key).Append('=').Append(pair.Value).Append("\r\n");
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, text.ToString());
         }
 
         /// <summary>A value of the device's section, or the default when the key is absent.</summary>

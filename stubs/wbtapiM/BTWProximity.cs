@@ -42,19 +42,6 @@ namespace wbtapiM
             return BTWConfig.ReadDevice(StateFile, 0) ?? new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         }
 
-        private static void Save(Dictionary<string, string> values)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(StateFile));
-            using (StreamWriter w = new StreamWriter(StateFile))
-            {
-                w.WriteLine("[000000000000]");
-                foreach (KeyValuePair<string, string> pair in values)
-                {
-                    w.WriteLine(pair.Key + "=" + pair.Value);
-                }
-            }
-        }
-
         private static long Address(Dictionary<string, string> values, string key)
         {
             string value;
@@ -161,7 +148,7 @@ namespace wbtapiM
             {
                 Dictionary<string, string> values = Load();
                 values["rssi." + addr.ToString("X12")] = threshold.ToString(CultureInfo.InvariantCulture);
-                Save(values);
+                BTWConfig.WriteDevice(StateFile, 0, values);
             }
         }
 
@@ -172,7 +159,7 @@ namespace wbtapiM
             {
                 Dictionary<string, string> values = Load();
                 values[unlock == 1 ? "unlock" : "lock"] = addr.ToString("X12");
-                Save(values);
+                BTWConfig.WriteDevice(StateFile, 0, values);
             }
             if (unlock == 1)
             {
@@ -194,7 +181,7 @@ namespace wbtapiM
                 string key = unlock == 1 ? "unlock" : "lock";
                 addr = Address(values, key);
                 values.Remove(key);
-                Save(values);
+                BTWConfig.WriteDevice(StateFile, 0, values);
             }
             if (unlock == 1)
             {
