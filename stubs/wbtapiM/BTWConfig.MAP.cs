@@ -34,7 +34,6 @@ namespace wbtapiM
 
         private readonly object m_phoneLock = new object();
         private readonly List<PhoneMessage> m_inbox = new List<PhoneMessage>();
-        private readonly List<PhoneMessage> m_sent = new List<PhoneMessage>();
         // The indexes of the last download; a new message takes the next one.
         private List<PhoneMessage> m_listing = new List<PhoneMessage>();
         private int m_inboxLinesRead = 0;
@@ -201,13 +200,6 @@ namespace wbtapiM
                 return false;
             }
             bool sent = !string.IsNullOrEmpty(number);
-            if (sent)
-            {
-                lock (m_phoneLock)
-                {
-                    m_sent.Add(new PhoneMessage { Sender = number, Text = text, TimeStamp = DateTime.Now.ToString("yyyyMMddTHHmmss"), Read = true });
-                }
-            }
             Notify(MAP_SEND_COMPLETE, sent ? 1 : 0, "");
             return true;
         }
