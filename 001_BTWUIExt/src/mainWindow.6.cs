@@ -285,12 +285,7 @@ namespace BTWUIExt
             dialog.Multiselect = true;
             if (dialog.ShowDialog(this) == true)
             {
-                string sFileNames = "";
-                foreach (string file in dialog.FileNames)
-                {
-                    sFileNames += "\"" + file + "\" ";
-                }
-                SendFiles(sFileNames);
+                SendFiles(syncSessionConfig.QuotedNames(dialog.FileNames));
             }
             m_btwConfig.ODS(false, "-MainWindow.onClickSend");
         }
@@ -377,14 +372,7 @@ namespace BTWUIExt
             }
 
             string folder = PIMBackupFolder();
-            string sFileNames = "";
-            if (Directory.Exists(folder))
-            {
-                foreach (string file in Directory.GetFiles(folder, "*.vcf"))
-                {
-                    sFileNames += "\"" + file + "\" ";
-                }
-            }
+            string sFileNames = Directory.Exists(folder) ? syncSessionConfig.QuotedNames(Directory.GetFiles(folder, "*.vcf")) : "";
 
             if (sFileNames.Length > 0)
             {

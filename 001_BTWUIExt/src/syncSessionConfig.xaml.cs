@@ -72,8 +72,8 @@ namespace BTWUIExt
             m_btwConfig.ODS(false, "-syncSessionConfig.onSync");
         }
 
-        /// <summary>The store's item files, each quoted and followed by a space.</summary>
-        private static string QuotedNames(IEnumerable store)
+        /// <summary>The files, each quoted and followed by a space, as SendFileToDevice takes them; the window's send and restore links use it too.</summary>
+        internal static string QuotedNames(IEnumerable store)
         {
             string sFileNames = "";
             foreach (object file in store)
