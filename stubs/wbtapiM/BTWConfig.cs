@@ -63,38 +63,33 @@ namespace wbtapiM
             {
                 return null;
             }
-            List<string> lines = new List<string>();
             using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
             {
-                string read;
-                while ((read = reader.ReadLine()) != null)
+                string raw;
+                while ((raw = reader.ReadLine()) != null)
                 {
-                    lines.Add(read);
-                }
-            }
-            foreach (string raw in lines)
-            {
-                string line = raw.Trim();
-                if (line.Length == 0 || line.StartsWith(";"))
-                {
-                    continue;
-                }
-                if (line.StartsWith("["))
-                {
-                    if (values != null)
+                    string line = raw.Trim();
+                    if (line.Length == 0 || line.StartsWith(";"))
                     {
-                        break;
+                        continue;
                     }
-                    if (string.Equals(line, section, StringComparison.OrdinalIgnoreCase))
+                    if (line.StartsWith("["))
                     {
-                        values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                        if (values != null)
+                        {
+                            break;
+                        }
+                        if (string.Equals(line, section, StringComparison.OrdinalIgnoreCase))
+                        {
+                            values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                        }
+                        continue;
                     }
-                    continue;
-                }
-                int eq = line.IndexOf('=');
-                if (values != null && eq > 0)
-                {
-                    values[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim();
+                    int eq = line.IndexOf('=');
+                    if (values != null && eq > 0)
+                    {
+                        values[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim();
+                    }
                 }
             }
             return values;
