@@ -94,11 +94,8 @@ namespace BTWUIExt
         public static bool m_testBrowseFileExchangeSettingsFolder = false;
         public static bool m_testUsePhoneToConnectToInternetAutoDial = false;
         public static bool m_testUsePhoneToConnectToInternetManualDial = false;
-        public static bool m_testSetNumber = false;
         public static bool m_testCallNumber = false;
         public static bool m_testHangupCall = false;
-        public static bool m_testFilenames = false;
-        public static bool m_testClose = false;
         /// <summary>
         /// Set by any /test argument: the window then runs the job instead of waiting for the
         /// user, and a failure ends the run with its exit code instead of showing a message.
@@ -185,14 +182,13 @@ namespace BTWUIExt
                             case "UsePhoneToConnectToInternetUsingManualDial":
                                 m_testUsePhoneToConnectToInternetManualDial = true;
                                 break;
+                            // Close runs no job: the window closes as soon as it is set up.
                             case "Close":
-                                m_testClose = true;
                                 break;
                         }
                         break;
                     case "/testSetNumber":
                         m_callingNumber = m.Groups["argvalue"].Value;
-                        m_testSetNumber = true;
                         break;
                     case "/testSetFilenames":
                         // 18 is the length of "/testSetFilenames=", so the full text after "=" is
@@ -200,7 +196,6 @@ namespace BTWUIExt
                         // a.txt;b.txt becomes "a.txt""b.txt".
                         m_Filenames = arg.Substring(18);
                         m_Filenames = "\"" + m_Filenames.Replace(";", "\"\"") + "\"";
-                        m_testFilenames = true;
                         break;
                 }
             }

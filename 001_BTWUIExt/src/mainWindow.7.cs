@@ -220,7 +220,7 @@ namespace BTWUIExt
             }
             else if (App.m_testSendFiles)
             {
-                if (!App.m_testFilenames)
+                if (App.m_Filenames == null)
                 {
                     testResult = TESTRESULT.TEST_INVALID_ARGS;
                 }
@@ -236,7 +236,7 @@ namespace BTWUIExt
             }
             else if (App.m_testCallNumber)
             {
-                if (App.m_testSetNumber)
+                if (App.m_callingNumber != null)
                 {
                     comboLastDialedNumbers.Text = App.m_callingNumber;
                     onClickDialNumber(this, null);
