@@ -53,19 +53,8 @@ namespace BTWUIExt
         public void onClickConnectDisconnectHeadset(object sender, RoutedEventArgs e)
         {
             m_btwConfig.ODS(false, "+MainWindow.onClickConnectDisconnectHeadset");
-            BTW_CONFIG_RETCODE retCode = BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS;
             testResult = TESTRESULT.TEST_PASS;
-
-            if (m_btwConfig.getHeadsetServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_UNCONNECTED)
-            {
-                retCode = m_btwConfig.ConnectHeadset();
-            }
-            else if (m_btwConfig.getHeadsetServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED)
-            {
-                retCode = m_btwConfig.DisconnectHeadset();
-            }
-
-            UIConnectResult(retCode);
+            UIConnectResult(ConnectOrDisconnect(m_btwConfig.getHeadsetServiceState(), m_btwConfig.ConnectHeadset, m_btwConfig.DisconnectHeadset));
             m_btwConfig.ODS(false, "-MainWindow.onClickConnectDisconnectHeadset");
         }
 
@@ -76,19 +65,8 @@ namespace BTWUIExt
         public void onClickConnectDisconnectAudioSource(object sender, RoutedEventArgs e)
         {
             m_btwConfig.ODS(false, "+MainWindow.onClickConnectDisconnectAudioSource");
-            BTW_CONFIG_RETCODE retCode = BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS;
             testResult = TESTRESULT.TEST_PASS;
-
-            if (m_btwConfig.getAudioSourceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_UNCONNECTED)
-            {
-                retCode = m_btwConfig.ConnectAudioSource();
-            }
-            else if (m_btwConfig.getAudioSourceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED)
-            {
-                retCode = m_btwConfig.DisconnectAudioSource();
-            }
-
-            UIConnectResult(retCode);
+            UIConnectResult(ConnectOrDisconnect(m_btwConfig.getAudioSourceState(), m_btwConfig.ConnectAudioSource, m_btwConfig.DisconnectAudioSource));
             m_btwConfig.ODS(false, "-MainWindow.onClickConnectDisconnectAudioSource");
         }
 
@@ -98,19 +76,8 @@ namespace BTWUIExt
         public void onClickConnectDisconnectActiveSync(object sender, RoutedEventArgs e)
         {
             m_btwConfig.ODS(false, "+MainWindow.onClickConnectDisconnectActiveSync");
-            BTW_CONFIG_RETCODE retCode = BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS;
             testResult = TESTRESULT.TEST_PASS;
-
-            if (m_btwConfig.getActiveSyncState() == BTW_ITEM_STATE.BTW_ITEM_STATE_UNCONNECTED)
-            {
-                retCode = m_btwConfig.ConnectActiveSync();
-            }
-            else if (m_btwConfig.getActiveSyncState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED)
-            {
-                retCode = m_btwConfig.DisconnectActiveSync();
-            }
-
-            UIConnectResult(retCode);
+            UIConnectResult(ConnectOrDisconnect(m_btwConfig.getActiveSyncState(), m_btwConfig.ConnectActiveSync, m_btwConfig.DisconnectActiveSync));
             m_btwConfig.ODS(false, "-MainWindow.onClickConnectDisconnectActiveSync");
         }
 
@@ -122,19 +89,9 @@ namespace BTWUIExt
         public void onClickSMSConnect(object sender, RoutedEventArgs e)
         {
             m_btwConfig.ODS(false, "+MainWindow.onClickSMSConnect");
-            BTW_CONFIG_RETCODE retCode = BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS;
             testResult = TESTRESULT.TEST_PASS;
-
-            if (m_btwConfig.getMapServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED)
-            {
-                retCode = m_btwConfig.MAPDisconnectMessageServer(m_MapHandle);
-            }
-            else if (m_btwConfig.getMapServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_UNCONNECTED)
-            {
-                retCode = m_btwConfig.MAPConnectMessageServer();
-            }
-
-            UIConnectResult(retCode);
+            UIConnectResult(ConnectOrDisconnect(m_btwConfig.getMapServiceState(), m_btwConfig.MAPConnectMessageServer,
+                                                delegate { return m_btwConfig.MAPDisconnectMessageServer(m_MapHandle); }));
             m_btwConfig.ODS(false, "-MainWindow.onClickSMSConnect");
         }
 
@@ -182,6 +139,23 @@ namespace BTWUIExt
 
             UIConnectResult(retCode);
             m_btwConfig.ODS(false, "-MainWindow.onClickHidConnect");
+        }
+
+        /// <summary>
+        /// Connects an unconnected service or disconnects a connected one; a service that is
+        /// still connecting or disconnecting is left as it is (success, nothing to report).
+        /// </summary>
+        private static BTW_CONFIG_RETCODE ConnectOrDisconnect(BTW_ITEM_STATE state, Func<BTW_CONFIG_RETCODE> connect, Func<BTW_CONFIG_RETCODE> disconnect)
+        {
+            if (state == BTW_ITEM_STATE.BTW_ITEM_STATE_UNCONNECTED)
+            {
+                return connect();
+            }
+            if (state == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED)
+            {
+                return disconnect();
+            }
+            return BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS;
         }
 
         /// <summary>
