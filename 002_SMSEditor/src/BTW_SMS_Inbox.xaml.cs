@@ -1514,7 +1514,7 @@ namespace SMSEditor
         private void InboxMessageExitButton_Click(object sender, RoutedEventArgs e)
         {
             App.LogTrace(false, "+BTW_SMS_Inbox.InboxMessageExitButton_Click", false);
-            if (Application.Current.StartupUri.OriginalString.Contains("BTW_SMS_Inbox"))
+            if (Application.Current.StartupUri.AbsoluteUri.Contains("BTW_SMS_Inbox"))
             {
                 SafeClose();
                 this.Close();
@@ -2249,6 +2249,7 @@ namespace SMSEditor
             // in the constructor.
             HwndSource source = HwndSource.FromHwnd(mWnd);
             source.AddHook(new HwndSourceHook(WndProc));
+            this.Closing += Window_Closed;
             // RegisterWindowMessage returns the same id to every process that registers the same
             // string in the session, which lets another instance's broadcast match
             // broadcast_connect_msg. It returns 0 on failure.
@@ -2900,7 +2901,6 @@ namespace SMSEditor
             ContactsCloseButton.Click += new RoutedEventHandler(ContactsCloseButton_Click);
             ContactsDoneButton.Click += new RoutedEventHandler(ContactsDoneButton_Click);
             ContactsSearchButton.Click += new RoutedEventHandler(ContactsSearchButton_Click);
-            ContactsSearchTextBox.TextChanged += new TextChangedEventHandler(ContactsSearchTextBox_TextChanged);
             App.LogTrace(false, "-BTW_SMS_Inbox.InitContactsGrid", false);
         }
 
@@ -2927,18 +2927,13 @@ namespace SMSEditor
         }
 
         /// <summary>
-        /// The contacts search filters the contact list as the text changes, and on the button.
+        /// The contacts search filters the contact list on its button.
         /// </summary>
         private void ContactsSearchButton_Click(object sender, RoutedEventArgs e)
         {
             App.LogTrace(false, "+BTW_SMS_Inbox.ContactsSearchButton_Click", false);
             Contact.GetAllContactLists(ContactsSearchTextBox.Text, listSMSMessage);
             App.LogTrace(false, "-BTW_SMS_Inbox.ContactsSearchButton_Click", false);
-        }
-
-        private void ContactsSearchTextBox_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            ContactsSearchButton_Click(sender, e);
         }
 
         private void ContactsCloseButton_Click(object sender, RoutedEventArgs e)
@@ -3321,10 +3316,6 @@ namespace SMSEditor
             return IntPtr.Zero;
         }
 
-        /// <summary>
-        /// The XAML wires this to Closing, not Closed: by Closed the window has no handle left, so
-        /// HwndSource.FromHwnd would throw.
-        /// </summary>
         private void Window_Closed(object sender, EventArgs e)
         {
             IntPtr mWnd = new WindowInteropHelper(this).Handle;

@@ -4,8 +4,7 @@ namespace SMSEditor
 {
     /// <summary>
     /// One inbox message, as BTW_SMS_EventHelper builds it from a read callback. The inbox list
-    /// binds to Name, Received and Body, styles rows on Read, sorts on the property names, and the
-    /// search calls Contains on every string, so none of them is null.
+    /// binds to Name, Received and Body, styles rows on Read, and sorts on the property names.
     /// </summary>
     public class SMSMessage
     {
@@ -31,23 +30,21 @@ namespace SMSEditor
         public string To { get; private set; }
 
         /// <summary>
-        /// Received text that does not parse gives the current time, as the helper does for a
-        /// time stamp it cannot read. The last argument (the helper passes "GK") is read by
-        /// nobody, so it is not kept.
+        /// Received is converted as the helper's own sort converts it. The last argument (the
+        /// helper passes "GK") is read by nobody, so it is not kept.
         /// </summary>
         public SMSMessage(string name, string body, string from, string parentId, string itemId,
             string lastModified, bool read, string received, string to, string owner)
         {
-            Name = name ?? string.Empty;
-            Body = body ?? string.Empty;
-            From = from ?? string.Empty;
-            ParentId = parentId ?? string.Empty;
-            ItemId = itemId ?? string.Empty;
-            LastModified = lastModified ?? string.Empty;
+            Name = name;
+            Body = body;
+            From = from;
+            ParentId = parentId;
+            ItemId = itemId;
+            LastModified = lastModified;
             Read = read;
-            DateTime receivedTime;
-            Received = DateTime.TryParse(received, out receivedTime) ? receivedTime : DateTime.Now;
-            To = to ?? string.Empty;
+            Received = Convert.ToDateTime(received);
+            To = to;
         }
     }
 }
