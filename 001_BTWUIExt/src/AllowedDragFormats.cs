@@ -21,8 +21,9 @@ namespace BTWUIExt
     {
         /// <summary>The format that Outlook offers with dragged items.</summary>
         private const string strOutlookFormat = "RenPrivateMessages";
-        /// <summary>DataFormats.CommaSeparatedValue; spreadsheets register it as "Csv".</summary>
-        private const string strCSVFormat = "CSV";
+        /// <summary>The name spreadsheets register CSV under; WPF hands it back as a MemoryStream, while
+        /// DataFormats.CommaSeparatedValue ("CSV") comes back as a string.</summary>
+        private const string strCSVFormat = "Csv";
 
         /// <summary>
         /// The kind of the first offered format that is allowed, in the order the drag source

@@ -77,8 +77,7 @@ namespace BTWUIExt
         public static event MAPStateCallBackHandler MAPStateCallBackEvent;
 
         /// <summary>
-        /// Hex Bluetooth device address from /deviceAddr, 12 digits with no colons. "FFFFFF" opens
-        /// the window with no device behind it.
+        /// Hex Bluetooth device address from /deviceAddr, 12 digits with no colons.
         /// </summary>
         public static string m_sdeviceAddr = null;
         public static string m_callingNumber = null;
@@ -199,8 +198,9 @@ namespace BTWUIExt
                         break;
                 }
             }
-            // Every use of the window parses the address, so there is no start without one.
-            if (m_sdeviceAddr == null)
+            // Every use of the window parses the address as hex, and some split it into its six
+            // bytes by position, so there is no start without exactly 12 hex digits.
+            if (m_sdeviceAddr == null || !Regex.IsMatch(m_sdeviceAddr, "^[0-9A-Fa-f]{12}$"))
             {
                 RefuseCommandLine();
                 return;
@@ -209,20 +209,15 @@ namespace BTWUIExt
             // to long keeping the same bits.
             m_btwConfig = new BTWConfig((long)(UInt64.Parse(m_sdeviceAddr, System.Globalization.NumberStyles.AllowHexSpecifier)));
             m_btwConfig.ODS(false, "+App.app_Startup");
-            // "FFFFFF", in any case, stands for no device: the object is kept for tracing but not
-            // initialized, and the window shows no device operations for it.
-            if (m_sdeviceAddr.ToUpper() != "FFFFFF")
+            if (m_btwConfig.Initialize() != BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS)
             {
-                if (m_btwConfig.Initialize() != BTW_CONFIG_RETCODE.BTW_CONFIG_SUCCESS)
-                {
-                    m_btwConfig.Uninitialize();
-                    this.Shutdown(EXIT_FAIL);
-                    m_btwConfig.ODS(false, "-App.app_Startup - Initialize failed");
-                    return;
-                }
-                object userData = new object();
-                m_btwConfig.SetOnMAPStatusChangedCallback(new _onMAPStateChangeCallback(App.OnMapStateCallBack), ref userData);
+                m_btwConfig.Uninitialize();
+                this.Shutdown(EXIT_FAIL);
+                m_btwConfig.ODS(false, "-App.app_Startup - Initialize failed");
+                return;
             }
+            object userData = new object();
+            m_btwConfig.SetOnMAPStatusChangedCallback(new _onMAPStateChangeCallback(App.OnMapStateCallBack), ref userData);
             this.StartupUri = new Uri("mainWindow.xaml", UriKind.Relative);
             m_btwConfig.ODS(false, "-App.app_Startup");
         }

@@ -14,7 +14,7 @@ namespace BTWUIExt
 
         /// <summary>
         /// called when the user clicks on connect/disConnect button for the device's audio
-        /// (stereo audio, or the mono headset for a device without it). The button shows
+        /// (stereo audio while its box is ticked, else the hands-free headset). The button shows
         /// Disconnect while either audio service is connected.
         /// </summary>
         public void onClickConnectDisconnect(object sender, RoutedEventArgs e)
@@ -31,7 +31,7 @@ namespace BTWUIExt
             {
                 retCode = m_btwConfig.DisconnectHeadset();
             }
-            else if (m_btwConfig.isAudioSinkInstalled())
+            else if (m_btwConfig.isAudioSinkInstalled() && chkEnableDisableStereoHS.IsChecked == true)
             {
                 if (m_btwConfig.getStereoHeadsetServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_UNCONNECTED)
                 {
@@ -234,7 +234,15 @@ namespace BTWUIExt
             }
             else if (App.m_testSyncronizeContactsAndCalendar)
             {
-                SynctoComputer(true, true, false, false);
+                if (!m_btwConfig.isPIMSyncInstalled() && !m_btwConfig.isSyncMLInstalled())
+                {
+                    // The sync link is shown only with one of these services (UISetDeviceOperationsByServices).
+                    testResult = TESTRESULT.TEST_SERVICE_NOT_SUPPORTED;
+                }
+                else
+                {
+                    SynctoComputer(true, true, false, false);
+                }
             }
             else if (App.m_testUseCompAsSpeakerPhone)
             {
