@@ -23,12 +23,10 @@ namespace wbtapiM
         /// <summary>The services whose links the window follows.</summary>
         private enum Svc { StereoHeadset, Headset, AG, Dialup, AudioSource, VDPSource, LAP, ActiveSync, Hid, FindMe, Sync }
 
-        /// <summary>The services that GetConnectionStats knows by their 16-bit UUID.</summary>
+        /// <summary>The services that GetConnectionStats knows by their 16-bit UUID: the window asks only for IrMC sync.</summary>
         private static readonly Dictionary<ushort, Svc> s_svcByUuid = new Dictionary<ushort, Svc>
         {
-            { 0x1104, Svc.Sync }, { 0x110B, Svc.StereoHeadset }, { 0x1108, Svc.Headset }, { 0x111E, Svc.Headset },
-            { 0x1112, Svc.AG }, { 0x111F, Svc.AG }, { 0x1103, Svc.Dialup }, { 0x110A, Svc.AudioSource },
-            { 0x1303, Svc.VDPSource }, { 0x1115, Svc.LAP }, { 0x1116, Svc.LAP }, { 0x1124, Svc.Hid }
+            { 0x1104, Svc.Sync }
         };
 
         private readonly Dictionary<Svc, BTW_ITEM_STATE> m_states = new Dictionary<Svc, BTW_ITEM_STATE>();

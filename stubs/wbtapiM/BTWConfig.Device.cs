@@ -40,6 +40,7 @@ namespace wbtapiM
         private readonly object m_settingsLock = new object();
         private Dictionary<string, string> m_settings = null;
         private uint m_needSCO = 0;
+        private int m_audioServices = (int)(BTM_BR_SUPPORTED_SERVICES.BTM_AUDIO_AV | BTM_BR_SUPPORTED_SERVICES.BTM_AUDIO_HF);
 
         /// <summary>The folder holding this device's settings and, by default, its files.</summary>
         private string DeviceDataFolder
@@ -236,7 +237,18 @@ namespace wbtapiM
         public int IsProximityLockAllowed() { return ProximityLevel > 0 ? 1 : 0; }
         public int IsProximityUnlockAllowed() { return ProximityLevel > 0 ? 1 : 0; }
 
-        // ---- Battery: devices.ini "batterylevel", in percent ----
+        // ---- Battery: devices.ini "batterylevel", in percent, read afresh at each call as InRange is ----
+
+        private int BatteryLevel
+        {
+            get
+            {
+                Dictionary<string, string> device = ReadDevice(DevicesFile, m_bda);
+                string value;
+                int level;
+                return (device != null && device.TryGetValue("batterylevel", out value) && int.TryParse(value, out level)) ? level : 0;
+            }
+        }
 
         /// <summary>The headset's battery level over its audio link; 0 while no such link is up.</summary>
         public uint GapGetBatteryLevel()
@@ -244,7 +256,7 @@ namespace wbtapiM
             if (getHeadsetServiceState() == BTW_ITEM_STATE.BTW_STATE_CONNECTED ||
                 getStereoHeadsetServiceState() == BTW_ITEM_STATE.BTW_STATE_CONNECTED)
             {
-                return (uint)Math.Max(0, DeviceInt("batterylevel", 0));
+                return (uint)Math.Max(0, BatteryLevel);
             }
             return 0;
         }
@@ -252,7 +264,7 @@ namespace wbtapiM
         /// <summary>The battery level read over the proximity link; 1359 (internal error) when it cannot be read.</summary>
         public uint ProxGetBatteryLevel()
         {
-            int level = DeviceInt("batterylevel", 0);
+            int level = BatteryLevel;
             return (ProximityLevel > 0 && level > 0 && InRange(m_bda)) ? (uint)level : 1359u;
         }
 
@@ -279,9 +291,10 @@ namespace wbtapiM
             }
         }
 
-        /// <summary>With the radio off, every link of the device is gone.</summary>
+        /// <summary>With the radio off, or the device out of range, every link of the device is gone.</summary>
         private void OnRadioOff()
         {
+            DropMapSession();
             bool dropped = false;
             lock (m_states)
             {
@@ -318,16 +331,15 @@ namespace wbtapiM
         public void SaveMonoHeadsetConfig() { SaveSettings(); }
         public void SaveStereoHeadsetConfig() { SaveSettings(); }
 
-        /// <summary>The audio services (BTM_BR_SUPPORTED_SERVICES) offered to the device; applied and kept at once.</summary>
+        /// <summary>The audio services (BTM_BR_SUPPORTED_SERVICES) offered to the device, both at first; applied at once, the choice lasts for the process.</summary>
         public void UpdateSupportedAudioService(int services)
         {
-            SetSetting("audioservices", services);
-            SaveSettings();
+            m_audioServices = services;
         }
 
         private bool AudioServiceOffered(BTM_BR_SUPPORTED_SERVICES service)
         {
-            return (SettingInt("audioservices", (int)(BTM_BR_SUPPORTED_SERVICES.BTM_AUDIO_AV | BTM_BR_SUPPORTED_SERVICES.BTM_AUDIO_HF)) & (int)service) != 0;
+            return (m_audioServices & (int)service) != 0;
         }
 
         /// <summary>Whether calls need the audio (SCO) link routed to the computer; it lasts for the process.</summary>

@@ -2,7 +2,8 @@
 // and the phone at its other end. The phone's inbox is the text file that the device's "inbox" key
 // names (beside devices.ini by default); a line appended to it while connected arrives as a new
 // message. Carrier, signal and battery come from the device's section. Every answer goes to the
-// callbacks the program registered, on a worker thread, with the SMSNotificationStatus numbers.
+// callbacks the program registered, on a worker thread, with the SMSNotificationStatus numbers; a
+// session opened or dropped is also reported through the service-status callback, as other links are.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -104,6 +105,7 @@ namespace wbtapiM
                 {
                     m_mapStateCallback(m_bda, Convert.ToUInt32(DeviceValue("cod", "0"), 16), getDeviceName(), m_mapHandle, 0, m_mapStateUserData);
                 }
+                PostServiceStatus(0);
                 Notify(MAP_PHONE_CARRIER, 0, DeviceValue("carrier", ""));
                 Notify(MAP_PHONE_SIGNAL, DeviceInt("signal", 0), "");
                 Notify(MAP_PHONE_BATTERY, DeviceInt("battery", 0), "");
@@ -132,6 +134,7 @@ namespace wbtapiM
             m_MapState = BTW_ITEM_STATE.STATE_NOSESSION;
             m_mapNotify = false;
             PostMapState(m_mapHandle, MAP_STATUS_DISCONNECTED);
+            PostServiceStatus(0);
         }
 
         private void PostMapState(int handle, int status)

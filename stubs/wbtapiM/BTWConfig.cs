@@ -25,6 +25,7 @@ namespace wbtapiM
         private object m_svcUserData = null;
         private object m_devUserData = null;
         private FileSystemWatcher m_devicesWatcher = null;
+        private bool m_inRange = false;
 
         /// <summary>How long a change of the devices file is given to be written in full.</summary>
         private const int ChangeSettleMs = 200;
@@ -149,7 +150,9 @@ namespace wbtapiM
             m_fInitialized = true;
             s_radioOff += OnRadioOff;
             // Unpairing the device (removing its section) is reported as the device going away; one
-            // going out of range (inrange=0) drops its message session.
+            // going out of range (inrange=0) drops all its links, and the proximity monitors are told
+            // of the lock holder's link going out of range or coming back.
+            m_inRange = InRange(m_bda);
             m_devicesWatcher = new FileSystemWatcher(Path.GetDirectoryName(Path.GetFullPath(DevicesFile)), Path.GetFileName(DevicesFile));
             // The change is told while the editor still writes the file: it is read once the
             // write is done, and a change that cannot be read is left for the next one.
@@ -162,9 +165,14 @@ namespace wbtapiM
                     {
                         PostDeviceStatus();
                     }
-                    else if (!InRange(m_bda))
+                    else if (InRange(m_bda) != m_inRange)
                     {
-                        DropMapSession();
+                        m_inRange = InRange(m_bda);
+                        if (!m_inRange)
+                        {
+                            OnRadioOff();
+                        }
+                        BTWProximity.Reconnect(m_bda);
                     }
                 }
                 catch (IOException e)

@@ -193,7 +193,7 @@ namespace wbtapiM
             }
         }
 
-        /// <summary>Sets up the lock holder's link again; false when the device does not hold the lock.</summary>
+        /// <summary>Sets up the lock holder's link again, or tells of it going out of range or back; false when the device does not hold the lock.</summary>
         internal static bool Reconnect(long addr)
         {
             lock (s_lock)
