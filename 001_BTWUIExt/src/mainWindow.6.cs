@@ -35,13 +35,6 @@ namespace BTWUIExt
         private const string strWidthValueName = "Width";
         private const string strHeightValueName = "Height";
 
-        /// <summary>
-        /// The proximity credential provider's DLL. It is installed only with proximity unlock, so
-        /// a missing DLL throws DllNotFoundException at the first call, which the callers take as
-        /// "unlock not available".
-        /// </summary>
-        private const string strProxCredentialDll = "BtwProxCredential.dll";
-
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
         private static extern int GetWindowsDirectory(StringBuilder lpBuffer, int uSize);
 
@@ -49,12 +42,10 @@ namespace BTWUIExt
         /// Asks the credential provider to store the user's logon credentials for unlocking with
         /// this device. Returns 0 when they were obtained.
         /// </summary>
-        [DllImport(strProxCredentialDll)]
-        private static extern byte BtwProxGetCredentials(IntPtr hWnd, long bdAddr);
+        private static byte BtwProxGetCredentials(IntPtr hWnd, long bdAddr) { return BtwProxCredential.BtwProxGetCredentials(hWnd, bdAddr); }
 
         /// <summary>Called only as a probe that the credential provider is installed.</summary>
-        [DllImport(strProxCredentialDll)]
-        private static extern int DllCanUnloadNow();
+        private static int DllCanUnloadNow() { return BtwProxCredential.DllCanUnloadNow(); }
 
         #endregion
 

@@ -56,9 +56,10 @@ namespace wbtapiM
             return (device != null && device.TryGetValue("proximity", out value) && int.TryParse(value, out level)) ? level : 0;
         }
 
-        /// <summary>Registers the callback told of every proximity change.</summary>
+        /// <summary>Registers the callback told of every proximity change; it is told at once of the unlock holder (ENABLED), so a window shows its Unlock after a restart.</summary>
         public void SetOnProximityChangeCallback(_onProximityChangeCallback callback)
         {
+            long unlockAddr;
             lock (s_lock)
             {
                 m_callback = callback;
@@ -66,6 +67,11 @@ namespace wbtapiM
                 {
                     s_monitors.Add(this);
                 }
+                unlockAddr = Address(Load(), "unlock");
+            }
+            if (unlockAddr != 0)
+            {
+                ThreadPool.QueueUserWorkItem(delegate { callback(BTWConfig.BTW_PROXIMITY_CONNECTION_STATE_ENABLED, unlockAddr); });
             }
         }
 
