@@ -56,9 +56,10 @@ namespace wbtapiM
             return (device != null && device.TryGetValue("proximity", out value) && int.TryParse(value, out level)) ? level : 0;
         }
 
-        /// <summary>Registers the callback told of every proximity change.</summary>
+        /// <summary>Registers the callback told of every proximity change; it is told at once of the unlock holder (ENABLED), so a window shows its Unlock after a restart.</summary>
         public void SetOnProximityChangeCallback(_onProximityChangeCallback callback)
         {
+            long unlockAddr;
             lock (s_lock)
             {
                 m_callback = callback;
@@ -66,6 +67,11 @@ namespace wbtapiM
                 {
                     s_monitors.Add(this);
                 }
+                unlockAddr = Address(Load(), "unlock");
+            }
+            if (unlockAddr != 0)
+            {
+                ThreadPool.QueueUserWorkItem(delegate { callback(BTWConfig.BTW_PROXIMITY_CONNECTION_STATE_ENABLED, unlockAddr); });
             }
         }
 
@@ -193,7 +199,7 @@ namespace wbtapiM
             }
         }
 
-        /// <summary>Sets up the lock holder's link again; false when the device does not hold the lock.</summary>
+        /// <summary>Sets up the lock holder's link again, or tells of it going out of range or back; false when the device does not hold the lock.</summary>
         internal static bool Reconnect(long addr)
         {
             lock (s_lock)
