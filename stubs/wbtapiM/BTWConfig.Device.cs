@@ -239,24 +239,13 @@ namespace wbtapiM
 
         // ---- Battery: devices.ini "batterylevel", in percent, read afresh at each call as InRange is ----
 
-        private int BatteryLevel
-        {
-            get
-            {
-                Dictionary<string, string> device = ReadDevice(DevicesFile, m_bda);
-                string value;
-                int level;
-                return (device != null && device.TryGetValue("batterylevel", out value) && int.TryParse(value, out level)) ? level : 0;
-            }
-        }
-
         /// <summary>The headset's battery level over its audio link; 0 while no such link is up.</summary>
         public uint GapGetBatteryLevel()
         {
             if (getHeadsetServiceState() == BTW_ITEM_STATE.BTW_STATE_CONNECTED ||
                 getStereoHeadsetServiceState() == BTW_ITEM_STATE.BTW_STATE_CONNECTED)
             {
-                return (uint)Math.Max(0, BatteryLevel);
+                return (uint)Math.Max(0, ReadDeviceInt(m_bda, "batterylevel"));
             }
             return 0;
         }
@@ -264,7 +253,7 @@ namespace wbtapiM
         /// <summary>The battery level read over the proximity link; 1359 (internal error) when it cannot be read.</summary>
         public uint ProxGetBatteryLevel()
         {
-            int level = BatteryLevel;
+            int level = ReadDeviceInt(m_bda, "batterylevel");
             return (ProximityLevel > 0 && level > 0 && InRange(m_bda)) ? (uint)level : 1359u;
         }
 

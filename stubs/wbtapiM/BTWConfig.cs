@@ -125,6 +125,15 @@ namespace wbtapiM
             return int.TryParse(DeviceValue(key, null), out value) ? value : defaultValue;
         }
 
+        /// <summary>A number of a device's section, read afresh from the devices file; 0 when absent.</summary>
+        internal static int ReadDeviceInt(long bda, string key)
+        {
+            Dictionary<string, string> device = ReadDevice(DevicesFile, bda);
+            string value;
+            int number;
+            return (device != null && device.TryGetValue(key, out value) && int.TryParse(value, out number)) ? number : 0;
+        }
+
         /// <summary>Whether the device's comma-separated "services" list names this service.</summary>
         protected bool HasService(string service)
         {
@@ -167,7 +176,7 @@ namespace wbtapiM
                     }
                     else if (InRange(m_bda) != m_inRange)
                     {
-                        m_inRange = InRange(m_bda);
+                        m_inRange = !m_inRange;
                         if (!m_inRange)
                         {
                             OnRadioOff();

@@ -50,10 +50,7 @@ namespace wbtapiM
 
         private static int Level(long addr)
         {
-            Dictionary<string, string> device = addr == 0 ? null : BTWConfig.ReadDevice(BTWConfig.DevicesFile, addr);
-            string value;
-            int level;
-            return (device != null && device.TryGetValue("proximity", out value) && int.TryParse(value, out level)) ? level : 0;
+            return addr == 0 ? 0 : BTWConfig.ReadDeviceInt(addr, "proximity");
         }
 
         /// <summary>Registers the callback told of every proximity change; it is told at once of the unlock holder (ENABLED), so a window shows its Unlock after a restart.</summary>
