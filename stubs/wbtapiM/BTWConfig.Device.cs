@@ -280,7 +280,7 @@ namespace wbtapiM
             }
         }
 
-        /// <summary>With the radio off, or the device out of range, every link of the device is gone.</summary>
+        /// <summary>With the radio off, or the device out of range, every link of the device is gone, and the proximity monitors are told the lock holder's link is down.</summary>
         private void OnRadioOff()
         {
             DropMapSession();
@@ -297,6 +297,7 @@ namespace wbtapiM
             {
                 PostServiceStatus(STATUS_DEVICE_NOT_CONNECTED);
             }
+            BTWProximity.Reconnect(m_bda);
         }
 
         // ---- Settings ----

@@ -181,7 +181,10 @@ namespace wbtapiM
                         {
                             OnRadioOff();
                         }
-                        BTWProximity.Reconnect(m_bda);
+                        else
+                        {
+                            BTWProximity.Reconnect(m_bda);
+                        }
                     }
                 }
                 catch (IOException e)
