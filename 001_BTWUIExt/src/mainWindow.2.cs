@@ -383,9 +383,9 @@ namespace BTWUIExt
                     // An empty machine name opens the local HKEY_LOCAL_MACHINE. A missing key, a
                     // missing value or a non-int value throws here. The exception is swallowed,
                     // and g_nUnlockEnabled keeps its earlier value.
-                    RegistryKey remoteregKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
-                    RegistryKey regKey = remoteregKey.OpenSubKey("SOFTWARE\\Talvalio\\BTConfig\\Proximity");
-                    g_nUnlockEnabled = (int)regKey.GetValue("enable_unlock");
+                    using (RegistryKey remoteregKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+                    using (RegistryKey regKey = remoteregKey.OpenSubKey("SOFTWARE\\Talvalio\\BTConfig\\Proximity"))
+                        g_nUnlockEnabled = (int)regKey.GetValue("enable_unlock");
                 }
                 catch (Exception ex)
                 {

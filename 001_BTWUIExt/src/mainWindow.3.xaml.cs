@@ -584,6 +584,8 @@ namespace BTWUIExt {
 			if (strRetRootFolder.StartsWith(strtmpRootFolder)) {
 				strRetRootFolder = strRetRootFolder.Replace(strtmpRootFolder, parts[(parts.Length) - 1]);
 			}
+			sk1.Close();
+			rk.Close();
 			m_btwConfig.ODS(false, "-MainWindow.BeautifyRootFolder");
 			return strRetRootFolder;
 		}

@@ -410,6 +410,7 @@ namespace BTWUIExt
             {
                 mtxBTWUISetDeviceState.ReleaseMutex();
             }
+            mtxBTWUISetDeviceState.Close();
             m_btwConfig.ODS(false, "Mutex BTWUISetDeviceState Released");
             
             // A connected stereo or mono headset drives the main button to Disconnect. Hands-free

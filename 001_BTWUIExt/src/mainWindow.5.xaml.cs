@@ -188,7 +188,9 @@ namespace BTWUIExt
                 {
                     m_btwConfig.ODS(false, "-MainWindow.SupportedAudioService - Did not get value.");
                 }
+                key2.Close();
             }
+            hklm.Close();
             return iret;
         }
         #endregion

@@ -97,7 +97,9 @@ namespace BTWUIExt
                     // option at 0.
                     powerSaveOption = (int)obj;
                 }
+                rk_sub.Close();
             }
+            rk_localMachine.Close();
             m_btwConfig.ODS(false, "-MainWindow.GetProximityPowerSaveOption");
             return powerSaveOption;
         }
@@ -130,7 +132,9 @@ namespace BTWUIExt
                 {
                     m_btwConfig.ODS(true, "Error saving config to registry." + e.ToString());
                 }
+                rk_sub.Close();
             }
+            rk_localMachine.Close();
             m_btwConfig.ODS(false, "-MainWindow.SaveProximityPowerSaveOption");
             return bSaved;
         }
@@ -157,7 +161,9 @@ namespace BTWUIExt
                         bEnabled = true;
                     }
                 }
+                rk_sub.Close();
             }
+            rk_localMachine.Close();
             m_btwConfig.ODS(false, "-MainWindow.IsProximityPowerSaveEnabled");
             return bEnabled;
         }
@@ -353,7 +359,9 @@ namespace BTWUIExt
                         bIsOk = false;
                     }
                 }
+                rk_sub.Close();
             }
+            rk_localMachine.Close();
             m_btwConfig.ODS(false, "-MainWindow.IsOKToShowCallNumber");
             return bIsOk;
         }
@@ -407,6 +415,7 @@ namespace BTWUIExt
                     // to its content width instead.
                     this.SizeToContent = System.Windows.SizeToContent.Width;
                 }                
+                rk_sub.Close();
             }
             else
             {
@@ -415,6 +424,7 @@ namespace BTWUIExt
                 this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
                 this.SizeToContent = System.Windows.SizeToContent.Width;
             }
+            rk_currentUser.Close();
             m_btwConfig.ODS(false, "-MainWindow.SetMainWindowSizeAndPos");
         }
         private void SaveMainWindowSizeAndPos()
@@ -452,7 +462,9 @@ namespace BTWUIExt
                 {
                     m_btwConfig.ODS(true, "Error saving config to registry." + e.ToString());
                 }                 
+                rk_sub.Close();
             }
+            rk_currentUser.Close();
             m_btwConfig.ODS(false, "-MainWindow.SaveMainWindowSizeAndPos");
         }
         private void RefreshPhoneMRUCombo()

@@ -653,7 +653,7 @@ namespace BTWUIExt
                             }
                         }
 
-                        MessageBoxResult result = App.ShowMessage(this, App.GetString(App.BTWUIExtResourceIDS.stringGeneralMessageCaption), String.Format(App.GetString(App.BTWUIExtResourceIDS.stringProximityUseDeviceNew), lasDevName, newDevName), MessageBoxButton.YesNo);
+                        MessageBoxResult result = App.ShowMessage(this, App.GetString(App.BTWUIExtResourceIDS.stringGeneralMessageCaption), String.Format(g_strEnableCfrm, lasDevName, newDevName), MessageBoxButton.YesNo);
 
                         // Closing the box without choosing counts as No and unchecks the box.
                         if (result.Equals(MessageBoxResult.No) || result.Equals(MessageBoxResult.None))
@@ -836,7 +836,7 @@ namespace BTWUIExt
                             }
                         }
 
-                        MessageBoxResult result = App.ShowMessage(this, App.GetString(App.BTWUIExtResourceIDS.stringGeneralMessageCaption), String.Format(App.GetString(App.BTWUIExtResourceIDS.stringProximityUseDeviceNew), lasDevName, newDevName), MessageBoxButton.YesNo);
+                        MessageBoxResult result = App.ShowMessage(this, App.GetString(App.BTWUIExtResourceIDS.stringGeneralMessageCaption), String.Format(g_strEnableCfrm, lasDevName, newDevName), MessageBoxButton.YesNo);
                     
                         if (result.Equals(MessageBoxResult.No) || result.Equals(MessageBoxResult.None))
                         {
