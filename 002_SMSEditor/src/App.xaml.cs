@@ -122,7 +122,8 @@ namespace SMSEditor
 			ManagementScope scope = new ManagementScope();
 			ObjectQuery query = new ObjectQuery("Select * from Win32_Process");
 			ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-			foreach (ManagementObject item in searcher.Get())
+			ManagementObjectCollection processes = searcher.Get();
+			foreach (ManagementObject item in processes)
 			{
 				int processId = int.Parse(item["ProcessId"].ToString());
 				// The current process is skipped because its own command line would always match.
@@ -164,6 +165,8 @@ namespace SMSEditor
 					}
 				}
 			}
+			processes.Dispose();
+			searcher.Dispose();
 			LogTrace(false, "-App.IsAppAlreadyRunning", false);
 			return retVal;
 		}
@@ -177,7 +180,7 @@ namespace SMSEditor
 			AppSettings.GetAppConfig();
 			if (e.Args.Length == 0)
             {
-                System.Windows.Forms.MessageBox.Show(GetResourceString("No_Command_Line_Arguments"));
+                // app_Exit shows the usage once, as for a malformed argument.
                 m_fInvalidCommandline = true;
                 // Shutdown does not leave this method, so the return is what stops further
                 // startup.
@@ -281,6 +284,14 @@ namespace SMSEditor
                     App.LogTrace(false, "-App.app_Startup  - Invalid command line arguments", false);
                     return;
                 }
+            }
+            // Arguments without a device address are reported as invalid, as a malformed one is.
+            if (m_sdeviceAddr == null)
+            {
+                m_fInvalidCommandline = true;
+                this.Shutdown();
+                App.LogTrace(false, "-App.app_Startup  - No device address", false);
+                return;
             }
             // This runs after parsing because the duplicate check needs m_sdeviceAddr. It allows
             // one window per device address.

@@ -77,7 +77,8 @@ namespace SMSEditor
             App.LogTrace(false, "+BTW_SMS_EventHelper.App_SMSCallbackCountEvent", false);
 
             // Statuses ordered before MSG_STATUS_UPDATE_SEND_COMPLETE in SMSNotificationStatus
-            // (new message, connection, read complete, download complete) take the download path;
+            // (new message, connection, read complete, download complete) take the download path
+            // (connection and read complete only log);
             // everything from send complete onward is handled in the else branch, so reordering
             // the enum changes which path a status takes.
             if ((int)SMSNotificationStatus.MSG_STATUS_UPDATE_SEND_COMPLETE >  lStatus)
@@ -103,11 +104,13 @@ namespace SMSEditor
                         break;
                     case (int)SMSNotificationStatus.MSG_STATUS_UPDATE_CONNECTION:
                         App.LogTrace(false, "MSG_STATUS_UPDATE_CONNECTION", true);
-                        break;
+                        // Connection and read-complete notices start no batch, so a download that
+                        // is still delivering keeps its counters.
+                        return;
                     //after reading full message
                     case (int)SMSNotificationStatus.MSG_STATUS_UPDATE_READ_COMPLETE:
                         App.LogTrace(false, "MSG_STATUS_UPDATE_READ_COMPLETE", true);
-                        break;
+                        return;
                     //all SMS messages are downloaded
                     case (int)SMSNotificationStatus.MSG_STATUS_UPDATE_DOWNLOAD_COMPLETE:
                         isDownloadComplete = true;
@@ -137,8 +140,6 @@ namespace SMSEditor
                     iMessageToRead = 1;
                 else
                     iMessageToRead = iSmsCountValue;
-                // Statuses that set nothing (connection, read complete) still reach here with
-                // count 0 and isNewMessage false, so AddMessage runs its empty-inbox path.
                 AddMessage(iSmsCountValue, isNewMessage);
                 
 
@@ -226,8 +227,9 @@ namespace SMSEditor
 
         /// <summary>
         /// Strips a trailing "+HHmm" or "-HHmm" zone so the remainder can match the zone-less
-        /// entries of DateFormats, e.g. "20090623T163134+0500" becomes "20090623T163134". A '+' or
-        /// '-' at position 0 is ignored because only indexes above 0 count.
+        /// entries of DateFormats, e.g. "20090623T163134+0500" becomes "20090623T163134" and
+        /// "2009-06-23T16:31:34" stays as it is. A '+' at position 0 is ignored because only
+        /// indexes above 0 count.
         /// </summary>
         string CheckUTCOffset(string timeStamp)
         {
@@ -238,7 +240,9 @@ namespace SMSEditor
                 int Index2 = -1;
                 // '+' is searched first; when both occur, the cut is at the '+'.
                 Index1 = timeStamp.IndexOf("+");
-                Index2 = timeStamp.IndexOf("-");
+                // The date takes the first 8 (compact) or 10 (dashed) characters; a zone's '-'
+                // comes after it, and the dashes of a dashed date (at 4 and 7) are not a zone.
+                Index2 = timeStamp.IndexOf("-", Math.Min(8, timeStamp.Length));
                 
                 if (Index1 > 0)
                     UTCString  = timeStamp.Remove(Index1);

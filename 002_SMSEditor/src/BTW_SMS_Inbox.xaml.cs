@@ -396,7 +396,8 @@ namespace SMSEditor
 
             App.LogTrace(false, "+BTW_SMS_Inbox.BTW_SMS_Inbox", false);
             // These are static events, so they keep this window referenced while subscribed.
-            // RemoveEvents takes off the message-list and MAP-state handlers.
+            // RemoveEvents takes them off, except the status-bar and progress-bar handlers: the
+            // event helper raises those two without a null check.
             BTW_SMS_EventHelper.SMSUpdatedMessageListEvent += new BTW_SMS_EventHelper.SMSUpdatedMessageListCallbackHandler(BTW_SMS_EventHelper_SMSUpdatedMessageListEvent);
             App.MAPStateCallBackEvent += new App.MAPStateCallBackHandler(App_MAPStateCallBackEvent);
             BTW_SMS_EventHelper.SMSStatusBarStausEvent += new BTW_SMS_EventHelper.SMSStatuBarStausHanlder(BTW_SMS_EventHelper_SMSStatusBarStausEvent);
@@ -849,7 +850,6 @@ namespace SMSEditor
                     {
                         BTW_SMS_EventHelper.SendSMSMessage(App.m_callingNumber, App.m_testSMSMessage);
                     }
-                    InboxMessageExitButton_Click(null, null);
                     SafeClose();
                     this.Close();
                 }
@@ -1501,6 +1501,8 @@ namespace SMSEditor
         private void InboxMessageHelpButton_Click(object sender, RoutedEventArgs e)
         {
             App.LogTrace(false, "+BTW_SMS_Inbox.InboxMessageHelpButton_Click", false);
+            SetMaxRestoreImage(
+                new Uri("Resources/Buttons30_30/SMS_Editor_Icons3_Window_Restore.png", UriKind.RelativeOrAbsolute));
             this.WindowState = WindowState.Maximized;
             MessageBox.Show(App.GetResourceString("Not_Yet_Implemented"));
             App.LogTrace(false, "-BTW_SMS_Inbox.InboxMessageHelpButton_Click", false);
@@ -1527,8 +1529,8 @@ namespace SMSEditor
         }
 
         /// <summary>
-        /// Settings are saved first, while the window still holds its values. Then the list and MAP
-        /// handlers are detached, so disconnect callbacks no longer reach this window, and then the
+        /// Settings are saved first, while the window still holds its values. Then RemoveEvents
+        /// detaches its handlers, so disconnect callbacks no longer reach this window, and then the
         /// config is saved and the link dropped. An exception at any step skips the rest and
         /// returns false.
         /// </summary>
@@ -2995,6 +2997,11 @@ namespace SMSEditor
             // method.
             BTW_SMS_EventHelper.SMSUpdatedMessageListEvent -= new BTW_SMS_EventHelper.SMSUpdatedMessageListCallbackHandler(BTW_SMS_EventHelper_SMSUpdatedMessageListEvent);
             App.MAPStateCallBackEvent -= new App.MAPStateCallBackHandler(App_MAPStateCallBackEvent);
+            App.APPSMSStatusBarStausEvent -= new App.APPSMSStatuBarStausHanlder(App_APPSMSStatusBarStausEvent);
+            BTW_SMS_EventHelper.SMSBatteryEvent -= new BTW_SMS_EventHelper.SMSBatteryHandler(BTW_SMS_EventHelper_SMSBatteryEvent);
+            BTW_SMS_EventHelper.SMSCarrierNameEvent -= new BTW_SMS_EventHelper.SMSCarrierNameHandler(BTW_SMS_EventHelper_SMSCarrierNameEvent);
+            BTW_SMS_EventHelper.SMShoneSignalStrengthEvent -= new BTW_SMS_EventHelper.SMSPhoneSignalStrengthHandler(BTW_SMS_EventHelper_SMShoneSignalStrengthEvent);
+            AppDomain.CurrentDomain.UnhandledException -= new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
             App.LogTrace(false, "-BTW_SMS_Inbox.RemoveEvents", false);
         }
 
@@ -3141,12 +3148,12 @@ namespace SMSEditor
 
         private void MessageButton_KeyUp(object sender, KeyEventArgs e)
         {
-            // Key up restores the normal colours. Delete also starts the delete flow with null
+            // Key up restores the normal colours. Delete also starts the delete flow with the key's
             // event args.
             MessageButton_MouseLeave(sender, null);
             if (e.Key == Key.Delete)
             {
-                InboxMessageDeleteButton_Click(sender, null);
+                InboxMessageDeleteButton_Click(sender, e);
             }
         }
 
@@ -3243,9 +3250,9 @@ namespace SMSEditor
         private string ConvertMsgBdaToString(int wParam, int lParam)
         {
             // Each byte is cast to sbyte, so bytes of 0x80 and above print as negative decimals,
-            // and the six numbers are joined with no separator. Example: low bits 0x00A1B2C3 give
-            // bytes 0xA1, 0xB2, 0xC3, printed "-95-78-61". Here the string is only used to compare
-            // two addresses.
+            // and the six numbers are joined with ":", so that no two addresses give the same text.
+            // Example: low bits 0x00A1B2C3 give bytes 0xA1, 0xB2, 0xC3, printed "-95:-78:-61".
+            // Here the string is only used to compare two addresses.
             int addr = wParam;
             int signal = lParam;
             sbyte[] bdAddr = new sbyte[6];
@@ -3256,8 +3263,8 @@ namespace SMSEditor
             bdAddr[4] = (sbyte)((addr >> 8) & 0xff);
             bdAddr[5] = (sbyte)(addr & 0xff);
 
-            return (bdAddr[0].ToString() + bdAddr[1].ToString() + bdAddr[2].ToString()
-                + bdAddr[3].ToString() + bdAddr[4].ToString() + bdAddr[5].ToString());
+            return (bdAddr[0].ToString() + ":" + bdAddr[1].ToString() + ":" + bdAddr[2].ToString()
+                + ":" + bdAddr[3].ToString() + ":" + bdAddr[4].ToString() + ":" + bdAddr[5].ToString());
         }
 
         /// <summary>
@@ -3321,6 +3328,8 @@ namespace SMSEditor
             IntPtr mWnd = new WindowInteropHelper(this).Handle;
             HwndSource source = HwndSource.FromHwnd(mWnd);
             source.RemoveHook(new HwndSourceHook(WndProc));
+            Timer.Stop();
+            Dispose();
         }
 
         private void Dispose()
@@ -3337,9 +3346,7 @@ namespace SMSEditor
             App.LogTrace(false, "+BTW_SMS_Inbox.SystemEvents_PowerModeChanged", false);
             if (e.Mode == PowerModes.Suspend)
             {
-                // SafeClose runs after the exit handler in both of its cases, so the link is
-                // dropped even when the window was only hidden.
-                this.InboxMessageExitButton_Click(null, null);
+                // The window drops the link and closes whether or not it is the startup window.
                 SafeClose();
                 this.Close();
             }
