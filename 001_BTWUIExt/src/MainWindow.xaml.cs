@@ -298,17 +298,7 @@ namespace BTWUIExt
                     if (OS.Version.Major == 6 && OS.Version.Minor == 1)
                     {
                         // On 6.1 the switch takes every one of these types to DDORes.dll.
-                        if (m_devType == BTW_DEVICE_TYPE.WBT_DEVICE_AUDIO ||
-                            m_devType == BTW_DEVICE_TYPE.WBT_DEVICE_HEADSET ||
-                            m_devType == BTW_DEVICE_TYPE.WBT_DEVICE_VIDEO ||
-                            m_devType == BTW_DEVICE_TYPE.WBT_DEVICE_ENHANCED_DATA_RATE_AUDIO_SOURCE ||
-                            m_devType == BTW_DEVICE_TYPE.WBT_DEVICE_NOT_KNOWN ||
-                            m_devType == BTW_DEVICE_TYPE.WBT_DEVICE_GAME_CONTROLLER)
-                            pIcon = m_wbtosUtils.LoadIconFromDDORes((uint)deviceindex);
-                        else if (BTWConfig.BTIsVersionPresent(2, 1) == 0)
-                            pIcon = m_wbtosUtils.LoadIconFrombthProps((uint)deviceindex);
-                        else
-                            pIcon = m_wbtosUtils.LoadIconFromFuncDiscFolder((uint)deviceindex);
+                        pIcon = m_wbtosUtils.LoadIconFromDDORes((uint)deviceindex);
                     }
                     else
                     {
