@@ -26,7 +26,7 @@ namespace wbtapiM
         /// <summary>The services that GetConnectionStats knows by their 16-bit UUID: the window asks only for IrMC sync.</summary>
         private static readonly Dictionary<ushort, Svc> s_svcByUuid = new Dictionary<ushort, Svc>
         {
-            { 0x1104, Svc.Sync }
+            { (ushort)BTW_SRVICE_UUID.UUID_SERVCLASS_IRMC_SYNC, Svc.Sync }
         };
 
         private readonly Dictionary<Svc, BTW_ITEM_STATE> m_states = new Dictionary<Svc, BTW_ITEM_STATE>();
