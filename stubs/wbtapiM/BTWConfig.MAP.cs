@@ -202,8 +202,7 @@ namespace wbtapiM
             {
                 return false;
             }
-            bool sent = !string.IsNullOrEmpty(number);
-            Notify(MAP_SEND_COMPLETE, sent ? 1 : 0, "");
+            Notify(MAP_SEND_COMPLETE, !string.IsNullOrEmpty(number) ? 1 : 0, "");
             return true;
         }
 
