@@ -62,7 +62,7 @@ namespace SMSEditor
 		public static event APPSMSStatuBarStausHanlder APPSMSStatusBarStausEvent;
 		public delegate void SMSWaitHandler(int lHandle,
 												   int lIndex);
-		public static event SMSWaitHandler SMSWaitHanlerEvent;
+		public static event SMSWaitHandler SMSWaitHandlerEvent;
 
 		/// <summary>
 		/// Hex Bluetooth device address from /deviceAddr. It is also matched against other
@@ -411,7 +411,7 @@ namespace SMSEditor
                 App.SMSMAPDisconnect();
             }
             App.LogTrace(false, "m_MapState" + m_btwConfig.m_MapState, true);
-            App.CallAPPSMSStatusBarStausEvent(App.GetResourceString("Connecting"));
+            App.CallAPPSMSStatusBarStatusEvent(App.GetResourceString("Connecting"));
             BTW_CONFIG_RETCODE ret = m_btwConfig.MAPConnectMessageServer();
             App.LogTrace(false, "After Calling MAPConnectMessageServer", false);
             App.LogTrace(false, "BTW_CONFIG_RETCODE" + ret, true);
@@ -423,13 +423,13 @@ namespace SMSEditor
             }
             else
             {
-                App.CallAPPSMSStatusBarStausEvent(App.GetResourceString("Connect_SMS_Error"));
+                App.CallAPPSMSStatusBarStatusEvent(App.GetResourceString("Connect_SMS_Error"));
                 retVal = false;
             }
             App.LogTrace(false, "-App.SMSMAPConnect", false);
             return retVal;
         }
-        public static void CallAPPSMSStatusBarStausEvent(string str)
+        public static void CallAPPSMSStatusBarStatusEvent(string str)
         {
             if (APPSMSStatusBarStausEvent != null)
                 APPSMSStatusBarStausEvent(str);
@@ -494,9 +494,9 @@ namespace SMSEditor
             }
             // The wait event is raised after the message event, and even when no message
             // subscriber exists.
-            if (SMSWaitHanlerEvent != null)
+            if (SMSWaitHandlerEvent != null)
             {
-                SMSWaitHanlerEvent(lHandle, lIndex);
+                SMSWaitHandlerEvent(lHandle, lIndex);
             }
             App.LogTrace(false, "-App.onMsgRead", false);
         }

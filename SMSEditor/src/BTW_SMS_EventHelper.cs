@@ -537,7 +537,7 @@ namespace SMSEditor
         /// Remembers the last handle and index, and when chained reading is enabled asks for the
         /// next index until iMessageToRead messages have been requested.
         /// </summary>
-        private void App_SMSWaitHanlerEvent(int lHandle, int lIndex)
+        private void App_SMSWaitHandlerEvent(int lHandle, int lIndex)
         {
             this.lHandle = lHandle;
             this.lIndex = lIndex;
@@ -563,7 +563,7 @@ namespace SMSEditor
 
             App.SMSCallbackCountEvent += new App.SMSCallbackCountHandler(App_SMSCallbackCountEvent);
             App.SMSCallbackMsgEvent += new App.SMSCallbackMsgHandler(App_SMSCallbackMsgEvent);
-            App.SMSWaitHanlerEvent += new App.SMSWaitHandler(App_SMSWaitHanlerEvent);
+            App.SMSWaitHandlerEvent += new App.SMSWaitHandler(App_SMSWaitHandlerEvent);
 
            Init();
             
@@ -615,7 +615,7 @@ namespace SMSEditor
 
         /// <summary>
         /// Variant that sets bIsWaitHandlerEnabled: only index 0 is requested here, and
-        /// App_SMSWaitHanlerEvent requests the rest one by one.
+        /// App_SMSWaitHandlerEvent requests the rest one by one.
         /// </summary>
         private void AddMessage(int count, bool isItCountIndex, bool isEnabled)
         {
@@ -745,11 +745,11 @@ namespace SMSEditor
         /// The return value only reports whether the request was accepted; the outcome comes later
         /// as MSG_STATUS_UPDATE_SEND_COMPLETE.
         /// </summary>
-        public static bool SendSMSMessage(string receipentPhoneNumber, String message)
+        public static bool SendSMSMessage(string recipientPhoneNumber, String message)
         {
             App.LogTrace(false, "+BTW_SMS_EventHelper.SendSMSMessage", false);
             bool flag = false;
-            flag = m_btwConfig.MAPSendMessage(App.m_lHandle, receipentPhoneNumber, message);
+            flag = m_btwConfig.MAPSendMessage(App.m_lHandle, recipientPhoneNumber, message);
             App.LogTrace(false, "-BTW_SMS_EventHelper.SendSMSMessage", false);
             return flag;
         }
