@@ -481,15 +481,15 @@ namespace SMSEditor
                     App.LogTrace(false, "Before SMSCallbackMsgEvent", false);
                     SMSCallbackMsgEvent(lIndex, lpSender, lpMsg, TimeStamp, name, iStatus, userData);
                     App.LogTrace(false, "After SMSCallbackMsgEvent", false);
-                    // SW_SHOWDEFAULT is reused here as a 10 ms pause after each message.
-                    Thread.Sleep(SW_SHOWDEFAULT);
+                    // A 10 ms pause after each message.
+                    Thread.Sleep(10);
                 }
                 else
                 {
                     App.LogTrace(false, "Message sender is empty.  Calling SMSCallbackMsgEvent", false);
                     SMSCallbackMsgEvent(lIndex, lpSender, lpMsg, TimeStamp, name, iStatus, userData);
                     App.LogTrace(false, "After SMSCallbackMsgEvent", false);
-                    Thread.Sleep(SW_SHOWDEFAULT);
+                    Thread.Sleep(10);
                 }
             }
             // The wait event is raised after the message event, and even when no message
