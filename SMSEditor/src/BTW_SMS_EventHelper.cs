@@ -231,27 +231,27 @@ namespace SMSEditor
         /// "2009-06-23T16:31:34" stays as it is. A '+' at position 0 is ignored because only
         /// indexes above 0 count.
         /// </summary>
-        string CheckUTCOffset(string timeStamp)
+        string RemoveUTCOffset(string timeStamp)
         {
             try
             {
-                string UTCString = string.Empty;
-                int Index1 = -1;
-                int Index2 = -1;
+                string zonelessTimeStamp = string.Empty;
+                int plusIndex = -1;
+                int minusIndex = -1;
                 // '+' is searched first; when both occur, the cut is at the '+'.
-                Index1 = timeStamp.IndexOf("+");
+                plusIndex = timeStamp.IndexOf("+");
                 // The date takes the first 8 (compact) or 10 (dashed) characters; a zone's '-'
                 // comes after it, and the dashes of a dashed date (at 4 and 7) are not a zone.
-                Index2 = timeStamp.IndexOf("-", Math.Min(8, timeStamp.Length));
+                minusIndex = timeStamp.IndexOf("-", Math.Min(8, timeStamp.Length));
                 
-                if (Index1 > 0)
-                    UTCString  = timeStamp.Remove(Index1);
-                else if(Index2 > 0)
-                    UTCString = timeStamp.Remove(Index2);
+                if (plusIndex > 0)
+                    zonelessTimeStamp  = timeStamp.Remove(plusIndex);
+                else if(minusIndex > 0)
+                    zonelessTimeStamp = timeStamp.Remove(minusIndex);
                 else
-                    UTCString = timeStamp;
+                    zonelessTimeStamp = timeStamp;
 
-                return UTCString;
+                return zonelessTimeStamp;
             }
             catch
             {
@@ -313,7 +313,7 @@ namespace SMSEditor
 
         #region For Canonical Phone Number
         /// <summary>
-        /// Formats tried by TryParseExact after CheckUTCOffset; "r", "s" and "u" are the standard
+        /// Formats tried by TryParseExact after RemoveUTCOffset; "r", "s" and "u" are the standard
         /// RFC1123, sortable and universal sortable patterns.
         /// </summary>
         string[] DateFormats = 
@@ -414,7 +414,7 @@ namespace SMSEditor
                     {
                         // The exact formats are tried first; on failure the stamp is reshaped and
                         // parsed loosely, and any exception there falls back to the current time.
-                        if(DateTime.TryParseExact(CheckUTCOffset(TimeStamp), DateFormats, null, DateTimeStyles.AssumeLocal, out datestamp))
+                        if(DateTime.TryParseExact(RemoveUTCOffset(TimeStamp), DateFormats, null, DateTimeStyles.AssumeLocal, out datestamp))
                         {
                             // The stored stamp is the local culture's default text, which the sort
                             // below reads back with Convert.ToDateTime under the same culture.
@@ -440,15 +440,15 @@ namespace SMSEditor
                 }
 
                 App.LogTrace(false, "App_SMSCallbackMsgEvent lIndex =  " + lIndex + " lpSender = " + lpSender + " Message = " + lpMsg + " TimeStamp = " + TimeStamp + " name = " + name + " iStatus = " + iStatus, true);
-                bool m_read = true;
+                bool isRead = true;
                 if (iStatus == (int)iSmsStatusType.SMS_STATUS_UNREAD)
-                    m_read = false;
+                    isRead = false;
                 else
-                    m_read = true;
+                    isRead = true;
 
-                string str = CanonicalPhoneNumberFormat(lpSender);
-                if (!string.IsNullOrEmpty(str))
-                    lpSender = str;
+                string canonicalSender = CanonicalPhoneNumberFormat(lpSender);
+                if (!string.IsNullOrEmpty(canonicalSender))
+                    lpSender = canonicalSender;
                 // Messages with no sender are dropped from the list but still count toward batch
                 // completion below.
                 if (!String.IsNullOrEmpty(lpSender))
@@ -459,11 +459,11 @@ namespace SMSEditor
                         // With no contact name the number doubles as the display name. The ItemId
                         // argument is the phone's index, which UpdateSMSMessageListEntries later
                         // matches against.
-                        listSMSMessage.Add(new SMSMessage(lpSender, lpMsg, lpSender, "1000" + rd.Next(), lIndex.ToString(), System.DateTime.Now.Date.ToString(), m_read, TimeStamp, String.Empty, "GK"));
+                        listSMSMessage.Add(new SMSMessage(lpSender, lpMsg, lpSender, "1000" + random.Next(), lIndex.ToString(), System.DateTime.Now.Date.ToString(), isRead, TimeStamp, String.Empty, "GK"));
                     }
                     else
                     {
-                        listSMSMessage.Add(new SMSMessage(name, lpMsg, lpSender, "1000" + rd.Next(), lIndex.ToString(), System.DateTime.Now.Date.ToString(), m_read, TimeStamp, String.Empty, "GK"));
+                        listSMSMessage.Add(new SMSMessage(name, lpMsg, lpSender, "1000" + random.Next(), lIndex.ToString(), System.DateTime.Now.Date.ToString(), isRead, TimeStamp, String.Empty, "GK"));
                     }
                 }
 
@@ -569,7 +569,7 @@ namespace SMSEditor
             
         }
 
-        Random rd = new Random();
+        Random random = new Random();
         public List<SMSMessage> listSMSMessage = new List<SMSMessage>();
         int lHandle = -1;
         int lIndex = -1;
@@ -725,9 +725,9 @@ namespace SMSEditor
         {
             App.LogTrace(false, "+BTW_SMS_EventHelper.UnReadSMSMessageCount", false);
             int unReadCount = 0;
-            foreach (SMSMessage SMSMessage1 in listSMSMessage)
+            foreach (SMSMessage smsMessage in listSMSMessage)
             {
-                if (!SMSMessage1.Read)
+                if (!smsMessage.Read)
                 {
                     unReadCount++;
                 }
@@ -748,10 +748,10 @@ namespace SMSEditor
         public static bool SendSMSMessage(string recipientPhoneNumber, String message)
         {
             App.LogTrace(false, "+BTW_SMS_EventHelper.SendSMSMessage", false);
-            bool flag = false;
-            flag = m_btwConfig.MAPSendMessage(App.m_lHandle, recipientPhoneNumber, message);
+            bool requested = false;
+            requested = m_btwConfig.MAPSendMessage(App.m_lHandle, recipientPhoneNumber, message);
             App.LogTrace(false, "-BTW_SMS_EventHelper.SendSMSMessage", false);
-            return flag;
+            return requested;
         }
 
         public enum SMSMessageReadDeleteType
@@ -769,14 +769,14 @@ namespace SMSEditor
             // read may be pending at a time; a second call overwrites the first.
             eSMSMessageReadDeleteType = SMSMessageReadDeleteType.Delete;
             iIndex = index;
-            bool flag = false;
+            bool requested = false;
             // Third argument 1 requests deletion; ReadSMSMessage passes 0 through the same call to
             // mark as read instead.
-            flag = m_btwConfig.MAPDeleteMessage(App.m_lHandle, index, 1, 1);
+            requested = m_btwConfig.MAPDeleteMessage(App.m_lHandle, index, 1, 1);
             // Blocks the caller for 1.5 s after each request.
             Thread.Sleep(1500);
             App.LogTrace(false, "-BTW_SMS_EventHelper.DeleteSMSMessage", false);
-            return flag;
+            return requested;
         }
 
         public static bool ReadSMSMessage(int index)
@@ -784,11 +784,11 @@ namespace SMSEditor
             App.LogTrace(false, "+BTW_SMS_EventHelper.ReadSMSMessage", false);
             eSMSMessageReadDeleteType = SMSMessageReadDeleteType.Read;
             iIndex = index;
-            bool flag = false;
-            flag = m_btwConfig.MAPDeleteMessage(App.m_lHandle, index, 0, 1);
+            bool requested = false;
+            requested = m_btwConfig.MAPDeleteMessage(App.m_lHandle, index, 0, 1);
             Thread.Sleep(1500);
             App.LogTrace(false, "-BTW_SMS_EventHelper.ReadSMSMessage", false);
-            return flag;
+            return requested;
         }
 
         private void ResetIndexAndSMSMessageReadDeleteType()
@@ -806,27 +806,27 @@ namespace SMSEditor
             App.LogTrace(false, "+BTW_SMS_EventHelper.UpdateSMSMessageListEntries", false);
             if (index >= 0)
             {
-                SMSMessage temp = null;
-                temp = listSMSMessage.Find(delegate(SMSMessage SMSMessage1)
+                SMSMessage foundMessage = null;
+                foundMessage = listSMSMessage.Find(delegate(SMSMessage smsMessage)
                 {
-                    if (SMSMessage1.ItemId.Trim() == index.ToString().Trim())
+                    if (smsMessage.ItemId.Trim() == index.ToString().Trim())
                         return true;
                     else
                         return false;
                 });
-                if (temp != null)
+                if (foundMessage != null)
                     switch (eSMSMessageReadDeleteType)
                     {
                         case SMSMessageReadDeleteType.None:
                             break;
                         case SMSMessageReadDeleteType.Delete:
-                            listSMSMessage.Remove(temp);
+                            listSMSMessage.Remove(foundMessage);
                             FireSMSMessageCountAndListEvents();
                             break;
                         case SMSMessageReadDeleteType.Read:
                             // Setting Read and republishing lowers the unread count and raises the
                             // unread event when it changes.
-                            listSMSMessage[listSMSMessage.IndexOf(temp)].Read = true;
+                            listSMSMessage[listSMSMessage.IndexOf(foundMessage)].Read = true;
                             FireSMSMessageCountAndListEvents();
                             break;
                     }
