@@ -110,11 +110,11 @@ namespace SMSEditor
 		{
 			LogTrace(false, "+App.IsAppAlreadyRunning", false);
 			bool retVal = false;
-			string processIdArgv = "";
+			string deviceAddrArgv = "";
 
 			if (App.m_sdeviceAddr != null)
 			{
-				processIdArgv = App.m_sdeviceAddr.ToLower();
+				deviceAddrArgv = App.m_sdeviceAddr.ToLower();
 			}
 
 			Process currentProcess = Process.GetCurrentProcess();
@@ -137,7 +137,7 @@ namespace SMSEditor
 					if (CommandLineObj != null)
 					{
 						string commandLine = CommandLineObj.ToString().ToLower();
-						if (commandLine.Contains(processName) && commandLine.Contains(processIdArgv))
+						if (commandLine.Contains(processName) && commandLine.Contains(deviceAddrArgv))
 						{
 							// WMI supplies only the process ID, so the window handle is looked up
 							// in the process list taken before the query. A process that started
@@ -347,7 +347,7 @@ namespace SMSEditor
             else
                 w.FlowDirection = System.Windows.FlowDirection.LeftToRight;
         }
-        private static void App1()
+        private static void SetFrenchCulture()
         {
             string ln = "fr-FR";
 
@@ -575,33 +575,33 @@ namespace SMSEditor
         /// A missing key makes FindResource throw. The error is logged and an empty string is
         /// returned.
         /// </summary>
-        public static string GetResourceString(string str)
+        public static string GetResourceString(string key)
         {
-            App.LogTrace(false, "+App.GetResourceString -" + str, false);
+            App.LogTrace(false, "+App.GetResourceString -" + key, false);
             string outStr = string.Empty;
             try
             {
-                outStr = Application.Current.FindResource(str).ToString();
+                outStr = Application.Current.FindResource(key).ToString();
             }
             catch (Exception ex)
             {
                 App.LogTrace(true, ex.Message + System.Environment.NewLine + ex.StackTrace, false);
             }
-            App.LogTrace(false, "-App.GetResourceString -" + str, false);
+            App.LogTrace(false, "-App.GetResourceString -" + key, false);
             return outStr;
         }
         public static void LogTrace(bool IsError, string trace, bool isDebug)
         {
             // Nothing is written while m_btwConfig is null, so traces before it is created are
             // lost. A handle of -1 prints as "Unassigned".
-            string str = m_lHandle.ToString();
+            string handleText = m_lHandle.ToString();
             if (m_btwConfig != null)
             {
-                if (str.Equals("-1"))
+                if (handleText.Equals("-1"))
                 {
-                    str = "Unassigned";
+                    handleText = "Unassigned";
                 }
-                m_btwConfig.ODS(IsError, "Dev handle: (" + str + ") " + trace);
+                m_btwConfig.ODS(IsError, "Dev handle: (" + handleText + ") " + trace);
             }
         }
 
