@@ -198,8 +198,7 @@ namespace SMSEditor
                 m = Regex.Match(arg, strPattern);
                 if (m.Success)
                 {
-                    string argName = m.Groups["argname"].Value;
-                    switch (argName)
+                    switch (m.Groups["argname"].Value)
                     {
                         case "/deviceAddr":
                             m_sdeviceAddr = m.Groups["argvalue"].Value;
@@ -207,8 +206,7 @@ namespace SMSEditor
                         // A /test value not listed here is ignored. Each argument sets one switch,
                         // so several switches need several /test arguments.
                         case "/test":
-                            string argValue = m.Groups["argvalue"].Value;
-                            switch (argValue)
+                            switch (m.Groups["argvalue"].Value)
                             {
                                 case "BrowseFiles":
                                     m_testBrowseFiles = true;

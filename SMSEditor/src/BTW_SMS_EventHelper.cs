@@ -331,9 +331,7 @@ namespace SMSEditor
         public T[] GetMatches<T>(string Input, string MatchPattern) where T : IConvertible
         {
             List<T> list = new List<T>();
-            Regex rx = new Regex(MatchPattern);
-            var matches = rx.Matches(Input);
-            foreach (Match m in matches)
+            foreach (Match m in new Regex(MatchPattern).Matches(Input))
             {
                 list.Add((T)Convert.ChangeType(m.Value, typeof(T)));
             }
@@ -386,9 +384,7 @@ namespace SMSEditor
         public T[] GetArrayOfMatches<T>(string Input, string MatchPattern) where T : IConvertible
         {
             List<T> list = new List<T>();
-            Regex rx = new Regex(MatchPattern);
-            var matches = rx.Matches(Input);
-            foreach (Match m in matches)
+            foreach (Match m in new Regex(MatchPattern).Matches(Input))
             {
                 list.Add((T)Convert.ChangeType(m.Value, typeof(T)));
             }
@@ -423,20 +419,17 @@ namespace SMSEditor
                         }
                         else
                         {
-                            DateTime date = DateTime.Parse(ConvertToReadableDateTime(TimeStamp), null, DateTimeStyles.AssumeLocal);
-                            TimeStamp = date.ToString();
+                            TimeStamp = DateTime.Parse(ConvertToReadableDateTime(TimeStamp), null, DateTimeStyles.AssumeLocal).ToString();
                         }
                     }
                     catch
                     {
-                        DateTime date = DateTime.Now;
-                        TimeStamp = date.ToString();
+                        TimeStamp = DateTime.Now.ToString();
                     }  
                 }
                 else
                 {
-                    DateTime date = DateTime.Now;
-                    TimeStamp = date.ToString();
+                    TimeStamp = DateTime.Now.ToString();
                 }
 
                 App.LogTrace(false, "App_SMSCallbackMsgEvent lIndex =  " + lIndex + " lpSender = " + lpSender + " Message = " + lpMsg + " TimeStamp = " + TimeStamp + " name = " + name + " iStatus = " + iStatus, true);
