@@ -58,7 +58,7 @@ namespace SMSEditor
         /// <summary>
         /// This static field is shared by all windows and holds a resource key, not a brush.
         /// </summary>
-        public static string sWindowBackgrund = "BTWBlackSolidBrush";
+        public static string sWindowBackground = "BTWBlackSolidBrush";
         protected DispatcherTimer Timer;
         private Boolean IsGridViewAtStart = false;
         private Boolean IsInboxSearchClicked = false;
@@ -437,7 +437,7 @@ namespace SMSEditor
                     ShowViewAndReplyMessageGrid();
                     break;
                 case FormType.Create:
-                    ShowCreateNewMesaageGrid();
+                    ShowCreateNewMessageGrid();
                     break;
                 default:
                     ShowInboxMessageGrid();
@@ -1168,7 +1168,7 @@ namespace SMSEditor
         /// Empty text, or the placeholder text still in italics, fails and moves focus to the box.
         /// The same characters in normal style pass.
         /// </summary>
-        private Boolean CreateNewMessageToTextBoxStringValidattionAndFocus(CreateNewMessage_UsrCtrl CrtNewMsgUsrCtrl)
+        private Boolean CreateNewMessageToTextBoxStringValidationAndFocus(CreateNewMessage_UsrCtrl CrtNewMsgUsrCtrl)
         {
             if (CrtNewMsgUsrCtrl != null)
             {
@@ -1184,7 +1184,7 @@ namespace SMSEditor
             return false;
         }
 
-        private Boolean CreateNewMessageBodyTextBoxStringValidattionAndFocus(CreateNewMessage_UsrCtrl CrtNewMsgUsrCtrl)
+        private Boolean CreateNewMessageBodyTextBoxStringValidationAndFocus(CreateNewMessage_UsrCtrl CrtNewMsgUsrCtrl)
         {
             if (CrtNewMsgUsrCtrl != null)
             {
@@ -1217,13 +1217,13 @@ namespace SMSEditor
                 {
                     CreateNewMessage_UsrCtrl ctrl = (CreateNewMessage_UsrCtrl)CreateNewMessageScrollViewer.Tag;
 
-                    if (!CreateNewMessageToTextBoxStringValidattionAndFocus(ctrl))
+                    if (!CreateNewMessageToTextBoxStringValidationAndFocus(ctrl))
                     {
                         App.LogTrace(false, "-BTW_SMS_Inbox.CreateNewMessage", false);
                         return false;
                     }
 
-                    if (!CreateNewMessageBodyTextBoxStringValidattionAndFocus(ctrl))
+                    if (!CreateNewMessageBodyTextBoxStringValidationAndFocus(ctrl))
                     {
                         App.LogTrace(false, "-BTW_SMS_Inbox.CreateNewMessage", false);
                         return false;
@@ -1322,7 +1322,7 @@ namespace SMSEditor
 
         /// <summary>
         /// Short names map to application brush keys, and unknown names fall back to the black
-        /// brush. The key is kept in sWindowBackgrund for SetAppConfig. FindResource throws when a
+        /// brush. The key is kept in sWindowBackground for SetAppConfig. FindResource throws when a
         /// key is missing.
         /// </summary>
         private void ThemeContextMenuItem_SelectionChanged(string str)
@@ -1332,23 +1332,23 @@ namespace SMSEditor
             {
                 case "YOR":
                     grdMainPanelBorder.Background = (Brush)Application.Current.FindResource("BTWYORGradientBrush");
-                    sWindowBackgrund = "BTWYORGradientBrush";
+                    sWindowBackground = "BTWYORGradientBrush";
                     break;
                 case "YB":
                     grdMainPanelBorder.Background = (Brush)Application.Current.FindResource("BTWYRGradientBrush");
-                    sWindowBackgrund = "BTWYRGradientBrush";
+                    sWindowBackground = "BTWYRGradientBrush";
                     break;
                 case "BGG":
                     grdMainPanelBorder.Background = (Brush)Application.Current.FindResource("BTWBGGGradientBrush");
-                    sWindowBackgrund = "BTWBGGGradientBrush";
+                    sWindowBackground = "BTWBGGGradientBrush";
                     break;
                 case "Default":
                     grdMainPanelBorder.Background = (Brush)Application.Current.FindResource("BTWBlackSolidBrush");
-                    sWindowBackgrund = "BTWBlackSolidBrush";
+                    sWindowBackground = "BTWBlackSolidBrush";
                     break;
                 default:
                     grdMainPanelBorder.Background = (Brush)Application.Current.FindResource("BTWBlackSolidBrush");
-                    sWindowBackgrund = "BTWBlackSolidBrush";
+                    sWindowBackground = "BTWBlackSolidBrush";
                     break;
             }
             App.LogTrace(false, "-BTW_SMS_Inbox.ThemeContextMenuItem_SelectionChanged", false);
@@ -1564,7 +1564,7 @@ namespace SMSEditor
         private void InboxMessageCreateButton_Click(object sender, RoutedEventArgs e)
         {
             App.LogTrace(false, "+BTW_SMS_Inbox.InboxMessageCreateButton_Click", false);
-            ShowCreateNewMesaageGrid();
+            ShowCreateNewMessageGrid();
             App.LogTrace(false, "-BTW_SMS_Inbox.InboxMessageCreateButton_Click", false);
         }
 
@@ -1634,12 +1634,12 @@ namespace SMSEditor
             App.LogTrace(false, "-BTW_SMS_Inbox.ShowViewAndReplyMessageGrid", false);
         }
 
-        private void ShowCreateNewMesaageGrid()
+        private void ShowCreateNewMessageGrid()
         {
-            App.LogTrace(false, "+BTW_SMS_Inbox.ShowCreateNewMesaageGrid", false);
+            App.LogTrace(false, "+BTW_SMS_Inbox.ShowCreateNewMessageGrid", false);
             ShowGrid(FormType.Create);
             CreateNewMessageBodyTextBox_TextChanged(null, null);
-            App.LogTrace(false, "-BTW_SMS_Inbox.ShowCreateNewMesaageGrid", false);
+            App.LogTrace(false, "-BTW_SMS_Inbox.ShowCreateNewMessageGrid", false);
         }
 
         private void ShowContactsGrid()
@@ -2203,7 +2203,7 @@ namespace SMSEditor
         private void CreateNewMessageBodyTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             App.LogTrace(false, "+BTW_SMS_Inbox.CreateNewMessageBodyTextBox_TextChanged", false);
-            // ShowCreateNewMesaageGrid calls this with null arguments, which are not read.
+            // ShowCreateNewMessageGrid calls this with null arguments, which are not read.
             if (CreateNewMessageScrollViewer.Tag.GetType() == typeof(CreateNewMessage_UsrCtrl))
             {
                 CreateNewMessage_UsrCtrl ctrl = (CreateNewMessage_UsrCtrl)CreateNewMessageScrollViewer.Tag;
@@ -2700,7 +2700,7 @@ namespace SMSEditor
                     // ToString on an enum never returns null, so this always stores the direction
                     // name. Before any sort, lastDirection holds its default value, Ascending.
                     AppSettings.SortMessageLastDirection = lastDirection.ToString() != null ? lastDirection.ToString() : string.Empty;
-                    AppSettings.WindowBackground = string.IsNullOrEmpty(BTW_SMS_Inbox.sWindowBackgrund) ? string.Empty : BTW_SMS_Inbox.sWindowBackgrund;
+                    AppSettings.WindowBackground = string.IsNullOrEmpty(BTW_SMS_Inbox.sWindowBackground) ? string.Empty : BTW_SMS_Inbox.sWindowBackground;
                 }
             }
             catch (Exception ex)
@@ -2716,7 +2716,7 @@ namespace SMSEditor
             // The indexer returns null for a missing key, which clears the background. The key is
             // stored anyway.
             this.grdMainPanelBorder.Background = (Brush)Application.Current.Resources[windowBackground];
-            BTW_SMS_Inbox.sWindowBackgrund = windowBackground;
+            BTW_SMS_Inbox.sWindowBackground = windowBackground;
             App.LogTrace(false, "-BTW_SMS_Inbox.SetWindowBackground", false);
         }
 
@@ -2737,13 +2737,13 @@ namespace SMSEditor
             App.LogTrace(false, "-BTW_SMS_Inbox.SetWindowSize", false);
         }
 
-        private void SetGridViewColumnHeaderWidth(double fromHeaderWidth, double recievedHeaderWidth, double messageHeaderWidth, double phoneHeaderWidth)
+        private void SetGridViewColumnHeaderWidth(double fromHeaderWidth, double receivedHeaderWidth, double messageHeaderWidth, double phoneHeaderWidth)
         {
             App.LogTrace(false, "+BTW_SMS_Inbox.SetGridViewColumnHeaderWidth", false);
             // Only From and Received are restored. Message takes the remaining width in
             // SetGridViewMessageColumnHeaderWidth.
             this.Grid_View_From.Width = fromHeaderWidth;
-            this.Grid_View_Received.Width = recievedHeaderWidth;
+            this.Grid_View_Received.Width = receivedHeaderWidth;
             App.LogTrace(false, "-BTW_SMS_Inbox.SetGridViewColumnHeaderWidth", false);
         }
 
@@ -2924,7 +2924,7 @@ namespace SMSEditor
                 }
             }
             // Done and Close both return to the create panel.
-            ShowCreateNewMesaageGrid();
+            ShowCreateNewMessageGrid();
             App.LogTrace(false, "-BTW_SMS_Inbox.ContactsDoneButton_Click", false);
         }
 
@@ -2941,7 +2941,7 @@ namespace SMSEditor
         private void ContactsCloseButton_Click(object sender, RoutedEventArgs e)
         {
             App.LogTrace(false, "+BTW_SMS_Inbox.ContactsCloseButton_Click", false);
-            ShowCreateNewMesaageGrid();
+            ShowCreateNewMessageGrid();
             App.LogTrace(false, "-BTW_SMS_Inbox.ContactsCloseButton_Click", false);
         }
 
@@ -3087,7 +3087,7 @@ namespace SMSEditor
                     ShowViewAndReplyMessageGrid();
                     break;
                 case FormType.Create:
-                    ShowCreateNewMesaageGrid();
+                    ShowCreateNewMessageGrid();
                     break;
                 default:
                     ShowInboxMessageGrid();
@@ -3187,7 +3187,7 @@ namespace SMSEditor
             }
             catch { }
         }
-        private void SetFocusInboxMessageStackPanelChildern()
+        private void SetFocusInboxMessageStackPanelChildren()
         {
             // iCount takes the value before the decrement. When it equals the list count, it is
             // stepped back by one; for example, 5 with 5 messages gives index 4.
