@@ -98,13 +98,13 @@ namespace SMSEditor
         private delegate void VoidDelegate();
 
         /// <summary>
-        /// sb and sb3 are the hover foreground and background; sb1 and sb2 restore them when the
-        /// pointer leaves.
+        /// The hover brushes are the foreground and background under the pointer; the normal
+        /// brushes restore them when the pointer leaves.
         /// </summary>
-        private SolidColorBrush sb = new SolidColorBrush(Color.FromRgb(0, 0, 255));
-        private SolidColorBrush sb1 = new SolidColorBrush(Color.FromRgb(0, 0, 0));
-        private SolidColorBrush sb2 = new SolidColorBrush(Color.FromRgb(255, 255, 255));
-        private SolidColorBrush sb3 = new SolidColorBrush(Color.FromRgb(233, 236, 250));
+        private SolidColorBrush hoverForegroundBrush = new SolidColorBrush(Color.FromRgb(0, 0, 255));
+        private SolidColorBrush normalForegroundBrush = new SolidColorBrush(Color.FromRgb(0, 0, 0));
+        private SolidColorBrush normalBackgroundBrush = new SolidColorBrush(Color.FromRgb(255, 255, 255));
+        private SolidColorBrush hoverBackgroundBrush = new SolidColorBrush(Color.FromRgb(233, 236, 250));
 
         /// <summary>
         /// Identifies the panel shown inside MessageMainGrid. mFormType holds the current one.
@@ -209,109 +209,109 @@ namespace SMSEditor
             if (AppSettings.EnableLargeImageToolTip)
             {
 
-                ToolTip lt = new ToolTip();
+                ToolTip buttonToolTip = new ToolTip();
                 if (AppSettings.EnableNormalToolTip)
                 {
-                    lt.Style = (Style)FindResource("BTWNormalButtonToolTipStyle");
+                    buttonToolTip.Style = (Style)FindResource("BTWNormalButtonToolTipStyle");
                 }
                 else
                 {
-                    lt.Style = (Style)FindResource("BTWButtonToolTipStyle");
+                    buttonToolTip.Style = (Style)FindResource("BTWButtonToolTipStyle");
                 }
 
-                InboxMessageViewButton.ToolTip = lt;
-                InboxMessageDeleteButton.ToolTip = lt;
-                InboxMessageCreateButton.ToolTip = lt;
-                InboxSearchMessageBackButton.ToolTip = lt;
+                InboxMessageViewButton.ToolTip = buttonToolTip;
+                InboxMessageDeleteButton.ToolTip = buttonToolTip;
+                InboxMessageCreateButton.ToolTip = buttonToolTip;
+                InboxSearchMessageBackButton.ToolTip = buttonToolTip;
 
-                ViewAndReplyMessageReplyButton.ToolTip = lt;
-                ViewAndReplyMessageBackButton.ToolTip = lt;
-                ViewAndReplyMessageClearButton.ToolTip = lt;
+                ViewAndReplyMessageReplyButton.ToolTip = buttonToolTip;
+                ViewAndReplyMessageBackButton.ToolTip = buttonToolTip;
+                ViewAndReplyMessageClearButton.ToolTip = buttonToolTip;
 
-                CreateNewMessageBackInboxButton.ToolTip = lt;
-                CreateNewMessageClearButton.ToolTip = lt;
-                CreateNewMessageSendButton.ToolTip = lt;
+                CreateNewMessageBackInboxButton.ToolTip = buttonToolTip;
+                CreateNewMessageClearButton.ToolTip = buttonToolTip;
+                CreateNewMessageSendButton.ToolTip = buttonToolTip;
 
-                InboxMessageThemeChangeButton.ToolTip = lt;
-                InboxMessageMinimizeButton.ToolTip = lt;
-                InboxMessageMaximizeButton.ToolTip = lt;
-                InboxMessageExitButton.ToolTip = lt;
+                InboxMessageThemeChangeButton.ToolTip = buttonToolTip;
+                InboxMessageMinimizeButton.ToolTip = buttonToolTip;
+                InboxMessageMaximizeButton.ToolTip = buttonToolTip;
+                InboxMessageExitButton.ToolTip = buttonToolTip;
 
                 // Failures here are ignored, and the tooltips already set above stay.
                 try
                 {
-                    SettingApplyButton.ToolTip = lt;
-                    SettingCloseButton.ToolTip = lt;
-                    ContactsCloseButton.ToolTip = lt;
-                    ContactsDoneButton.ToolTip = lt;
+                    SettingApplyButton.ToolTip = buttonToolTip;
+                    SettingCloseButton.ToolTip = buttonToolTip;
+                    ContactsCloseButton.ToolTip = buttonToolTip;
+                    ContactsDoneButton.ToolTip = buttonToolTip;
                 }
                 catch
                 { }
 
-                ToolTip ti = new ToolTip();
+                ToolTip imageToolTip = new ToolTip();
                 if (AppSettings.EnableNormalToolTip)
                 {
-                    ti.Style = (Style)FindResource("BTWNormalToolTipStyle");
+                    imageToolTip.Style = (Style)FindResource("BTWNormalToolTipStyle");
                 }
                 else
                 {
-                    ti.Style = (Style)FindResource("BTWToolTipStyle");
+                    imageToolTip.Style = (Style)FindResource("BTWToolTipStyle");
                 }
-                StatusBarItemBlueConnectedImage.ToolTip = ti;
-                StatusBarItemBlueDisconnectedImage.ToolTip = ti;
-                BatteryLevelImage.ToolTip = ti;
+                StatusBarItemBlueConnectedImage.ToolTip = imageToolTip;
+                StatusBarItemBlueDisconnectedImage.ToolTip = imageToolTip;
+                BatteryLevelImage.ToolTip = imageToolTip;
             }
             else
             {
-                ToolTip lt = new ToolTip();
+                ToolTip buttonToolTip = new ToolTip();
                 if (AppSettings.EnableNormalToolTip)
                 {
-                    lt.Style = (Style)FindResource("BTWNormalToolTipStyle");
+                    buttonToolTip.Style = (Style)FindResource("BTWNormalToolTipStyle");
                 }
                 else
                 {
-                    lt.Style = (Style)FindResource("BTWToolTipStyle");
+                    buttonToolTip.Style = (Style)FindResource("BTWToolTipStyle");
                 }
 
-                InboxMessageViewButton.ToolTip = lt;
-                InboxMessageDeleteButton.ToolTip = lt;
-                InboxMessageCreateButton.ToolTip = lt;
-                InboxSearchMessageBackButton.ToolTip = lt;
+                InboxMessageViewButton.ToolTip = buttonToolTip;
+                InboxMessageDeleteButton.ToolTip = buttonToolTip;
+                InboxMessageCreateButton.ToolTip = buttonToolTip;
+                InboxSearchMessageBackButton.ToolTip = buttonToolTip;
 
-                ViewAndReplyMessageReplyButton.ToolTip = lt;
-                ViewAndReplyMessageBackButton.ToolTip = lt;
-                ViewAndReplyMessageClearButton.ToolTip = lt;
+                ViewAndReplyMessageReplyButton.ToolTip = buttonToolTip;
+                ViewAndReplyMessageBackButton.ToolTip = buttonToolTip;
+                ViewAndReplyMessageClearButton.ToolTip = buttonToolTip;
 
-                CreateNewMessageBackInboxButton.ToolTip = lt;
-                CreateNewMessageClearButton.ToolTip = lt;
-                CreateNewMessageSendButton.ToolTip = lt;
+                CreateNewMessageBackInboxButton.ToolTip = buttonToolTip;
+                CreateNewMessageClearButton.ToolTip = buttonToolTip;
+                CreateNewMessageSendButton.ToolTip = buttonToolTip;
 
-                InboxMessageThemeChangeButton.ToolTip = lt;
-                InboxMessageMinimizeButton.ToolTip = lt;
-                InboxMessageExitButton.ToolTip = lt;
+                InboxMessageThemeChangeButton.ToolTip = buttonToolTip;
+                InboxMessageMinimizeButton.ToolTip = buttonToolTip;
+                InboxMessageExitButton.ToolTip = buttonToolTip;
 
                 try
                 {
-                    SettingApplyButton.ToolTip = lt;
-                    SettingCloseButton.ToolTip = lt;
-                    ContactsCloseButton.ToolTip = lt;
-                    ContactsDoneButton.ToolTip = lt;
+                    SettingApplyButton.ToolTip = buttonToolTip;
+                    SettingCloseButton.ToolTip = buttonToolTip;
+                    ContactsCloseButton.ToolTip = buttonToolTip;
+                    ContactsDoneButton.ToolTip = buttonToolTip;
                 }
                 catch
                 { }
 
-                ToolTip ti = new ToolTip();
+                ToolTip imageToolTip = new ToolTip();
                 if (AppSettings.EnableNormalToolTip)
                 {
-                    ti.Style = (Style)FindResource("BTWNormalWithoutImageToolTipStyle");
+                    imageToolTip.Style = (Style)FindResource("BTWNormalWithoutImageToolTipStyle");
                 }
                 else
                 {
-                    ti.Style = (Style)FindResource("BTWWithoutImageToolTipStyle");
+                    imageToolTip.Style = (Style)FindResource("BTWWithoutImageToolTipStyle");
                 }
-                StatusBarItemBlueConnectedImage.ToolTip = ti;
-                StatusBarItemBlueDisconnectedImage.ToolTip = ti;
-                BatteryLevelImage.ToolTip = ti;
+                StatusBarItemBlueConnectedImage.ToolTip = imageToolTip;
+                StatusBarItemBlueDisconnectedImage.ToolTip = imageToolTip;
+                BatteryLevelImage.ToolTip = imageToolTip;
             }
 
             // Offline means the disconnected icon is visible. Every caller uses this same test.
@@ -604,15 +604,15 @@ namespace SMSEditor
         private void SetBatteryLevelImage(Uri imagePath, Rotation rt)
         {
             App.LogTrace(false, "+BTW_SMS_Inbox.SetBatteryLevelImage", false);
-            System.Windows.Media.Imaging.BitmapImage bi3 =
+            System.Windows.Media.Imaging.BitmapImage bitmapImage =
             new System.Windows.Media.Imaging.BitmapImage();
             // BitmapImage properties take effect only between BeginInit and EndInit; changes made
             // after EndInit are ignored.
-            bi3.BeginInit();
-            bi3.UriSource = imagePath;
-            bi3.Rotation = rt;
-            bi3.EndInit();
-            BatteryLevelImage.Source = bi3;
+            bitmapImage.BeginInit();
+            bitmapImage.UriSource = imagePath;
+            bitmapImage.Rotation = rt;
+            bitmapImage.EndInit();
+            BatteryLevelImage.Source = bitmapImage;
             App.LogTrace(false, "-BTW_SMS_Inbox.SetBatteryLevelImage", false);
         }
 
@@ -626,13 +626,13 @@ namespace SMSEditor
         private void SetMaxRestoreImage(Uri imagePath, Rotation rt)
         {
             App.LogTrace(false, "+BTW_SMS_Inbox.SetMaxRestoreImage", false);
-            System.Windows.Media.Imaging.BitmapImage bi3 =
+            System.Windows.Media.Imaging.BitmapImage bitmapImage =
             new System.Windows.Media.Imaging.BitmapImage();
-            bi3.BeginInit();
-            bi3.UriSource = imagePath;
-            bi3.Rotation = rt;
-            bi3.EndInit();
-            MaxRestoreImage.Source = bi3;
+            bitmapImage.BeginInit();
+            bitmapImage.UriSource = imagePath;
+            bitmapImage.Rotation = rt;
+            bitmapImage.EndInit();
+            MaxRestoreImage.Source = bitmapImage;
             App.LogTrace(false, "-BTW_SMS_Inbox.SetMaxRestoreImage", false);
         }
 
@@ -643,13 +643,13 @@ namespace SMSEditor
 
         private void SetPhoneSignalStrengthImage(Uri imagePath, Rotation rt)
         {
-            System.Windows.Media.Imaging.BitmapImage bi3 =
+            System.Windows.Media.Imaging.BitmapImage bitmapImage =
             new System.Windows.Media.Imaging.BitmapImage();
-            bi3.BeginInit();
-            bi3.UriSource = imagePath;
-            bi3.Rotation = rt;
-            bi3.EndInit();
-            PhoneSignalStrengthImage.Source = bi3;
+            bitmapImage.BeginInit();
+            bitmapImage.UriSource = imagePath;
+            bitmapImage.Rotation = rt;
+            bitmapImage.EndInit();
+            PhoneSignalStrengthImage.Source = bitmapImage;
         }
 
         /// <summary>
@@ -887,7 +887,7 @@ namespace SMSEditor
         private void InboxMessageSearchButton_Click(object sender, RoutedEventArgs e)
         {
             App.LogTrace(false, "+BTW_SMS_Inbox.InboxMessageSearchButton_Click", false);
-            List<SMSMessage> bResults;
+            List<SMSMessage> searchResults;
             string sSearchValue = string.Empty;
 
             if (string.IsNullOrEmpty(InboxMessageSearchTextBox.Text))
@@ -899,7 +899,7 @@ namespace SMSEditor
             {
                 sSearchValue = InboxMessageSearchTextBox.Text;
 
-                bResults = this.listSMSMessage.FindAll(smsMessage =>
+                searchResults = this.listSMSMessage.FindAll(smsMessage =>
                     smsMessage.Body.Contains(sSearchValue)
                     || smsMessage.From.Contains(sSearchValue)
                     || smsMessage.ItemId.Contains(sSearchValue)
@@ -910,10 +910,10 @@ namespace SMSEditor
                     || smsMessage.To.Contains(sSearchValue)
                 );
 
-                if (bResults.Count > 0)
+                if (searchResults.Count > 0)
                 {
                     IsInboxSearchClicked = true;
-                    InboxMessageScrollViewer.ItemsSource = bResults;
+                    InboxMessageScrollViewer.ItemsSource = searchResults;
                     InboxMessageScrollViewer.Items.Refresh();
                     InboxSearchMessageBackButton.Visibility = Visibility.Visible;
                 }
@@ -3134,16 +3134,16 @@ namespace SMSEditor
         {
             Button btnClick = (Button)sender;
             InboxContent_UsrCtrl inboxContent = (InboxContent_UsrCtrl)btnClick.Tag;
-            inboxContent.ContactNameOfMessage.Foreground = sb1;
-            inboxContent.MessageBorder.Background = sb2;
+            inboxContent.ContactNameOfMessage.Foreground = normalForegroundBrush;
+            inboxContent.MessageBorder.Background = normalBackgroundBrush;
         }
 
         private void MessageButton_MouseEnter(object sender, MouseEventArgs e)
         {
             Button btnClick = (Button)sender;
             InboxContent_UsrCtrl inboxContent = (InboxContent_UsrCtrl)btnClick.Tag;
-            inboxContent.ContactNameOfMessage.Foreground = sb;
-            inboxContent.MessageBorder.Background = sb3;
+            inboxContent.ContactNameOfMessage.Foreground = hoverForegroundBrush;
+            inboxContent.MessageBorder.Background = hoverBackgroundBrush;
         }
 
         private void MessageButton_KeyUp(object sender, KeyEventArgs e)
@@ -3253,15 +3253,15 @@ namespace SMSEditor
             // and the six numbers are joined with ":", so that no two addresses give the same text.
             // Example: low bits 0x00A1B2C3 give bytes 0xA1, 0xB2, 0xC3, printed "-95:-78:-61".
             // Here the string is only used to compare two addresses.
-            int addr = wParam;
-            int signal = lParam;
+            int bdaLow = wParam;
+            int bdaHigh = lParam;
             sbyte[] bdAddr = new sbyte[6];
-            bdAddr[0] = (sbyte)((signal >> 16) & 0xff);
-            bdAddr[1] = (sbyte)((signal >> 8) & 0xff);
-            bdAddr[2] = (sbyte)(signal & 0xff);
-            bdAddr[3] = (sbyte)((addr >> 16) & 0xff);
-            bdAddr[4] = (sbyte)((addr >> 8) & 0xff);
-            bdAddr[5] = (sbyte)(addr & 0xff);
+            bdAddr[0] = (sbyte)((bdaHigh >> 16) & 0xff);
+            bdAddr[1] = (sbyte)((bdaHigh >> 8) & 0xff);
+            bdAddr[2] = (sbyte)(bdaHigh & 0xff);
+            bdAddr[3] = (sbyte)((bdaLow >> 16) & 0xff);
+            bdAddr[4] = (sbyte)((bdaLow >> 8) & 0xff);
+            bdAddr[5] = (sbyte)(bdaLow & 0xff);
 
             return (bdAddr[0].ToString() + ":" + bdAddr[1].ToString() + ":" + bdAddr[2].ToString()
                 + ":" + bdAddr[3].ToString() + ":" + bdAddr[4].ToString() + ":" + bdAddr[5].ToString());
@@ -3296,9 +3296,9 @@ namespace SMSEditor
                 // the hex text, are packed the same way just below, so the same device gives equal
                 // strings from the same conversion.
                 string panu_bda = ConvertMsgBdaToString(wParam.ToInt32(), lParam.ToInt32());
-                int xxx = (int)(UInt64.Parse(App.m_sdeviceAddr, System.Globalization.NumberStyles.AllowHexSpecifier) & 0xFFFFFF);  // BDA low
-                int xxy = (int)((UInt64.Parse(App.m_sdeviceAddr, System.Globalization.NumberStyles.AllowHexSpecifier) >> 24) & 0xFFFFFF);  // BDA high
-                string nap_bda = ConvertMsgBdaToString(xxx, xxy);
+                int bdaLow = (int)(UInt64.Parse(App.m_sdeviceAddr, System.Globalization.NumberStyles.AllowHexSpecifier) & 0xFFFFFF);  // BDA low
+                int bdaHigh = (int)((UInt64.Parse(App.m_sdeviceAddr, System.Globalization.NumberStyles.AllowHexSpecifier) >> 24) & 0xFFFFFF);  // BDA high
+                string nap_bda = ConvertMsgBdaToString(bdaLow, bdaHigh);
 
                 if (string.Compare(panu_bda, nap_bda) == 0)
                 {
