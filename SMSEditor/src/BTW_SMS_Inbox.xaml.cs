@@ -90,11 +90,11 @@ namespace SMSEditor
         /// </summary>
         public int broadcast_connect_msg = 0;
 
-        private DateTime StartTime;
+        private DateTime SuspendTime;
         /// <summary>
         /// The battery icon step, 0 to 5, used by timer_Tick.
         /// </summary>
-        private int iTime = 0;
+        private int iBatteryIconStep = 0;
         private delegate void VoidDelegate();
 
         /// <summary>
@@ -466,35 +466,35 @@ namespace SMSEditor
         /// </summary>
         private void timer_Tick(object sender, EventArgs e)
         {
-            if (iTime == 0)
+            if (iBatteryIconStep == 0)
             {
-                BTW_SMS_EventHelper_SMSBatteryEvent(iTime);
-                iTime = 1;
+                BTW_SMS_EventHelper_SMSBatteryEvent(iBatteryIconStep);
+                iBatteryIconStep = 1;
             }
-            else if (iTime == 1)
+            else if (iBatteryIconStep == 1)
             {
-                BTW_SMS_EventHelper_SMSBatteryEvent(iTime);
-                iTime = 2;
+                BTW_SMS_EventHelper_SMSBatteryEvent(iBatteryIconStep);
+                iBatteryIconStep = 2;
             }
-            else if (iTime == 2)
+            else if (iBatteryIconStep == 2)
             {
-                BTW_SMS_EventHelper_SMSBatteryEvent(iTime);
-                iTime = 3;
+                BTW_SMS_EventHelper_SMSBatteryEvent(iBatteryIconStep);
+                iBatteryIconStep = 3;
             }
-            else if (iTime == 3)
+            else if (iBatteryIconStep == 3)
             {
-                BTW_SMS_EventHelper_SMSBatteryEvent(iTime);
-                iTime = 4;
+                BTW_SMS_EventHelper_SMSBatteryEvent(iBatteryIconStep);
+                iBatteryIconStep = 4;
             }
-            else if (iTime == 4)
+            else if (iBatteryIconStep == 4)
             {
-                BTW_SMS_EventHelper_SMSBatteryEvent(iTime);
-                iTime = 5;
+                BTW_SMS_EventHelper_SMSBatteryEvent(iBatteryIconStep);
+                iBatteryIconStep = 5;
             }
-            else if (iTime == 5)
+            else if (iBatteryIconStep == 5)
             {
-                BTW_SMS_EventHelper_SMSBatteryEvent(iTime);
-                iTime = 0;
+                BTW_SMS_EventHelper_SMSBatteryEvent(iBatteryIconStep);
+                iBatteryIconStep = 0;
             }
         }
 
@@ -2251,7 +2251,7 @@ namespace SMSEditor
             // in the constructor.
             HwndSource source = HwndSource.FromHwnd(mWnd);
             source.AddHook(new HwndSourceHook(WndProc));
-            this.Closing += Window_Closed;
+            this.Closing += Window_Closing;
             // RegisterWindowMessage returns the same id to every process that registers the same
             // string in the session, which lets another instance's broadcast match
             // broadcast_connect_msg. It returns 0 on failure.
@@ -3283,8 +3283,8 @@ namespace SMSEditor
                     App.LogTrace(false, "Suspend message", false);
                     // Only the suspend time is recorded here. The disconnect on suspend happens in
                     // SystemEvents_PowerModeChanged.
-                    StartTime = DateTime.Now;
-                    App.LogTrace(false, "-MainWindow.MessageProc - System suspend at: " + this.StartTime.ToString(), false);
+                    SuspendTime = DateTime.Now;
+                    App.LogTrace(false, "-MainWindow.MessageProc - System suspend at: " + this.SuspendTime.ToString(), false);
                 }
             }
             else if (msg == broadcast_connect_msg)
@@ -3295,12 +3295,12 @@ namespace SMSEditor
                 // bytes 3–5 from the low 24 bits of wParam. The local address bytes, parsed from
                 // the hex text, are packed the same way just below, so the same device gives equal
                 // strings from the same conversion.
-                string panu_bda = ConvertMsgBdaToString(wParam.ToInt32(), lParam.ToInt32());
+                string broadcastBda = ConvertMsgBdaToString(wParam.ToInt32(), lParam.ToInt32());
                 int bdaLow = (int)(UInt64.Parse(App.m_sdeviceAddr, System.Globalization.NumberStyles.AllowHexSpecifier) & 0xFFFFFF);  // BDA low
                 int bdaHigh = (int)((UInt64.Parse(App.m_sdeviceAddr, System.Globalization.NumberStyles.AllowHexSpecifier) >> 24) & 0xFFFFFF);  // BDA high
-                string nap_bda = ConvertMsgBdaToString(bdaLow, bdaHigh);
+                string deviceBda = ConvertMsgBdaToString(bdaLow, bdaHigh);
 
-                if (string.Compare(panu_bda, nap_bda) == 0)
+                if (string.Compare(broadcastBda, deviceBda) == 0)
                 {
                     App.LogTrace(false, "BDAs match.  Now, try to connect.", false);
 
@@ -3323,7 +3323,7 @@ namespace SMSEditor
             return IntPtr.Zero;
         }
 
-        private void Window_Closed(object sender, EventArgs e)
+        private void Window_Closing(object sender, EventArgs e)
         {
             IntPtr mWnd = new WindowInteropHelper(this).Handle;
             HwndSource source = HwndSource.FromHwnd(mWnd);
