@@ -2515,7 +2515,7 @@ namespace SMSEditor
                 // Refresh then rebuilds the view so the row's Read-based bold style follows the
                 // change.
                 smsMessage.Read = true;
-                DrawMessages((object)smsMessage);
+                DrawMessages(smsMessage);
                 ShowViewAndReplyMessageGrid();
                 ICollectionView dataView = CollectionViewSource.GetDefaultView(InboxMessageScrollViewer.ItemsSource);
                 dataView.Refresh();
@@ -2546,7 +2546,7 @@ namespace SMSEditor
                 BTW_SMS_EventHelper.ReadSMSMessage(Convert.ToInt32(SelectedItemForContextMenu.ItemId));
                 SMSMessage smsMessage = SelectedItemForContextMenu;
                 smsMessage.Read = true;
-                DrawMessages((object)smsMessage);
+                DrawMessages(smsMessage);
                 ShowViewAndReplyMessageGrid();
                 ICollectionView dataView = CollectionViewSource.GetDefaultView(InboxMessageScrollViewer.ItemsSource);
                 dataView.Refresh();
@@ -2589,7 +2589,7 @@ namespace SMSEditor
                 {
                     SMSMessage msg = (SMSMessage)lvi.Content;
                     msg.Read = true;
-                    DrawMessages((object)msg);
+                    DrawMessages(msg);
                     ShowViewAndReplyMessageGrid();
                     ICollectionView dataView = CollectionViewSource.GetDefaultView(InboxMessageScrollViewer.ItemsSource);
                     dataView.Refresh();
@@ -2612,7 +2612,7 @@ namespace SMSEditor
             {
                 SMSMessage msg = (SMSMessage)this.InboxMessageScrollViewer.SelectedItem;
                 msg.Read = true;
-                DrawMessages((object)msg);
+                DrawMessages(msg);
                 ShowViewAndReplyMessageGrid();
                 ICollectionView dataView = CollectionViewSource.GetDefaultView(InboxMessageScrollViewer.ItemsSource);
                 dataView.Refresh();
