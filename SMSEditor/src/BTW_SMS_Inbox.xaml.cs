@@ -932,10 +932,9 @@ namespace SMSEditor
                     if (lv.SelectedItem != null)
                     {
                         // Mark the message as read when opening it
-                        SMSMessage smsMessage = (SMSMessage)InboxMessageScrollViewer.SelectedItem;
                         // Setting Read first makes DrawMessages report the read state. Unlike the
                         // button and menu paths, this path does not refresh the view.
-                        smsMessage.Read = true;
+                        ((SMSMessage)InboxMessageScrollViewer.SelectedItem).Read = true;
 
                         DrawMessages(lv.SelectedItem);
                         ShowViewAndReplyMessageGrid();
@@ -1609,8 +1608,7 @@ namespace SMSEditor
         private void InitMessageViewAndCreateGrid(object sender)
         {
             App.LogTrace(false, "+BTW_SMS_Inbox.InitMessageViewAndCreateGrid", false);
-            Button btnClick = (Button)sender;
-            InboxContent_UsrCtrl inboxContent = (InboxContent_UsrCtrl)btnClick.Tag;
+            InboxContent_UsrCtrl inboxContent = (InboxContent_UsrCtrl)((Button)sender).Tag;
 
             DrawMessages(inboxContent);
 
@@ -2195,8 +2193,7 @@ namespace SMSEditor
         private void CreateNewMessageToTextBox_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             App.LogTrace(false, "+BTW_SMS_Inbox.CreateNewMessageToTextBox_SizeChanged", false);
-            TextBox textBox = (TextBox)sender;
-            CreateNewMessage_UsrCtrl ctrl = (CreateNewMessage_UsrCtrl)textBox.Tag;
+            CreateNewMessage_UsrCtrl ctrl = (CreateNewMessage_UsrCtrl)((TextBox)sender).Tag;
             App.LogTrace(false, "-BTW_SMS_Inbox.CreateNewMessageToTextBox_SizeChanged", false);
         }
 
@@ -2246,10 +2243,9 @@ namespace SMSEditor
             App.LogTrace(false, "+MainWindow.Window_SourceInitialized", false);
 
             // Register a window message called "Broadcast Message"
-            IntPtr mWnd = new WindowInteropHelper(this).Handle;
             // The window handle exists once Loaded fires, so the hook is attached here rather than
             // in the constructor.
-            HwndSource source = HwndSource.FromHwnd(mWnd);
+            HwndSource source = HwndSource.FromHwnd(new WindowInteropHelper(this).Handle);
             source.AddHook(new HwndSourceHook(WndProc));
             this.Closing += Window_Closing;
             // RegisterWindowMessage returns the same id to every process that registers the same
@@ -2364,8 +2360,7 @@ namespace SMSEditor
                     if (headerClicked.Column.Header is Image)
                     {
                         Image img = (Image)headerClicked.Column.Header;
-                        string imgsrc = img.Source.ToString();
-                        if (imgsrc.Contains("mailType"))
+                        if (img.Source.ToString().Contains("mailType"))
                         {
                             Sort("Read", direction);
                         }
@@ -2430,8 +2425,7 @@ namespace SMSEditor
                 // Clearing first keeps exactly one sort key, so sorting is always by a single
                 // column.
                 dataView.SortDescriptions.Clear();
-                SortDescription sd = new SortDescription(sortBy, direction);
-                dataView.SortDescriptions.Add(sd);
+                dataView.SortDescriptions.Add(new SortDescription(sortBy, direction));
             }
             App.LogTrace(false, "-BTW_SMS_Inbox.Sort", false);
         }
@@ -2517,8 +2511,7 @@ namespace SMSEditor
                 smsMessage.Read = true;
                 DrawMessages(smsMessage);
                 ShowViewAndReplyMessageGrid();
-                ICollectionView dataView = CollectionViewSource.GetDefaultView(InboxMessageScrollViewer.ItemsSource);
-                dataView.Refresh();
+                CollectionViewSource.GetDefaultView(InboxMessageScrollViewer.ItemsSource).Refresh();
                 this.InvalidateVisual();
             }
 
@@ -2548,8 +2541,7 @@ namespace SMSEditor
                 smsMessage.Read = true;
                 DrawMessages(smsMessage);
                 ShowViewAndReplyMessageGrid();
-                ICollectionView dataView = CollectionViewSource.GetDefaultView(InboxMessageScrollViewer.ItemsSource);
-                dataView.Refresh();
+                CollectionViewSource.GetDefaultView(InboxMessageScrollViewer.ItemsSource).Refresh();
                 this.InvalidateVisual();
             }
 
@@ -2591,8 +2583,7 @@ namespace SMSEditor
                     msg.Read = true;
                     DrawMessages(msg);
                     ShowViewAndReplyMessageGrid();
-                    ICollectionView dataView = CollectionViewSource.GetDefaultView(InboxMessageScrollViewer.ItemsSource);
-                    dataView.Refresh();
+                    CollectionViewSource.GetDefaultView(InboxMessageScrollViewer.ItemsSource).Refresh();
                     this.InvalidateVisual();
                 }
             }
@@ -2614,8 +2605,7 @@ namespace SMSEditor
                 msg.Read = true;
                 DrawMessages(msg);
                 ShowViewAndReplyMessageGrid();
-                ICollectionView dataView = CollectionViewSource.GetDefaultView(InboxMessageScrollViewer.ItemsSource);
-                dataView.Refresh();
+                CollectionViewSource.GetDefaultView(InboxMessageScrollViewer.ItemsSource).Refresh();
                 this.InvalidateVisual();
             }
             App.LogTrace(false, "-BTW_SMS_Inbox.InboxMessageViewButton_Click", false);
@@ -2630,10 +2620,9 @@ namespace SMSEditor
             }
             if (SelectedItemForContextMenu != null)
             {
-                ContextMenu cm = (ContextMenu)sender;
                 // Items[1] is the second menu item in the XAML ("Mark as read"). Reordering the
                 // context menu changes which item gets hidden for read messages.
-                MenuItem mi = (MenuItem)cm.Items[1];
+                MenuItem mi = (MenuItem)((ContextMenu)sender).Items[1];
 
                 if (SelectedItemForContextMenu.Read)
                 {
@@ -3132,16 +3121,14 @@ namespace SMSEditor
 
         private void MessageButton_MouseLeave(object sender, MouseEventArgs e)
         {
-            Button btnClick = (Button)sender;
-            InboxContent_UsrCtrl inboxContent = (InboxContent_UsrCtrl)btnClick.Tag;
+            InboxContent_UsrCtrl inboxContent = (InboxContent_UsrCtrl)((Button)sender).Tag;
             inboxContent.ContactNameOfMessage.Foreground = normalForegroundBrush;
             inboxContent.MessageBorder.Background = normalBackgroundBrush;
         }
 
         private void MessageButton_MouseEnter(object sender, MouseEventArgs e)
         {
-            Button btnClick = (Button)sender;
-            InboxContent_UsrCtrl inboxContent = (InboxContent_UsrCtrl)btnClick.Tag;
+            InboxContent_UsrCtrl inboxContent = (InboxContent_UsrCtrl)((Button)sender).Tag;
             inboxContent.ContactNameOfMessage.Foreground = hoverForegroundBrush;
             inboxContent.MessageBorder.Background = hoverBackgroundBrush;
         }
@@ -3325,8 +3312,7 @@ namespace SMSEditor
 
         private void Window_Closing(object sender, EventArgs e)
         {
-            IntPtr mWnd = new WindowInteropHelper(this).Handle;
-            HwndSource source = HwndSource.FromHwnd(mWnd);
+            HwndSource source = HwndSource.FromHwnd(new WindowInteropHelper(this).Handle);
             source.RemoveHook(new HwndSourceHook(WndProc));
             Timer.Stop();
             Dispose();
