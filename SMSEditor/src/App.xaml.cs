@@ -58,8 +58,8 @@ namespace SMSEditor
 													  int Status,
 													  object userData);
 		public static event MAPStateCallBackHandler MAPStateCallBackEvent;
-		public delegate void APPSMSStatuBarStausHanlder(string str);
-		public static event APPSMSStatuBarStausHanlder APPSMSStatusBarStausEvent;
+		public delegate void APPSMSStatusBarStatusHandler(string str);
+		public static event APPSMSStatusBarStatusHandler APPSMSStatusBarStatusEvent;
 		public delegate void SMSWaitHandler(int lHandle,
 												   int lIndex);
 		public static event SMSWaitHandler SMSWaitHandlerEvent;
@@ -429,8 +429,8 @@ namespace SMSEditor
         }
         public static void CallAPPSMSStatusBarStatusEvent(string str)
         {
-            if (APPSMSStatusBarStausEvent != null)
-                APPSMSStatusBarStausEvent(str);
+            if (APPSMSStatusBarStatusEvent != null)
+                APPSMSStatusBarStatusEvent(str);
         }
         public static void SMSMAPDisconnect()
         {

@@ -15,11 +15,11 @@ namespace SMSEditor
         #region Callback Methods for External Developers
         public static event SMSUnReadMessageCountHandler SMSUnReadMessageCountEvent;
         public static event SMSUpdatedMessageListCallbackHandler SMSUpdatedMessageListEvent;
-        public static event SMSStatuBarStausHanlder SMSStatusBarStausEvent;
-        public static event SMSProgressBarHanlder SMSProgressBarEvent;
+        public static event SMSStatusBarStatusHandler SMSStatusBarStatusEvent;
+        public static event SMSProgressBarHandler SMSProgressBarEvent;
         public static event SMSCarrierNameHandler SMSCarrierNameEvent;
         public static event SMSBatteryHandler SMSBatteryEvent;
-        public static event SMSPhoneSignalStrengthHandler SMShoneSignalStrengthEvent;
+        public static event SMSPhoneSignalStrengthHandler SMSPhoneSignalStrengthEvent;
         public static event SMSMessageStatusHandler SMSMessageStatusEvent;
 
 
@@ -30,18 +30,18 @@ namespace SMSEditor
         /// <param name="smsMessageList">SMS message list</param>
         public delegate void SMSUpdatedMessageListCallbackHandler(List<SMSMessage> smsMessageList);
         /// <summary>
-        /// SMSStatuBarStausHanlder updates Status bar information to user when SMS Download is in progress.
+        /// SMSStatusBarStatusHandler updates Status bar information to user when SMS Download is in progress.
         /// </summary>
         /// <param name="str">Message to the user</param>
-        public delegate void SMSStatuBarStausHanlder(string str);
+        public delegate void SMSStatusBarStatusHandler(string str);
         /// <summary>
-        /// SMSProgressBarHanlder updates the progress bar when SMS message download is in progress.
+        /// SMSProgressBarHandler updates the progress bar when SMS message download is in progress.
         /// </summary>
         /// <param name="value">value between 0 and maxValue. This is the percentage of SMS messages downloaded.</param>
         /// <param name="maxValue">Total Number of SMS messages in inbox.</param>
         /// <param name="visibility">When this boolean is false Progress Bar should be hidden.</param>
         /// <param name="str">Replacement message for progress bar in case of failure.</param>
-        public delegate void SMSProgressBarHanlder(int value, int maxValue, bool visibility, string str);
+        public delegate void SMSProgressBarHandler(int value, int maxValue, bool visibility, string str);
         public delegate void SMSCarrierNameHandler(string carrierName);
         public delegate void SMSBatteryHandler(int value);
         public delegate void SMSPhoneSignalStrengthHandler(int value);
@@ -97,10 +97,10 @@ namespace SMSEditor
                         isNewMessage = true;
                         iInboxMessageCount = iSmsCountValue;
                         App.LogTrace(false, "MSG_STATUS_UPDATE_NEW_MESSAGE to add with index ------" + iSmsCountValue, true);
-                        // SMSStatusBarStausEvent is raised without a null check here and
+                        // SMSStatusBarStatusEvent is raised without a null check here and
                         // throughout, so a handler must be attached before any callback arrives or
                         // a NullReferenceException is thrown.
-                        SMSStatusBarStausEvent(App.GetResourceString("New_Message_Receive_Start_Message_Event"));
+                        SMSStatusBarStatusEvent(App.GetResourceString("New_Message_Receive_Start_Message_Event"));
                         break;
                     case (int)SMSNotificationStatus.MSG_STATUS_UPDATE_CONNECTION:
                         App.LogTrace(false, "MSG_STATUS_UPDATE_CONNECTION", true);
@@ -118,7 +118,7 @@ namespace SMSEditor
                         isNewMessage = false;
                         iInboxMessageCount = iSmsCountValue;
                         App.LogTrace(false, "MSG_STATUS_UPDATE_DOWNLOAD_COMPLETE for " + iSmsCountValue, true);
-                        SMSStatusBarStausEvent(App.GetResourceString("Message_Download_Complete_Message_Event"));
+                        SMSStatusBarStatusEvent(App.GetResourceString("Message_Download_Complete_Message_Event"));
                         break;
                 }
 
@@ -159,9 +159,9 @@ namespace SMSEditor
                         {
                             FireSMSMessageStatusEvent(App.GetResourceString("Message_Send_Successfully"), SMSMessageStatus.MSG_STATUS_SEND_COMPLETE);
                             App.LogTrace(false, "MSG_STATUS_UPDATE_SEND_COMPLETE ", true);
-                            SMSStatusBarStausEvent(App.GetResourceString("Message_Send_Complete_Message_Event"));
+                            SMSStatusBarStatusEvent(App.GetResourceString("Message_Send_Complete_Message_Event"));
                             string statusMessage = App.GetResourceString("Inbox_Message_Count")+" (" + iInboxMessageCount.ToString() + ") " + App.GetResourceString("Unread_Message_Count") + " (" + iUnReadMessage.ToString() + ") "; 
-                            SMSStatusBarStausEvent(statusMessage);
+                            SMSStatusBarStatusEvent(statusMessage);
                             // false hides the progress bar; the string is shown in its place.
                             SMSProgressBarEvent(iNumberOfMessageAdded, iMessageToRead, false, App.GetResourceString("All_Messages_Are_Upto_Date"));
                         }
@@ -183,9 +183,9 @@ namespace SMSEditor
                             // not reapply the same action.
                             ResetIndexAndSMSMessageReadDeleteType();
                             App.LogTrace(false, "MSG_STATUS_UPDATE_MESSAGE_DELETED deleted or read ", true);
-                            SMSStatusBarStausEvent(App.GetResourceString("Message_Deleted_Read_Message_Event"));
+                            SMSStatusBarStatusEvent(App.GetResourceString("Message_Deleted_Read_Message_Event"));
                             string statusMessage = App.GetResourceString("Inbox_Message_Count")+" (" + iInboxMessageCount.ToString() + ") " + App.GetResourceString("Unread_Message_Count") + " (" + iUnReadMessage.ToString() + ") ";
-                            SMSStatusBarStausEvent(statusMessage);
+                            SMSStatusBarStatusEvent(statusMessage);
                             SMSProgressBarEvent(iNumberOfMessageAdded, iMessageToRead, false, App.GetResourceString("All_Messages_Are_Upto_Date"));
                         }
                         else
@@ -211,8 +211,8 @@ namespace SMSEditor
                     //phone signal strengh
                     case (int)SMSNotificationStatus.MSG_STATUS_UPDATE_PHONE_SIGNAL:
                         AppSettings.PhoneSignalStrength = lValue1;
-                        if (SMShoneSignalStrengthEvent != null)
-                            SMShoneSignalStrengthEvent(AppSettings.PhoneSignalStrength);
+                        if (SMSPhoneSignalStrengthEvent != null)
+                            SMSPhoneSignalStrengthEvent(AppSettings.PhoneSignalStrength);
                         break;
                      //phone battery level
                     case (int)SMSNotificationStatus.MSG_STATUS_UPDATE_PHONE_BATTERY:
@@ -460,7 +460,7 @@ namespace SMSEditor
                     }
                 }
 
-                SMSStatusBarStausEvent(App.GetResourceString("A_Message_Downloading_Message_Event"));
+                SMSStatusBarStatusEvent(App.GetResourceString("A_Message_Downloading_Message_Event"));
                 // Progress is reported before the increment, so the bar shows messages already
                 // added.
                 SMSProgressBarEvent(iNumberOfMessageAdded, iMessageToRead, true, string.Empty);
@@ -502,7 +502,7 @@ namespace SMSEditor
                     FireSMSMessageCountAndListEvents();
 
                     string statusMessage = App.GetResourceString("Inbox_Message_Count")+" (" + iInboxMessageCount.ToString() + ") " + App.GetResourceString("Unread_Message_Count") + " (" + iUnReadMessage.ToString() + ") ";
-                    SMSStatusBarStausEvent(statusMessage);
+                    SMSStatusBarStatusEvent(statusMessage);
                     SMSProgressBarEvent(iNumberOfMessageAdded, iMessageToRead, false, App.GetResourceString("All_Messages_Are_Upto_Date"));
                 }
             }
@@ -517,9 +517,9 @@ namespace SMSEditor
 
         }
 
-        private void App_APPSMSStatusBarStausEvent(string str)
+        private void App_APPSMSStatusBarStatusEvent(string str)
         {
-            SMSStatusBarStausEvent(str);
+            SMSStatusBarStatusEvent(str);
         }
 
         #region SMS Waiting Handler
@@ -575,11 +575,11 @@ namespace SMSEditor
             m_btwConfig.MAPSetNotification(App.m_lHandle, 1);
             App.LogTrace(false, "After calling MAPSetNotification", true);
 
-            SMSStatusBarStausEvent(App.GetResourceString("Message_Downloading_Started_Message_Event"));
+            SMSStatusBarStatusEvent(App.GetResourceString("Message_Downloading_Started_Message_Event"));
             // Blocks the calling thread for iSleepDelay milliseconds (1000 by default) before
             // requesting the download.
             Thread.Sleep(iSleepDelay);
-            SMSStatusBarStausEvent(App.GetResourceString("Message_Downloading_After_Wait_Message_Event"));
+            SMSStatusBarStatusEvent(App.GetResourceString("Message_Downloading_After_Wait_Message_Event"));
 
             // The download request itself returns no messages; they arrive through
             // App_SMSCallbackCountEvent and then App_SMSCallbackMsgEvent.
@@ -620,18 +620,18 @@ namespace SMSEditor
 
                 if (isItCountIndex) // if iCount isItCountIndex then count is iIndex of the Message.
                 {
-                    SMSStatusBarStausEvent(string.Format(App.GetResourceString("Index_Message_To_Download_Message_Event"), iMessageToRead));
+                    SMSStatusBarStatusEvent(string.Format(App.GetResourceString("Index_Message_To_Download_Message_Event"), iMessageToRead));
                     ReadMessageAndWait(App.m_lHandle, count);
                     SMSProgressBarEvent(1, iMessageToRead, true, string.Empty);
 
-                    SMSStatusBarStausEvent(string.Format(App.GetResourceString("Index_Message_Reading_Message_Event"), 1));
+                    SMSStatusBarStatusEvent(string.Format(App.GetResourceString("Index_Message_Reading_Message_Event"), 1));
                     Thread.Sleep(300);
                 }
                 else // count refers to Number of Inbox SMS messages.
                 {
                     if (count > 0)
                     {
-                        SMSStatusBarStausEvent(string.Format(App.GetResourceString("Index_Message_To_Download_Message_Event"), iMessageToRead));
+                        SMSStatusBarStatusEvent(string.Format(App.GetResourceString("Index_Message_To_Download_Message_Event"), iMessageToRead));
                     }
                     else
                     {
@@ -645,7 +645,7 @@ namespace SMSEditor
 
                         SMSProgressBarEvent(i, iMessageToRead, true, string.Empty);
 
-                        SMSStatusBarStausEvent(string.Format(App.GetResourceString("Index_Message_Reading_Message_Event"), i));
+                        SMSStatusBarStatusEvent(string.Format(App.GetResourceString("Index_Message_Reading_Message_Event"), i));
 
                         App.LogTrace(false, "MAPReadMessage" + count, true);
                     }
@@ -672,10 +672,10 @@ namespace SMSEditor
 
                 if (isItCountIndex) // if iCount isItCountIndex then count is iIndex of the Message.
                 {
-                    SMSStatusBarStausEvent(string.Format(App.GetResourceString("Index_Message_To_Download_Message_Event"), iMessageToRead));
+                    SMSStatusBarStatusEvent(string.Format(App.GetResourceString("Index_Message_To_Download_Message_Event"), iMessageToRead));
                     ReadMessageAndWait(App.m_lHandle, count);
                     SMSProgressBarEvent(1, iMessageToRead, true, string.Empty);
-                    SMSStatusBarStausEvent(string.Format(App.GetResourceString("Index_Message_Downloading_Message_Event"), 1));
+                    SMSStatusBarStatusEvent(string.Format(App.GetResourceString("Index_Message_Downloading_Message_Event"), 1));
                     Thread.Sleep(300);
                 }
                 else // count refers to Number of Inbox SMS messages.
@@ -686,12 +686,12 @@ namespace SMSEditor
                         // messages contiguously from zero.
                         for (int i = 0; i < count; i++)
                         {
-                            SMSStatusBarStausEvent(string.Format(App.GetResourceString("Index_Message_To_Download_Message_Event"), iMessageToRead));
+                            SMSStatusBarStatusEvent(string.Format(App.GetResourceString("Index_Message_To_Download_Message_Event"), iMessageToRead));
                             ReadMessageAndWait(App.m_lHandle, i);
 
                             SMSProgressBarEvent(i, iMessageToRead, true, string.Empty);
 
-                            SMSStatusBarStausEvent(string.Format(App.GetResourceString("Index_Message_Downloading_Message_Event"), i));
+                            SMSStatusBarStatusEvent(string.Format(App.GetResourceString("Index_Message_Downloading_Message_Event"), i));
 
                             App.LogTrace(false, "MAPReadMessage" + count, true);
                             Thread.Sleep(((count * 20) > 200) ? (count * 20) : 200);
@@ -835,7 +835,7 @@ namespace SMSEditor
         {
             App.LogTrace(false, "+BTW_SMS_EventHelper.ReadMessageAndWait", false);
             m_btwConfig.MAPReadMessage(App.m_lHandle, lIndex);
-            SMSStatusBarStausEvent(string.Format(App.GetResourceString("Index_Message_Downloading_Message_Event"), lIndex));
+            SMSStatusBarStatusEvent(string.Format(App.GetResourceString("Index_Message_Downloading_Message_Event"), lIndex));
             App.LogTrace(false, "MAPReadMessage   " + lIndex, true);
             App.LogTrace(false, "-BTW_SMS_EventHelper.ReadMessageAndWait", false);
         }
@@ -849,7 +849,7 @@ namespace SMSEditor
             App.LogTrace(false, "+BTW_SMS_EventHelper.NoSMSInList", false);
             FireSMSMessageCountAndListEvents();
             string statusMessage = App.GetResourceString("Inbox_Message_Count") + " (" + iInboxMessageCount.ToString() + ") " + App.GetResourceString("Unread_Message_Count") + " (" + iUnReadMessage.ToString() + ") ";
-            SMSStatusBarStausEvent(statusMessage);
+            SMSStatusBarStatusEvent(statusMessage);
             App.LogTrace(false, "-BTW_SMS_EventHelper.NoSMSInList", false);
         }
 

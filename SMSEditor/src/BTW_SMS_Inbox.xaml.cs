@@ -400,12 +400,12 @@ namespace SMSEditor
             // event helper raises those two without a null check.
             BTW_SMS_EventHelper.SMSUpdatedMessageListEvent += new BTW_SMS_EventHelper.SMSUpdatedMessageListCallbackHandler(BTW_SMS_EventHelper_SMSUpdatedMessageListEvent);
             App.MAPStateCallBackEvent += new App.MAPStateCallBackHandler(App_MAPStateCallBackEvent);
-            BTW_SMS_EventHelper.SMSStatusBarStausEvent += new BTW_SMS_EventHelper.SMSStatuBarStausHanlder(BTW_SMS_EventHelper_SMSStatusBarStausEvent);
-            BTW_SMS_EventHelper.SMSProgressBarEvent += new BTW_SMS_EventHelper.SMSProgressBarHanlder(BTW_SMS_EventHelper_SMSProgressBarEvent);
-            App.APPSMSStatusBarStausEvent += new App.APPSMSStatuBarStausHanlder(App_APPSMSStatusBarStausEvent);
+            BTW_SMS_EventHelper.SMSStatusBarStatusEvent += new BTW_SMS_EventHelper.SMSStatusBarStatusHandler(BTW_SMS_EventHelper_SMSStatusBarStatusEvent);
+            BTW_SMS_EventHelper.SMSProgressBarEvent += new BTW_SMS_EventHelper.SMSProgressBarHandler(BTW_SMS_EventHelper_SMSProgressBarEvent);
+            App.APPSMSStatusBarStatusEvent += new App.APPSMSStatusBarStatusHandler(App_APPSMSStatusBarStatusEvent);
             BTW_SMS_EventHelper.SMSBatteryEvent += new BTW_SMS_EventHelper.SMSBatteryHandler(BTW_SMS_EventHelper_SMSBatteryEvent);
             BTW_SMS_EventHelper.SMSCarrierNameEvent += new BTW_SMS_EventHelper.SMSCarrierNameHandler(BTW_SMS_EventHelper_SMSCarrierNameEvent);
-            BTW_SMS_EventHelper.SMShoneSignalStrengthEvent += new BTW_SMS_EventHelper.SMSPhoneSignalStrengthHandler(BTW_SMS_EventHelper_SMShoneSignalStrengthEvent);
+            BTW_SMS_EventHelper.SMSPhoneSignalStrengthEvent += new BTW_SMS_EventHelper.SMSPhoneSignalStrengthHandler(BTW_SMS_EventHelper_SMSPhoneSignalStrengthEvent);
 
             // Add the event handler for handling non-UI thread exceptions to the event. 
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
@@ -510,7 +510,7 @@ namespace SMSEditor
             }));
         }
 
-        private void BTW_SMS_EventHelper_SMShoneSignalStrengthEvent(int value)
+        private void BTW_SMS_EventHelper_SMSPhoneSignalStrengthEvent(int value)
         {
             this.Dispatcher.Invoke(DispatcherPriority.Normal, (VoidDelegate)(() =>
             {
@@ -693,9 +693,9 @@ namespace SMSEditor
         /// App status events go through the same handler, so both sources write the same status
         /// text.
         /// </summary>
-        private void App_APPSMSStatusBarStausEvent(string str)
+        private void App_APPSMSStatusBarStatusEvent(string str)
         {
-            BTW_SMS_EventHelper_SMSStatusBarStausEvent(str);
+            BTW_SMS_EventHelper_SMSStatusBarStatusEvent(str);
         }
 
         /// <summary>
@@ -724,7 +724,7 @@ namespace SMSEditor
             }));
         }
 
-        private void BTW_SMS_EventHelper_SMSStatusBarStausEvent(string str)
+        private void BTW_SMS_EventHelper_SMSStatusBarStatusEvent(string str)
         {
             this.Dispatcher.Invoke(DispatcherPriority.Normal, (VoidDelegate)(() =>
             {
@@ -743,12 +743,12 @@ namespace SMSEditor
             if (Status == 0)
             {
                 SetSMSContent(string.Empty, Visibility.Hidden);
-                BTW_SMS_EventHelper_SMSStatusBarStausEvent(App.GetResourceString("Connected"));
+                BTW_SMS_EventHelper_SMSStatusBarStatusEvent(App.GetResourceString("Connected"));
             }
             else
             {
                 SetSMSContent(App.GetResourceString("Connect"), Visibility.Visible);
-                BTW_SMS_EventHelper_SMSStatusBarStausEvent(App.GetResourceString("Disconnected"));
+                BTW_SMS_EventHelper_SMSStatusBarStatusEvent(App.GetResourceString("Disconnected"));
                 BTW_SMS_EventHelper_SMSProgressBarEvent(0, 0, false, string.Empty);
             }
         }
@@ -1537,7 +1537,7 @@ namespace SMSEditor
         {
             try
             {
-                BTW_SMS_EventHelper_SMSStatusBarStausEvent(App.GetResourceString("Disconnecting"));
+                BTW_SMS_EventHelper_SMSStatusBarStatusEvent(App.GetResourceString("Disconnecting"));
                 this.SetAppConfig();
                 RemoveEvents();
                 App.m_btwConfig.MAPSaveConfig(0);
@@ -2986,10 +2986,10 @@ namespace SMSEditor
             // method.
             BTW_SMS_EventHelper.SMSUpdatedMessageListEvent -= new BTW_SMS_EventHelper.SMSUpdatedMessageListCallbackHandler(BTW_SMS_EventHelper_SMSUpdatedMessageListEvent);
             App.MAPStateCallBackEvent -= new App.MAPStateCallBackHandler(App_MAPStateCallBackEvent);
-            App.APPSMSStatusBarStausEvent -= new App.APPSMSStatuBarStausHanlder(App_APPSMSStatusBarStausEvent);
+            App.APPSMSStatusBarStatusEvent -= new App.APPSMSStatusBarStatusHandler(App_APPSMSStatusBarStatusEvent);
             BTW_SMS_EventHelper.SMSBatteryEvent -= new BTW_SMS_EventHelper.SMSBatteryHandler(BTW_SMS_EventHelper_SMSBatteryEvent);
             BTW_SMS_EventHelper.SMSCarrierNameEvent -= new BTW_SMS_EventHelper.SMSCarrierNameHandler(BTW_SMS_EventHelper_SMSCarrierNameEvent);
-            BTW_SMS_EventHelper.SMShoneSignalStrengthEvent -= new BTW_SMS_EventHelper.SMSPhoneSignalStrengthHandler(BTW_SMS_EventHelper_SMShoneSignalStrengthEvent);
+            BTW_SMS_EventHelper.SMSPhoneSignalStrengthEvent -= new BTW_SMS_EventHelper.SMSPhoneSignalStrengthHandler(BTW_SMS_EventHelper_SMSPhoneSignalStrengthEvent);
             AppDomain.CurrentDomain.UnhandledException -= new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
             App.LogTrace(false, "-BTW_SMS_Inbox.RemoveEvents", false);
         }
