@@ -188,19 +188,19 @@ namespace BTWUIExt
         public void setSkypeVRLink()
         {
             SolidColorBrush hyperlinkBrush = new SolidColorBrush(Colors.White);
-            string presentstr = null;
+            string linkText = null;
 
             // The link offers the opposite of the current state: "disable" while integration is
             // on, "enable" while it is off.
             if (m_btwConfig.IsVRSkypeIntegrationEnabled() == true)
             {
-                presentstr = App.GetString(App.BTWUIExtResourceIDS.stringDisableVRSkype);
+                linkText = App.GetString(App.BTWUIExtResourceIDS.stringDisableVRSkype);
             }
             else
             {
-                presentstr = App.GetString(App.BTWUIExtResourceIDS.stringEnableVRSkype);
+                linkText = App.GetString(App.BTWUIExtResourceIDS.stringEnableVRSkype);
             }
-            Hyperlink modifyLink = SetHyperLinkText(txtEnableDisableSkypeVoiceReco, presentstr, hyperlinkBrush);
+            Hyperlink modifyLink = SetHyperLinkText(txtEnableDisableSkypeVoiceReco, linkText, hyperlinkBrush);
             modifyLink.Click += new RoutedEventHandler(onClickEnableDisableVoiceReco);
         }
 
@@ -532,7 +532,7 @@ namespace BTWUIExt
         /// <summary>
         /// Opens a sync session and starts syncing the selected item types
         /// </summary>
-        public void SynctoComputer(bool Contacs, bool Calendar, bool Email, bool Notes)
+        public void SynctoComputer(bool Contacts, bool Calendar, bool Email, bool Notes)
         {
             m_btwConfig.ODS(false, "+MainWindow.SynctoComputer");
             testResult = TESTRESULT.TEST_PASS;
@@ -550,7 +550,7 @@ namespace BTWUIExt
             // Shown modeless before onSync so the window is visible while the sync runs. The order
             // must stay Show, then onSync.
             syncSessionConfig.Show();
-            syncSessionConfig.onSync(Contacs, Calendar, Email, Notes);
+            syncSessionConfig.onSync(Contacts, Calendar, Email, Notes);
             m_btwConfig.ODS(false, "-MainWindow.SynctoComputer");
         }
 
@@ -558,11 +558,11 @@ namespace BTWUIExt
         /// This function is a call back from Dialup enable/disable auto-connect to verify if user has consent to stop
         /// connection or not.
         /// </summary>
-        public static bool onDialupDisableAutoConnectConfirm(Object o)
+        public static bool onDialupDisableAutoConnectConfirm(Object userData)
         {
             // The state object must be a mainWindow. Any other type makes this cast throw
             // InvalidCastException.
-            mainWindow mw = (mainWindow)o;
+            mainWindow mw = (mainWindow)userData;
             return mw.onDialupDisableAutoConnectConfirmInt();
         }
 
@@ -835,9 +835,9 @@ namespace BTWUIExt
         /// </summary>
         public void onMouseEnter_Hyperlink(object sender, RoutedEventArgs e)
         {
-            // Attach only to Hyperlink events. Any other sender leaves hyperlinkID null.
-            Hyperlink hyperlinkID = sender as Hyperlink;
-            hyperlinkID.TextDecorations = TextDecorations.Underline;
+            // Attach only to Hyperlink events. Any other sender leaves hyperlink null.
+            Hyperlink hyperlink = sender as Hyperlink;
+            hyperlink.TextDecorations = TextDecorations.Underline;
             // Only these four links change colour on hover. The leave handler must name the same
             // four so they get their colour back.
             if ((sender == this.hypSendFiles) || 
@@ -845,7 +845,7 @@ namespace BTWUIExt
                 (sender == this.hypBackupAddressBook) ||
                 (sender == this.hypSynctoComputer))
             {
-                hyperlinkID.Foreground = Brushes.CornflowerBlue;
+                hyperlink.Foreground = Brushes.CornflowerBlue;
             }          
         }
 
@@ -855,8 +855,8 @@ namespace BTWUIExt
         /// </summary>
         public void onMouseLeave_Hyperlink(object sender, RoutedEventArgs e)
         {
-            Hyperlink hyperlinkID = sender as Hyperlink;
-            hyperlinkID.TextDecorations = null;
+            Hyperlink hyperlink = sender as Hyperlink;
+            hyperlink.TextDecorations = null;
             if ((sender == this.hypSendFiles) ||
                 (sender == this.hypRestoreAddressBook) ||
                 (sender == this.hypBackupAddressBook) ||
@@ -864,7 +864,7 @@ namespace BTWUIExt
             {
                 // The fixed colour set here is what these four links show after the pointer
                 // leaves.
-                hyperlinkID.Foreground = new SolidColorBrush(Color.FromRgb(71, 117,151));
+                hyperlink.Foreground = new SolidColorBrush(Color.FromRgb(71, 117,151));
             }            
         }
 
@@ -874,8 +874,8 @@ namespace BTWUIExt
         /// </summary>
         public void onMouseEnter_TextBlock(object sender, RoutedEventArgs e)
         {
-            TextBlock txtBlockID = sender as TextBlock;
-            txtBlockID.TextDecorations = TextDecorations.Underline;
+            TextBlock textBlock = sender as TextBlock;
+            textBlock.TextDecorations = TextDecorations.Underline;
         }
 
         /// <summary>
@@ -884,8 +884,8 @@ namespace BTWUIExt
         /// </summary>
         public void onMouseLeave_TextBlock(object sender, RoutedEventArgs e)
         {
-            TextBlock txtBlockID = sender as TextBlock;
-            txtBlockID.TextDecorations = null;
+            TextBlock textBlock = sender as TextBlock;
+            textBlock.TextDecorations = null;
         }
 
         /// <summary>
