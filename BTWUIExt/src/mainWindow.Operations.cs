@@ -631,11 +631,10 @@ namespace BTWUIExt
                 // open a Yes/No box during that call.
                 this.Cursor = Cursors.Wait;
 
-                object tmpObj = (object)this;
                 // This window is passed as the state object. The static
                 // onDialupDisableAutoConnectConfirm casts it back to mainWindow, so the two must
                 // stay paired.
-                retCode = m_btwConfig.ConnectToInternet(mainWindow.onDialupDisableAutoConnectConfirm, tmpObj);
+                retCode = m_btwConfig.ConnectToInternet(mainWindow.onDialupDisableAutoConnectConfirm, this);
 
                 this.Cursor = Cursors.Arrow;
             }

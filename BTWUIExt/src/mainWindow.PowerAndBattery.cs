@@ -82,10 +82,8 @@ namespace BTWUIExt
             System.Guid uProximityServiceUUID = new System.Guid(0x1104, 0, 0x1000, 0x80, 0x00, 0x00, 0x80, 0x5F, 0x9B, 0x34, 0xFB);
             ushort uFindService = 0x1104;
             string message = "";
-            string stateVal = "";
             BTW_ITEM_STATE serviceConnectionState = m_btwConfig.GetConnectionStats(uProximityServiceUUID, uFindService);
-            stateVal = string.Format("MainWindow.onClicksynctoComputer- StateVal: {0}", serviceConnectionState);
-            m_btwConfig.ODS(false, stateVal);
+            m_btwConfig.ODS(false, string.Format("MainWindow.onClicksynctoComputer- StateVal: {0}", serviceConnectionState));
              // Only Connected and Connecting block the sync; every other state falls through and
              // returns true.
              if (serviceConnectionState.Equals(BTW_ITEM_STATE.BTW_ITEM_STATE_Connected) || 

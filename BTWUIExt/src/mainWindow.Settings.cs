@@ -37,7 +37,7 @@ namespace BTWUIExt {
 				}
 				else {
 					wbtOSUtils wbtUtil = new wbtOSUtils();
-					string ftpMsg = wbtUtil.GetStringFromBtrez((uint)11032);
+					string ftpMsg = wbtUtil.GetStringFromBtrez(11032);
 					// If the resource lookup returns an empty string, a fixed English message is
 					// shown instead.
 					if (ftpMsg.Length > 0) {
@@ -67,14 +67,14 @@ namespace BTWUIExt {
 								// SavePIMObjectsToFiles takes an ArrayList of boxed bytes, one
 								// element per byte. A 3-byte stream gives 3 elements.
 								foreach (byte dByte in ofByte) {
-									globalObjectArray.Add((object)dByte);
+									globalObjectArray.Add(dByte);
 								}
 
 								ArrayList list = new ArrayList();
 								// The enum's numeric value identifies the source format. list is
 								// filled with the paths of the files written, which are then sent
 								// like dropped files.
-								m_btwConfig.SavePIMObjectsToFiles((uint)(int)dsFormat, globalObjectArray, readBytes, ref list);
+								m_btwConfig.SavePIMObjectsToFiles((uint)dsFormat, globalObjectArray, readBytes, ref list);
 								if (true) {
 									string sFileNames = "";
 
@@ -88,7 +88,7 @@ namespace BTWUIExt {
 									}
 									else {
 										wbtOSUtils wbtUtil = new wbtOSUtils();
-										string ftpMsg = wbtUtil.GetStringFromBtrez((uint)11032);
+										string ftpMsg = wbtUtil.GetStringFromBtrez(11032);
 										if (ftpMsg.Length > 0) {
 											System.Windows.Forms.MessageBox.Show(ftpMsg);
 										}
@@ -109,11 +109,11 @@ namespace BTWUIExt {
 								ArrayList globalObjectArray = new ArrayList();
 
 								foreach (byte dByte in ofByte) {
-									globalObjectArray.Add((object)(dByte));
+									globalObjectArray.Add(dByte);
 								}
 
 								ArrayList list = new ArrayList();
-								m_btwConfig.SavePIMObjectsToFiles((uint)(int)dsFormat, globalObjectArray, readBytes, ref list);
+								m_btwConfig.SavePIMObjectsToFiles((uint)dsFormat, globalObjectArray, readBytes, ref list);
 								if (true) {
 									string sFileNames = "";
 
@@ -127,7 +127,7 @@ namespace BTWUIExt {
 									}
 									else {
 										wbtOSUtils wbtUtil = new wbtOSUtils();
-										string ftpMsg = wbtUtil.GetStringFromBtrez((uint)11032);
+										string ftpMsg = wbtUtil.GetStringFromBtrez(11032);
 										if (ftpMsg.Length > 0) {
 											System.Windows.Forms.MessageBox.Show(ftpMsg);
 										}
@@ -624,7 +624,7 @@ namespace BTWUIExt {
 				// This type's label comes from the Btrez resource strings, not from App resources.
 				case BTW_DEVICE_TYPE.BTW_DEVICE_TYPE_BTWConnect: {
 						wbtOSUtils wbtUtil = new wbtOSUtils();
-						strDevType = wbtUtil.GetStringFromBtrez((uint)11317);
+						strDevType = wbtUtil.GetStringFromBtrez(11317);
 					}
 					break;
 				default:

@@ -294,7 +294,7 @@ namespace BTWUIExt
             else
             {
                 testResult = TESTRESULT.TEST_FAIL;
-                string ftpMsg = m_wbtosUtils.GetStringFromBtrez((uint)11032);
+                string ftpMsg = m_wbtosUtils.GetStringFromBtrez(11032);
                 if (ftpMsg.Length == 0)
                 {
                     ftpMsg = "FTP in progress...Please try again later.";
