@@ -169,7 +169,7 @@ namespace BTWUIExt
             m_btwConfig.ODS(false, "Mutex BTWUISetDeviceState Wait");
           
             /*** The following is a temp workaround until a better fix is found in the BTW code ***/
-            if ((m_btwConfig.getAGServiceState() == BTW_ITEM_STATE.BTW_STATE_CONNECTED) && (App.m_btwConfig.GetNeedSCO() == 0))
+            if ((m_btwConfig.getAGServiceState() == BTW_ITEM_STATE.BTW_STATE_CONNECTED) && (App.m_btwConfig.GetNeedSCO() == (uint)App.NeedSCOOption.SCO_NOT_NEEDED))
             {
                 if (chkEnableDisableProximity.IsChecked == true)
                 {
@@ -177,7 +177,7 @@ namespace BTWUIExt
                     // This must run before UpdateServiceIconStatus below and before the GetNeedSCO
                     // check in the AG block. That check then reads a non-zero value and shows
                     // Disconnect with the stop-speakerphone caption.
-                    App.m_btwConfig.NeedSCO(1);
+                    App.m_btwConfig.NeedSCO((uint)App.NeedSCOOption.SCO_NEEDED);
                 }
             }
 

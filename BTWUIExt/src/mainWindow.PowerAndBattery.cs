@@ -80,7 +80,7 @@ namespace BTWUIExt
             // The first field of this GUID equals uFindService, and both are passed together to
             // GetConnectionStats, so change them as a pair.
             System.Guid uProximityServiceUUID = new System.Guid(0x1104, 0, 0x1000, 0x80, 0x00, 0x00, 0x80, 0x5F, 0x9B, 0x34, 0xFB);
-            ushort uFindService = 0x1104;
+            ushort uFindService = (ushort)BTW_SRVICE_UUID.UUID_SERVCLASS_IRMC_SYNC;
             string message = "";
             BTW_ITEM_STATE serviceConnectionState = m_btwConfig.GetConnectionStats(uProximityServiceUUID, uFindService);
             m_btwConfig.ODS(false, string.Format("MainWindow.onClicksynctoComputer- StateVal: {0}", serviceConnectionState));

@@ -660,7 +660,7 @@ namespace BTWUIExt {
 			// anything else to disconnected.
 			if ((g_prox_state == 3) && (lAddr == g_prox_addr))
 				return "BTW_ITEM_STATE_CONNECTED";
-			else if ((g_prox_state == 1) && (lAddr == g_prox_addr))
+			else if ((g_prox_state == BTWConfig.BTW_PROXIMITY_CONNECTION_STATE_RECONNECTING) && (lAddr == g_prox_addr))
 				return "BTW_ITEM_STATE_CONNECTING";
 			else
 				return "BTW_ITEM_STATE_DISCONNECTED";
