@@ -79,10 +79,10 @@ namespace BTWUIExt
         {
             // The first field of this GUID equals uFindService, and both are passed together to
             // GetConnectionStats, so change them as a pair.
-            System.Guid uProximityServiceUUID = new System.Guid(0x1104, 0, 0x1000, 0x80, 0x00, 0x00, 0x80, 0x5F, 0x9B, 0x34, 0xFB);
+            System.Guid uSyncServiceUUID = new System.Guid(0x1104, 0, 0x1000, 0x80, 0x00, 0x00, 0x80, 0x5F, 0x9B, 0x34, 0xFB);
             ushort uFindService = (ushort)BTW_SRVICE_UUID.UUID_SERVCLASS_IRMC_SYNC;
             string message = "";
-            BTW_ITEM_STATE serviceConnectionState = m_btwConfig.GetConnectionStats(uProximityServiceUUID, uFindService);
+            BTW_ITEM_STATE serviceConnectionState = m_btwConfig.GetConnectionStats(uSyncServiceUUID, uFindService);
             m_btwConfig.ODS(false, string.Format("MainWindow.onClicksynctoComputer- StateVal: {0}", serviceConnectionState));
              // Only Connected and Connecting block the sync; every other state falls through and
              // returns true.
@@ -155,13 +155,13 @@ namespace BTWUIExt
         /// <returns>the ConnectHeadset value of the device, or 0 if it is not found</returns>
          private int SupportedAudioService()
         {
-            int iret = 0;
+            int connectHeadset = 0;
             string devicesKeyName = "Software\\Widcomm\\BTConfig\\Devices\\";
             RegistryKey hklm = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
             string separator = ":";
             // App.m_sdeviceAddr must hold at least twelve characters. They are joined as six pairs
             // separated by colons to form the device subkey name.
-            string MyKeyName = string.Concat(new object[] {
+            string deviceKeyName = string.Concat(new object[] {
                 devicesKeyName,
                 App.m_sdeviceAddr[0], App.m_sdeviceAddr[1], separator,
                 App.m_sdeviceAddr[2], App.m_sdeviceAddr[3], separator,
@@ -170,26 +170,26 @@ namespace BTWUIExt
                 App.m_sdeviceAddr[8], App.m_sdeviceAddr[9], separator,
                 App.m_sdeviceAddr[10], App.m_sdeviceAddr[11] });
 
-            RegistryKey key2 = hklm.OpenSubKey(MyKeyName);
-            if (key2 != null)
+            RegistryKey deviceKey = hklm.OpenSubKey(deviceKeyName);
+            if (deviceKey != null)
             {
                 m_btwConfig.ODS(false, "-MainWindow.SupportedAudioService - Found device.");
-                object objValue = key2.GetValue("ConnectHeadset");
+                object objValue = deviceKey.GetValue("ConnectHeadset");
                 if (objValue != null)
                 {
                     m_btwConfig.ODS(false, "-MainWindow.SupportedAudioService - Got value.");
                     // The cast needs a DWORD value; any other registry type throws here instead of
                     // returning 0.
-                    iret = (int)objValue;
+                    connectHeadset = (int)objValue;
                 }
                 else
                 {
                     m_btwConfig.ODS(false, "-MainWindow.SupportedAudioService - Did not get value.");
                 }
-                key2.Close();
+                deviceKey.Close();
             }
             hklm.Close();
-            return iret;
+            return connectHeadset;
         }
         #endregion
     }
