@@ -58,23 +58,23 @@ namespace BTWUIExt {
 					switch (dsFormat) {
 						case dragDSFormat.dsOutlook: {
 								MemoryStream msData = m_args.Data.GetData(m_allowedDataTypes.getDragReadFormat(dsFormat), true) as MemoryStream;
-								byte[] ofByte = new byte[msData.Length];
+								byte[] dataBytes = new byte[msData.Length];
 								// Read may return fewer bytes than Length, so readBytes, not the
 								// array size, is passed on as the byte count.
-								uint readBytes = (uint)msData.Read(ofByte, 0, (int)msData.Length);
-								ArrayList globalObjectArray = new ArrayList();
+								uint readBytes = (uint)msData.Read(dataBytes, 0, (int)msData.Length);
+								ArrayList boxedBytes = new ArrayList();
 
 								// SavePIMObjectsToFiles takes an ArrayList of boxed bytes, one
 								// element per byte. A 3-byte stream gives 3 elements.
-								foreach (byte dByte in ofByte) {
-									globalObjectArray.Add(dByte);
+								foreach (byte dataByte in dataBytes) {
+									boxedBytes.Add(dataByte);
 								}
 
 								ArrayList list = new ArrayList();
 								// The enum's numeric value identifies the source format. list is
 								// filled with the paths of the files written, which are then sent
 								// like dropped files.
-								m_btwConfig.SavePIMObjectsToFiles((uint)dsFormat, globalObjectArray, readBytes, ref list);
+								m_btwConfig.SavePIMObjectsToFiles((uint)dsFormat, boxedBytes, readBytes, ref list);
 								if (true) {
 									string sFileNames = "";
 
@@ -104,16 +104,16 @@ namespace BTWUIExt {
 						// SavePIMObjectsToFiles differs.
 						case dragDSFormat.dsCSV: {
 								MemoryStream msData = m_args.Data.GetData(m_allowedDataTypes.getDragReadFormat(dsFormat), true) as MemoryStream;
-								byte[] ofByte = new byte[msData.Length];
-								uint readBytes = (uint)msData.Read(ofByte, 0, (int)msData.Length);
-								ArrayList globalObjectArray = new ArrayList();
+								byte[] dataBytes = new byte[msData.Length];
+								uint readBytes = (uint)msData.Read(dataBytes, 0, (int)msData.Length);
+								ArrayList boxedBytes = new ArrayList();
 
-								foreach (byte dByte in ofByte) {
-									globalObjectArray.Add(dByte);
+								foreach (byte dataByte in dataBytes) {
+									boxedBytes.Add(dataByte);
 								}
 
 								ArrayList list = new ArrayList();
-								m_btwConfig.SavePIMObjectsToFiles((uint)dsFormat, globalObjectArray, readBytes, ref list);
+								m_btwConfig.SavePIMObjectsToFiles((uint)dsFormat, boxedBytes, readBytes, ref list);
 								if (true) {
 									string sFileNames = "";
 
@@ -153,10 +153,10 @@ namespace BTWUIExt {
 			// The drop is handled on a separate STA thread because the data object and the Windows
 			// Forms message box need a single-threaded apartment. Join blocks the UI thread until
 			// it ends, so m_args is not replaced by another drop while still in use.
-			Thread wbtuiextThread = new Thread(new ThreadStart(objectDropThread));
-			wbtuiextThread.SetApartmentState(ApartmentState.STA);
-			wbtuiextThread.Start();
-			wbtuiextThread.Join();
+			Thread dropThread = new Thread(new ThreadStart(objectDropThread));
+			dropThread.SetApartmentState(ApartmentState.STA);
+			dropThread.Start();
+			dropThread.Join();
 		}
 
 		public void onClickTurnAdapterOnOff(object sender, System.Windows.RoutedEventArgs e) {
@@ -574,18 +574,18 @@ namespace BTWUIExt {
 
 			string strRetRootFolder = strRootFolder;
 
-			RegistryKey rk = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, "");
-			RegistryKey sk1 = rk.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
+			RegistryKey currentUserKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, "");
+			RegistryKey shellFoldersKey = currentUserKey.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
 
-			string strtmpRootFolder = sk1.GetValue("Personal") as string;
-			string[] parts = strtmpRootFolder.Split('\\');
+			string strDocumentsFolder = shellFoldersKey.GetValue("Personal") as string;
+			string[] parts = strDocumentsFolder.Split('\\');
 
 			// StartsWith here is case-sensitive and culture-sensitive.
-			if (strRetRootFolder.StartsWith(strtmpRootFolder)) {
-				strRetRootFolder = strRetRootFolder.Replace(strtmpRootFolder, parts[(parts.Length) - 1]);
+			if (strRetRootFolder.StartsWith(strDocumentsFolder)) {
+				strRetRootFolder = strRetRootFolder.Replace(strDocumentsFolder, parts[(parts.Length) - 1]);
 			}
-			sk1.Close();
-			rk.Close();
+			shellFoldersKey.Close();
+			currentUserKey.Close();
 			m_btwConfig.ODS(false, "-MainWindow.BeautifyRootFolder");
 			return strRetRootFolder;
 		}
@@ -670,32 +670,32 @@ namespace BTWUIExt {
 			m_btwConfig.ODS(false, "+MainWindow.UpdateServiceIconStatus");
 			// The icon list is cleared and rebuilt on each call, with one 16x16 icon per connected
 			// service in the order checked here.
-			SvcIconList callResult = ServiceIconlistBox.ItemsSource as SvcIconList;
-			callResult.Clear();
+			SvcIconList iconList = ServiceIconlistBox.ItemsSource as SvcIconList;
+			iconList.Clear();
 
 			if (m_btwConfig.getDialupConnectionState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED) {
 				m_btwConfig.ODS(false, "UpdateServiceIconStatus - Dialup connected.");
-				System.Windows.Controls.Image imgConnected1 = new System.Windows.Controls.Image();
-				imgConnected1.Source = iconConnectDisconnectDialup.Source;
-				imgConnected1.Width = 16;
-				imgConnected1.Height = 16;
-				callResult.addImage(imgConnected1);
+				System.Windows.Controls.Image imgConnected = new System.Windows.Controls.Image();
+				imgConnected.Source = iconConnectDisconnectDialup.Source;
+				imgConnected.Width = 16;
+				imgConnected.Height = 16;
+				iconList.addImage(imgConnected);
 			}
 			if (m_btwConfig.getHeadsetServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED) {
 				m_btwConfig.ODS(false, "UpdateServiceIconStatus - Headset connected.");
-				System.Windows.Controls.Image imgConnected2 = new System.Windows.Controls.Image();
-				imgConnected2.Source = iconConnectDisconnectHeadset.Source;
-				imgConnected2.Width = 16;
-				imgConnected2.Height = 16;
-				callResult.addImage(imgConnected2);
+				System.Windows.Controls.Image imgConnected = new System.Windows.Controls.Image();
+				imgConnected.Source = iconConnectDisconnectHeadset.Source;
+				imgConnected.Width = 16;
+				imgConnected.Height = 16;
+				iconList.addImage(imgConnected);
 			}
 			if (m_btwConfig.getStereoHeadsetServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED) {
 				m_btwConfig.ODS(false, "UpdateServiceIconStatus - Music/Audio connected.");
-				System.Windows.Controls.Image imgConnected3 = new System.Windows.Controls.Image();
-				imgConnected3.Source = iconConnectDisconnectBTDevice.Source;
-				imgConnected3.Width = 16;
-				imgConnected3.Height = 16;
-				callResult.addImage(imgConnected3);
+				System.Windows.Controls.Image imgConnected = new System.Windows.Controls.Image();
+				imgConnected.Source = iconConnectDisconnectBTDevice.Source;
+				imgConnected.Width = 16;
+				imgConnected.Height = 16;
+				iconList.addImage(imgConnected);
 
 			}
 			if (m_btwConfig.getAGServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED) {
@@ -706,11 +706,11 @@ namespace BTWUIExt {
 				if (App.m_btwConfig.GetNeedSCO() != 0) {
 					m_btwConfig.ODS(false, "GetNeedSCO is not equal to 0");
 					System.Console.WriteLine("GetNeedSCO is not equal to 0 (Console)");
-					System.Windows.Controls.Image imgConnected4 = new System.Windows.Controls.Image();
-					imgConnected4.Source = iconConnectDisconnectHeadset.Source;
-					imgConnected4.Width = 16;
-					imgConnected4.Height = 16;
-					callResult.addImage(imgConnected4);
+					System.Windows.Controls.Image imgConnected = new System.Windows.Controls.Image();
+					imgConnected.Source = iconConnectDisconnectHeadset.Source;
+					imgConnected.Width = 16;
+					imgConnected.Height = 16;
+					iconList.addImage(imgConnected);
 				}
 				else {
 					  m_btwConfig.ODS(false, "GetNeedSCO is equal to 0");
@@ -719,61 +719,61 @@ namespace BTWUIExt {
 			}
 			if (m_btwConfig.getAudioSourceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED) {
 				m_btwConfig.ODS(false, "UpdateServiceIconStatus - Audio Source connected.");
-				System.Windows.Controls.Image imgConnected5 = new System.Windows.Controls.Image();
+				System.Windows.Controls.Image imgConnected = new System.Windows.Controls.Image();
 				// Audio source shares the stereo headset's icon, so both connections show the same
 				// image.
-				imgConnected5.Source = iconConnectDisconnectBTDevice.Source;
-				imgConnected5.Width = 16;
-				imgConnected5.Height = 16;
-				callResult.addImage(imgConnected5);
+				imgConnected.Source = iconConnectDisconnectBTDevice.Source;
+				imgConnected.Width = 16;
+				imgConnected.Height = 16;
+				iconList.addImage(imgConnected);
 			}
 			if (m_btwConfig.getVDPSourceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED) {
 				m_btwConfig.ODS(false, "UpdateServiceIconStatus - Video connected.");
-				System.Windows.Controls.Image imgConnected6 = new System.Windows.Controls.Image();
-				imgConnected6.Source = icontxtVDPSource.Source;
-				imgConnected6.Width = 16;
-				imgConnected6.Height = 16;
-				callResult.addImage(imgConnected6);
+				System.Windows.Controls.Image imgConnected = new System.Windows.Controls.Image();
+				imgConnected.Source = icontxtVDPSource.Source;
+				imgConnected.Width = 16;
+				imgConnected.Height = 16;
+				iconList.addImage(imgConnected);
 			}
 			if (m_btwConfig.getActiveSyncState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED) {
 				m_btwConfig.ODS(false, "UpdateServiceIconStatus - ActiveSync connected.");
-				System.Windows.Controls.Image imgConnected7 = new System.Windows.Controls.Image();
-				imgConnected7.Source = iconActiveSync.Source;
-				imgConnected7.Width = 16;
-				imgConnected7.Height = 16;
-				callResult.addImage(imgConnected7);
+				System.Windows.Controls.Image imgConnected = new System.Windows.Controls.Image();
+				imgConnected.Source = iconActiveSync.Source;
+				imgConnected.Width = 16;
+				imgConnected.Height = 16;
+				iconList.addImage(imgConnected);
 			}
 			if (m_btwConfig.getLAPServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED) {
 				m_btwConfig.ODS(false, "UpdateServiceIconStatus - Personal Area Network connected.");
-				System.Windows.Controls.Image imgConnected8 = new System.Windows.Controls.Image();
-				imgConnected8.Source = iconSPP.Source;
-				imgConnected8.Width = 16;
-				imgConnected8.Height = 16;
-				callResult.addImage(imgConnected8);
+				System.Windows.Controls.Image imgConnected = new System.Windows.Controls.Image();
+				imgConnected.Source = iconSPP.Source;
+				imgConnected.Width = 16;
+				imgConnected.Height = 16;
+				iconList.addImage(imgConnected);
 			}
 			if (m_btwConfig.getMapServiceState() == BTW_ITEM_STATE.BTW_ITEM_STATE_CONNECTED) {
 				m_btwConfig.ODS(false, "UpdateServiceIconStatus - SMS connected.");
-				System.Windows.Controls.Image imgConnected9 = new System.Windows.Controls.Image();
-				imgConnected9.Source = iconSMS.Source;
-				imgConnected9.Width = 16;
-				imgConnected9.Height = 16;
-				callResult.addImage(imgConnected9);
+				System.Windows.Controls.Image imgConnected = new System.Windows.Controls.Image();
+				imgConnected.Source = iconSMS.Source;
+				imgConnected.Width = 16;
+				imgConnected.Height = 16;
+				iconList.addImage(imgConnected);
 			}
 			if (getProximityState() == "BTW_ITEM_STATE_CONNECTED") {
 				m_btwConfig.ODS(false, "UpdateServiceIconStatus - Proximity connected.");
-				System.Windows.Controls.Image imgConnected10 = new System.Windows.Controls.Image();
-				imgConnected10.Source = iconProximity.Source;
-				imgConnected10.Width = 16;
-				imgConnected10.Height = 16;
-				callResult.addImage(imgConnected10);
+				System.Windows.Controls.Image imgConnected = new System.Windows.Controls.Image();
+				imgConnected.Source = iconProximity.Source;
+				imgConnected.Width = 16;
+				imgConnected.Height = 16;
+				iconList.addImage(imgConnected);
 			}
 			if (m_bHidConnected) {
 				m_btwConfig.ODS(false, "UpdateServiceIconStatus - Hid remote connected.");
-				System.Windows.Controls.Image imgConnected11 = new System.Windows.Controls.Image();
-				imgConnected11.Source = iconRemoteHid.Source;
-				imgConnected11.Width = 16;
-				imgConnected11.Height = 16;
-				callResult.addImage(imgConnected11);
+				System.Windows.Controls.Image imgConnected = new System.Windows.Controls.Image();
+				imgConnected.Source = iconRemoteHid.Source;
+				imgConnected.Width = 16;
+				imgConnected.Height = 16;
+				iconList.addImage(imgConnected);
 			}
 			m_btwConfig.ODS(false, "-MainWindow.UpdateServiceIconStatus");
 		}
