@@ -78,23 +78,23 @@ namespace BTWUIExt
                     // remain in place while connecting.
                     if (imageLink1.Source == null)
                     {
-                        BitmapImage myBitmapImage1 = new BitmapImage();
+                        BitmapImage notConnectedImage = new BitmapImage();
 
                         // BitmapImage.UriSource must be in a BeginInit/EndInit block.
-                        myBitmapImage1.BeginInit();
-                        myBitmapImage1.UriSource = new Uri("pack://application:,,/Resources/NotConnected.jpg", UriKind.RelativeOrAbsolute);
-                        myBitmapImage1.EndInit();
+                        notConnectedImage.BeginInit();
+                        notConnectedImage.UriSource = new Uri("pack://application:,,/Resources/NotConnected.jpg", UriKind.RelativeOrAbsolute);
+                        notConnectedImage.EndInit();
 
-                        BitmapImage myBitmapImage2 = new BitmapImage();
+                        BitmapImage notConnectedNoXImage = new BitmapImage();
 
                         // BitmapImage.UriSource must be in a BeginInit/EndInit block.
-                        myBitmapImage2.BeginInit();
-                        myBitmapImage2.UriSource = new Uri("pack://application:,,/Resources/NotConnectedNoX.jpg", UriKind.RelativeOrAbsolute);
-                        myBitmapImage2.EndInit();
+                        notConnectedNoXImage.BeginInit();
+                        notConnectedNoXImage.UriSource = new Uri("pack://application:,,/Resources/NotConnectedNoX.jpg", UriKind.RelativeOrAbsolute);
+                        notConnectedNoXImage.EndInit();
 
-                        imageLink1.Source = myBitmapImage2;
-                        imageLink2.Source = myBitmapImage1;
-                        imageLink3.Source = myBitmapImage2;
+                        imageLink1.Source = notConnectedNoXImage;
+                        imageLink2.Source = notConnectedImage;
+                        imageLink3.Source = notConnectedNoXImage;
                     }
                 }
                 return;
@@ -192,10 +192,10 @@ namespace BTWUIExt
                 {
                     // A level of 0 is treated as not yet available and starts the retry polling
                     // below.
-                    uint val = m_btwConfig.GapGetBatteryLevel();
+                    uint batteryLevel = m_btwConfig.GapGetBatteryLevel();
                 
-                    m_btwConfig.ODS(false, "Headset Battery Level= " + val.ToString());
-                    if (val == 0)
+                    m_btwConfig.ODS(false, "Headset Battery Level= " + batteryLevel.ToString());
+                    if (batteryLevel == 0)
                     {
                         m_btwConfig.ODS(false, "Headset Battery Level checking" + m_nElapsedCountHS.ToString());
                        
@@ -217,7 +217,7 @@ namespace BTWUIExt
                             m_btwConfig.ODS(false, "Headset Battery Level checking timer has stopped");
                         }
                     }
-                    else if (val != 0)
+                    else if (batteryLevel != 0)
                     {
                         // The interval below is set only while the timer is disabled. Stopping it
                         // here is what switches the first non-zero reading from the 1 s retry rate
@@ -238,7 +238,7 @@ namespace BTWUIExt
 
                         wbtOSUtils osUtils = new wbtOSUtils();
                         // With a level of 42 this gives the btrez string, a space, then "42%".
-                        battText = osUtils.GetStringFromBtrez(10247) + " " + val.ToString() + "%"; 
+                        battText = osUtils.GetStringFromBtrez(10247) + " " + batteryLevel.ToString() + "%"; 
 
                         if (m_bIconHSInitialized == false)
                         {
@@ -265,15 +265,15 @@ namespace BTWUIExt
                         // 3, and 95 and above give 4. For example, 50 loads battery_2.bmp and 95
                         // loads battery_4.bmp.
                         int index = 0;
-                        if (val < 6)
+                        if (batteryLevel < 6)
                         {
                             index = 0;
                         }
-                        else if (val < 36)
+                        else if (batteryLevel < 36)
                             index = 1;
-                        else if (val < 66)
+                        else if (batteryLevel < 66)
                             index = 2;
-                        else if (val < 95)
+                        else if (batteryLevel < 95)
                             index = 3;
                         else
                             index = 4;
@@ -292,23 +292,23 @@ namespace BTWUIExt
                 txtMyBTDeviceName.Text = m_btwConfig.getDeviceName();
                 txtMyBTDeviceNameExt.Text = "(" + App.GetString(App.BTWUIExtResourceIDS.StringConnected) + ")";
 
-                BitmapImage myBitmapImage = new BitmapImage();
+                BitmapImage connectedImage = new BitmapImage();
 
                 // BitmapImage.UriSource must be in a BeginInit/EndInit block.
-                myBitmapImage.BeginInit();
-                myBitmapImage.UriSource = new Uri("pack://application:,,/Resources/Connected.bmp", UriKind.RelativeOrAbsolute);
-                myBitmapImage.EndInit();
+                connectedImage.BeginInit();
+                connectedImage.UriSource = new Uri("pack://application:,,/Resources/Connected.bmp", UriKind.RelativeOrAbsolute);
+                connectedImage.EndInit();
 
-                BitmapImage myBitmapImage2 = new BitmapImage();
+                BitmapImage blueConnectedImage = new BitmapImage();
 
                 // BitmapImage.UriSource must be in a BeginInit/EndInit block.
-                myBitmapImage2.BeginInit();
-                myBitmapImage2.UriSource = new Uri("pack://application:,,/Resources/BlueConnected.jpg", UriKind.RelativeOrAbsolute);
-                myBitmapImage2.EndInit();
+                blueConnectedImage.BeginInit();
+                blueConnectedImage.UriSource = new Uri("pack://application:,,/Resources/BlueConnected.jpg", UriKind.RelativeOrAbsolute);
+                blueConnectedImage.EndInit();
 
-                imageLink1.Source = myBitmapImage;
-                imageLink2.Source = myBitmapImage2;
-                imageLink3.Source = myBitmapImage;
+                imageLink1.Source = connectedImage;
+                imageLink2.Source = blueConnectedImage;
+                imageLink3.Source = connectedImage;
 
                 // The text and image are empty or null when no headset service is connected or the
                 // level was 0. That clears any battery shown earlier.
@@ -322,23 +322,23 @@ namespace BTWUIExt
                 txtMyBTDeviceName.Text = m_btwConfig.getDeviceName();
                 txtMyBTDeviceNameExt.Text = "(" + App.GetString(App.BTWUIExtResourceIDS.StringDisconnected) + ")";
 
-                BitmapImage myBitmapImage1 = new BitmapImage();
+                BitmapImage notConnectedImage = new BitmapImage();
 
                 // BitmapImage.UriSource must be in a BeginInit/EndInit block.
-                myBitmapImage1.BeginInit();
-                myBitmapImage1.UriSource = new Uri("pack://application:,,/Resources/NotConnected.jpg", UriKind.RelativeOrAbsolute);
-                myBitmapImage1.EndInit();
+                notConnectedImage.BeginInit();
+                notConnectedImage.UriSource = new Uri("pack://application:,,/Resources/NotConnected.jpg", UriKind.RelativeOrAbsolute);
+                notConnectedImage.EndInit();
 
-                BitmapImage myBitmapImage2 = new BitmapImage();
+                BitmapImage notConnectedNoXImage = new BitmapImage();
 
                 // BitmapImage.UriSource must be in a BeginInit/EndInit block.
-                myBitmapImage2.BeginInit();
-                myBitmapImage2.UriSource = new Uri("pack://application:,,/Resources/NotConnectedNoX.jpg", UriKind.RelativeOrAbsolute);
-                myBitmapImage2.EndInit();
+                notConnectedNoXImage.BeginInit();
+                notConnectedNoXImage.UriSource = new Uri("pack://application:,,/Resources/NotConnectedNoX.jpg", UriKind.RelativeOrAbsolute);
+                notConnectedNoXImage.EndInit();
 
-                imageLink1.Source = myBitmapImage2;
-                imageLink2.Source = myBitmapImage1;
-                imageLink3.Source = myBitmapImage2;
+                imageLink1.Source = notConnectedNoXImage;
+                imageLink2.Source = notConnectedImage;
+                imageLink3.Source = notConnectedNoXImage;
 
                 txtHeadsetBatteryLevel.Text = "";
                 imageBTDeviceBattery.Source = null;
