@@ -30,7 +30,7 @@ namespace BTWUIExt
         /// offers them (its order of preference), or dsUnknown. Clipboard format names are
         /// compared without case, as Windows registers them.
         /// </summary>
-        public dragDSFormat isAllowedUpdate(string[] offeredFormats)
+        public dragDSFormat getAllowedFormat(string[] offeredFormats)
         {
             foreach (string format in offeredFormats)
             {

@@ -52,7 +52,7 @@ namespace BTWUIExt {
 			else {
 				// Picks the first allowed format from the offered format names. On dsUnknown
 				// nothing is sent.
-				dragDSFormat dsFormat = m_allowedDataTypes.isAllowedUpdate(m_args.Data.GetFormats());
+				dragDSFormat dsFormat = m_allowedDataTypes.getAllowedFormat(m_args.Data.GetFormats());
 
 				if (!(dsFormat == dragDSFormat.dsUnknown)) {
 					switch (dsFormat) {

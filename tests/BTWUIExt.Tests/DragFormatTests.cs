@@ -16,7 +16,7 @@ namespace BTWUIExt.Tests
         {
             string[] offered = { "RenPrivateSourceFolder", "RenPrivateMessages", "FileGroupDescriptorW", "FileContents", "UnicodeText", "Csv" };
 
-            dragDSFormat format = m_allowed.isAllowedUpdate(offered);
+            dragDSFormat format = m_allowed.getAllowedFormat(offered);
 
             Assert.Equal(dragDSFormat.dsOutlook, format);
             Assert.Equal(1u, (uint)(int)format);
@@ -28,7 +28,7 @@ namespace BTWUIExt.Tests
         {
             string[] offered = { "Biff8", "Text", "Csv" };
 
-            dragDSFormat format = m_allowed.isAllowedUpdate(offered);
+            dragDSFormat format = m_allowed.getAllowedFormat(offered);
 
             Assert.Equal(dragDSFormat.dsCSV, format);
             Assert.Equal(2u, (uint)(int)format);
@@ -38,14 +38,14 @@ namespace BTWUIExt.Tests
         [Fact]
         public void TheSourcesFirstAllowedFormatWins()
         {
-            Assert.Equal(dragDSFormat.dsCSV, m_allowed.isAllowedUpdate(new[] { "CSV", "RenPrivateMessages" }));
+            Assert.Equal(dragDSFormat.dsCSV, m_allowed.getAllowedFormat(new[] { "CSV", "RenPrivateMessages" }));
         }
 
         [Fact]
         public void OtherDataIsRefusedAndHasNoReadFormat()
         {
-            Assert.Equal(dragDSFormat.dsUnknown, m_allowed.isAllowedUpdate(new[] { "UnicodeText", "Text", "FileContents" }));
-            Assert.Equal(dragDSFormat.dsUnknown, m_allowed.isAllowedUpdate(new string[0]));
+            Assert.Equal(dragDSFormat.dsUnknown, m_allowed.getAllowedFormat(new[] { "UnicodeText", "Text", "FileContents" }));
+            Assert.Equal(dragDSFormat.dsUnknown, m_allowed.getAllowedFormat(new string[0]));
             Assert.Null(m_allowed.getDragReadFormat(dragDSFormat.dsUnknown));
         }
     }
