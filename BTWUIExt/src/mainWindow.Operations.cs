@@ -91,7 +91,7 @@ namespace BTWUIExt
         /// </summary>
         public void onClickSetUnsetAVAudioOption(object sender, RoutedEventArgs e)
         {
-            m_btwConfig.ODS(false, "+MainWindow.onClickSetUnsetHFAudioOption");
+            m_btwConfig.ODS(false, "+MainWindow.onClickSetUnsetAVAudioOption");
 
             if ((chkEnableDisableStereoHS.IsChecked == false) && (chkEnableDisableStereoHS.IsChecked.HasValue))
             {
@@ -209,7 +209,7 @@ namespace BTWUIExt
         /// </summary>
         public void onClickSCMSTSettings(object sender, RoutedEventArgs e)
         {
-            m_btwConfig.ODS(false, "+MainWindow.onClickSyncSettings");
+            m_btwConfig.ODS(false, "+MainWindow.onClickSCMSTSettings");
             // The prompt text is the SCMS checkbox's own caption.
             MessageBoxResult messageResult = App.ShowMessage(this,
                 App.GetString(App.BTWUIExtResourceIDS.stringGeneralMessageCaption),
@@ -226,7 +226,7 @@ namespace BTWUIExt
                 m_btwConfig.SetSCMSSetting(0);
             }
             m_btwConfig.SaveStereoHeadsetConfig();
-            m_btwConfig.ODS(false, "-MainWindow.onClickSyncSettings");
+            m_btwConfig.ODS(false, "-MainWindow.onClickSCMSTSettings");
         }
         #endregion
 
