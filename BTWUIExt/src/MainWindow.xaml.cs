@@ -45,19 +45,19 @@ namespace BTWUIExt
             // below switch it to another system file, together with an index that is only
             // meaningful for that file.
             string windir = System.Environment.GetEnvironmentVariable("windir");
-            string bthpropsPath = windir + "\\system32\\bthprops.cpl";
+            string iconSourcePath = windir + "\\system32\\bthprops.cpl";
             m_btwConfig.ODS(false, "MainWindow.UICustomizeIcons.  Device Type = " + m_devType.ToString());
 
             var OS = Environment.OSVersion;
-            string deviceFileName10 = "";
-            int deviceIconIndex10 = 0;
-            // The true condition covers 6.1 and every later version. Below 6.1, deviceFileName10
+            string platformIconFile = "";
+            int platformIconIndex = 0;
+            // The true condition covers 6.1 and every later version. Below 6.1, platformIconFile
             // stays empty, so the platform-icon extraction further down is skipped.
             if (OS.Version.Major > 6 || (OS.Version.Major == 6 && OS.Version.Minor >= 1))
             {
-                deviceFileName10 = m_btwConfig.GetDeviceIconFilename();
-                deviceIconIndex10 = m_btwConfig.GetDeviceIconIndex();
-                m_btwConfig.ODS(false, "MainWindow.UICustomizeIcons.  WIN7 DEVICE:" + deviceFileName10 + " INDEX:" + deviceIconIndex10.ToString());
+                platformIconFile = m_btwConfig.GetDeviceIconFilename();
+                platformIconIndex = m_btwConfig.GetDeviceIconIndex();
+                m_btwConfig.ODS(false, "MainWindow.UICustomizeIcons.  WIN7 DEVICE:" + platformIconFile + " INDEX:" + platformIconIndex.ToString());
             }
 
             switch (m_devType)
@@ -83,7 +83,7 @@ namespace BTWUIExt
                     deviceindex = deviceIconIndex[10];
                     // The keyboard icon comes from main.cpl. Line 273 loads it from the same file
                     // with this index.
-                    bthpropsPath = windir + "\\system32\\main.cpl";
+                    iconSourcePath = windir + "\\system32\\main.cpl";
                     break;
                 case BTW_DEVICE_TYPE.WBT_DEVICE_AUDIO:
                 case BTW_DEVICE_TYPE.WBT_DEVICE_HEADSET:
@@ -94,7 +94,7 @@ namespace BTWUIExt
                         // On this branch deviceFile is left at "unknown_reg", so the bitmap and
                         // .ico are written under that name.
                         deviceindex = 2033;
-                        bthpropsPath = windir + "\\system32\\DDORes.dll";
+                        iconSourcePath = windir + "\\system32\\DDORes.dll";
                     }
                     else
                     {
@@ -107,7 +107,7 @@ namespace BTWUIExt
                         else
                         {
                             deviceindex = 110;
-                            bthpropsPath = windir + "\\system32\\FunctionDiscoveryFolder.dll";
+                            iconSourcePath = windir + "\\system32\\FunctionDiscoveryFolder.dll";
                         }
                     }
                     break;
@@ -117,7 +117,7 @@ namespace BTWUIExt
                     if (OS.Version.Major == 6 && OS.Version.Minor == 1)
                     {
                         deviceindex = 2033;
-                        bthpropsPath = windir + "\\system32\\DDORes.dll";
+                        iconSourcePath = windir + "\\system32\\DDORes.dll";
                     }
                     else
                     {
@@ -133,7 +133,7 @@ namespace BTWUIExt
                     if (OS.Version.Major == 6 && OS.Version.Minor == 1)
                     {
                         deviceindex = 2011;
-                        bthpropsPath = windir + "\\system32\\DDORes.dll";
+                        iconSourcePath = windir + "\\system32\\DDORes.dll";
                     }
                     else
                     {
@@ -143,7 +143,7 @@ namespace BTWUIExt
                         else
                         {
                             deviceindex = 104;
-                            bthpropsPath = windir + "\\system32\\FunctionDiscoveryFolder.dll";
+                            iconSourcePath = windir + "\\system32\\FunctionDiscoveryFolder.dll";
                         }
                     }
                     break;
@@ -151,7 +151,7 @@ namespace BTWUIExt
                     if (OS.Version.Major == 6 && OS.Version.Minor == 1)
                     {
                         deviceindex = 2553;
-                        bthpropsPath = windir + "\\system32\\DDORes.dll";
+                        iconSourcePath = windir + "\\system32\\DDORes.dll";
                     }
                     else
                     {
@@ -161,7 +161,7 @@ namespace BTWUIExt
                         else
                         {
                             deviceindex = 105;
-                            bthpropsPath = windir + "\\system32\\FunctionDiscoveryFolder.dll";
+                            iconSourcePath = windir + "\\system32\\FunctionDiscoveryFolder.dll";
                         }
                     }
                     break;
@@ -172,7 +172,7 @@ namespace BTWUIExt
                     if (OS.Version.Major == 6 && OS.Version.Minor == 1)
                     {
                         deviceindex = 2001;
-                        bthpropsPath = windir + "\\system32\\DDORes.dll";
+                        iconSourcePath = windir + "\\system32\\DDORes.dll";
                     }
                     else
                     {
@@ -182,7 +182,7 @@ namespace BTWUIExt
                         else
                         {
                             deviceindex = 119;
-                            bthpropsPath = windir + "\\system32\\FunctionDiscoveryFolder.dll";
+                            iconSourcePath = windir + "\\system32\\FunctionDiscoveryFolder.dll";
                         }
                     }
                     break;
@@ -192,10 +192,10 @@ namespace BTWUIExt
             m_btwConfig.ODS(false, "MainWindow.UICustomizeIcons.  Creating Directory .\\resources\\");
             // This is the application folder, which the siteoforigin pack URIs read from.
             // Create() does nothing if the folder already exists.
-            DirectoryInfo rootPath2 = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory + "resources\\");
+            DirectoryInfo resourcesDir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory + "resources\\");
             IntPtr pIcon = IntPtr.Zero;
 
-            rootPath2.Create();
+            resourcesDir.Create();
             m_btwConfig.ODS(false, "MainWindow.UICustomizeIcons.  Creating Directory .\\resources\\ - created");
             // The bitmaps are written next to the executing assembly, which the siteoforigin pack
             // URIs below read back.
@@ -204,22 +204,22 @@ namespace BTWUIExt
             bool bRet = false;
             m_btwConfig.ODS(false, "MainWindow.UICustomizeIcons.  Extracting desktop_reg");
             // The computer bitmap always comes from bthprops.cpl at the computer table index
-            // (160). It ignores bthpropsPath, which the switch may have redirected.
+            // (160). It ignores iconSourcePath, which the switch may have redirected.
             bRet = m_wbtosUtils.ExtractIconToBitmap(deviceIconIndex[3], windir + "\\system32\\bthprops.cpl", BaseDirectory + "\\Resources\\desktop_reg.bmp");
             m_btwConfig.ODS(false, "MainWindow.UICustomizeIcons.  Completed extracting desktop_reg retVal = " + bRet.ToString());
-            m_btwConfig.ODS(false, "MainWindow.UICustomizeIcons.  Extracting device icon " + deviceFile + " from " + bthpropsPath + " at index " + deviceindex);
+            m_btwConfig.ODS(false, "MainWindow.UICustomizeIcons.  Extracting device icon " + deviceFile + " from " + iconSourcePath + " at index " + deviceindex);
             bRet = false;
             // The platform-reported icon wins when present. On success the path and index are
             // overwritten and pIcon is loaded. A non-zero pIcon then skips the whole fallback
             // block at 243.
-            if (deviceFileName10.Length > 0)
+            if (platformIconFile.Length > 0)
             {
-                bRet = m_wbtosUtils.ExtractIconToBitmap(deviceIconIndex10, deviceFileName10, BaseDirectory + "\\Resources\\" + deviceFile + ".bmp");
+                bRet = m_wbtosUtils.ExtractIconToBitmap(platformIconIndex, platformIconFile, BaseDirectory + "\\Resources\\" + deviceFile + ".bmp");
                 if (bRet)
                 {
-                    bthpropsPath = deviceFileName10;
-                    deviceindex = deviceIconIndex10;
-                    pIcon = m_wbtosUtils.LoadIconFromPath(deviceFileName10, (uint)deviceIconIndex10);
+                    iconSourcePath = platformIconFile;
+                    deviceindex = platformIconIndex;
+                    pIcon = m_wbtosUtils.LoadIconFromPath(platformIconFile, (uint)platformIconIndex);
                 }
             }
 
@@ -227,7 +227,7 @@ namespace BTWUIExt
             // the same deviceFile bitmap name using the switch's choice.
             if (bRet == false)
             {
-                bRet = m_wbtosUtils.ExtractIconToBitmap(deviceindex, bthpropsPath, BaseDirectory + "\\Resources\\" + deviceFile + ".bmp");
+                bRet = m_wbtosUtils.ExtractIconToBitmap(deviceindex, iconSourcePath, BaseDirectory + "\\Resources\\" + deviceFile + ".bmp");
             }
             m_btwConfig.ODS(false, "MainWindow.UICustomizeIcons.  Completed extracting device icon retVal = " + bRet.ToString());
 
@@ -238,14 +238,14 @@ namespace BTWUIExt
             if (OS.Version.Major > 6 || (OS.Version.Major == 6 && OS.Version.Minor >= 1))
             {
 
-                string deviceFileName11 = m_btwConfig.GetLocalDeviceIconFilename();
-                int deviceIconIndex11 = m_btwConfig.GetLocalDeviceIconIndex();
-                m_btwConfig.ODS(false, "MainWindow.UICustomizeIcons.  WIN7 LOCAL DEVICE:" + deviceFileName11 + " INDEX:" + deviceIconIndex11.ToString());
+                string localIconFile = m_btwConfig.GetLocalDeviceIconFilename();
+                int localIconIndex = m_btwConfig.GetLocalDeviceIconIndex();
+                m_btwConfig.ODS(false, "MainWindow.UICustomizeIcons.  WIN7 LOCAL DEVICE:" + localIconFile + " INDEX:" + localIconIndex.ToString());
                 // An empty filename from the config means no local icon. desktop_reg2 is then
                 // never written, and the desktop_reg bitmap is shown instead.
-                if (deviceFileName11.Length > 0)
+                if (localIconFile.Length > 0)
                 {
-                    bRet = m_wbtosUtils.ExtractIconToBitmap(deviceIconIndex11, deviceFileName11, BaseDirectory + "\\Resources\\desktop_reg2.bmp");
+                    bRet = m_wbtosUtils.ExtractIconToBitmap(localIconIndex, localIconFile, BaseDirectory + "\\Resources\\desktop_reg2.bmp");
                 }
             }
 
@@ -364,17 +364,17 @@ namespace BTWUIExt
         /// given color. Hover handlers are attached here. The caller attaches Click, so each call
         /// yields a fresh link needing its own handler.
         /// </summary>
-        private Hyperlink SetHyperLinkText(TextBlock t, String sText, Brush b)
+        private Hyperlink SetHyperLinkText(TextBlock textBlock, String sText, Brush foreground)
         {
             m_btwConfig.ODS(false, "+MainWindow.SetHyperLinkText");
-            t.Text = sText;
+            textBlock.Text = sText;
             // Spanning ContentStart to ContentEnd wraps exactly the text just assigned. The text
             // must be set before this line.
-            Hyperlink hlinkObj = new Hyperlink(t.ContentStart, t.ContentEnd);
+            Hyperlink hlinkObj = new Hyperlink(textBlock.ContentStart, textBlock.ContentEnd);
             hlinkObj.TextDecorations = null;
             hlinkObj.MouseEnter += new MouseEventHandler(onMouseEnter_Hyperlink);
             hlinkObj.MouseLeave += new MouseEventHandler(onMouseLeave_Hyperlink);
-            hlinkObj.Foreground = b;
+            hlinkObj.Foreground = foreground;
             m_btwConfig.ODS(false, "-MainWindow.SetHyperLinkText");
             return hlinkObj;
         }
