@@ -83,19 +83,19 @@ namespace BTWUIExt
         {            
             m_btwConfig.ODS(false, "+MainWindow.GetProximityPowerSaveOption");
             int powerSaveOption = 0;
-            string strWindowsStateValName = "PowerSaveOption";
+            string strValueName = "PowerSaveOption";
             // An empty machine name opens the local machine's hive rather than a remote one.
             RegistryKey rk_localMachine = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
             RegistryKey rk_sub = rk_localMachine.OpenSubKey(@"SOFTWARE\Talvalio\BTConfig\Proximity");
             if (rk_sub != null)
             {
-                Object obj = rk_sub.GetValue(strWindowsStateValName);
-                if (obj != null)
+                Object regValue = rk_sub.GetValue(strValueName);
+                if (regValue != null)
                 {
                     // The value must be a DWORD; any other registry type makes this cast throw
                     // InvalidCastException, which is not caught. A missing key or value leaves the
                     // option at 0.
-                    powerSaveOption = (int)obj;
+                    powerSaveOption = (int)regValue;
                 }
                 rk_sub.Close();
             }
@@ -107,7 +107,7 @@ namespace BTWUIExt
         {            
             m_btwConfig.ODS(false, "+MainWindow.SaveProximityPowerSaveOption");
             bool bSaved = false;
-            string strSubKey = "PowerSaveOption";
+            string strValueName = "PowerSaveOption";
             RegistryKey rk_localMachine = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
             RegistryKey rk_sub = null;
             try
@@ -125,7 +125,7 @@ namespace BTWUIExt
                 try
                 {
                     // Written as a DWORD so GetProximityPowerSaveOption can unbox it as int.
-                    rk_sub.SetValue(strSubKey, powerSaveOption, RegistryValueKind.DWord);
+                    rk_sub.SetValue(strValueName, powerSaveOption, RegistryValueKind.DWord);
                     bSaved = true;
                 }
                 catch (System.Exception e)
@@ -142,19 +142,19 @@ namespace BTWUIExt
         {
             m_btwConfig.ODS(false, "+MainWindow.IsProximityPowerSaveEnabled");
             bool bEnabled = false;
-            string strWindowsStateValName = "EnablePowerSave";
+            string strValueName = "EnablePowerSave";
             int enablePowerSave = 0;
   
             RegistryKey rk_localMachine = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
             RegistryKey rk_sub = rk_localMachine.OpenSubKey(@"SOFTWARE\Talvalio\BTConfig\Proximity");
             if (rk_sub != null)
             {
-                Object obj = rk_sub.GetValue(strWindowsStateValName); // Get the enable power save switch
-                if (obj != null)
+                Object regValue = rk_sub.GetValue(strValueName); // Get the enable power save switch
+                if (regValue != null)
                 {
                     // As above, a non-DWORD value makes this cast throw. Any non-zero DWORD counts
                     // as enabled.
-                    enablePowerSave = (int)obj;
+                    enablePowerSave = (int)regValue;
                     if (enablePowerSave != 0)
                     {
                         m_btwConfig.ODS(false, "MainWindow.IsProximityPowerSaveEnabled - returning false");
@@ -258,13 +258,13 @@ namespace BTWUIExt
         }
 		private void Lock_Slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
 		{
-			long pda;
+			long bdAddr;
 			// The address is read as hex, e.g. "0A1B2C3D4E5F" becomes 0x0A1B2C3D4E5F. A non-hex or
 			// empty string throws FormatException out of this handler. The unchecked cast from
 			// ulong keeps the bit pattern.
-			pda = (long)ulong.Parse(App.m_sdeviceAddr, System.Globalization.NumberStyles.AllowHexSpecifier);
+			bdAddr = (long)ulong.Parse(App.m_sdeviceAddr, System.Globalization.NumberStyles.AllowHexSpecifier);
 			ProxODS("Btwuiext: sliderProxRSSI_ValueChanged value= " + Lock_SliderUsrCtrl.LowerSlider.Value);
-			m_btw_prox.ProximitySetRSSILock(pda, Lock_SliderUsrCtrl.LowerSlider.Value);		
+			m_btw_prox.ProximitySetRSSILock(bdAddr, Lock_SliderUsrCtrl.LowerSlider.Value);		
 		}
         #endregion
         #region Private methods for MAP State Callback
@@ -331,7 +331,7 @@ namespace BTWUIExt
         {
             m_btwConfig.ODS(false, "+MainWindow.IsOKToShowCallNumber");
             bool bIsOk = true;
-            string strWindowsStateValName = "DisableCallNumber";
+            string strValueName = "DisableCallNumber";
             int disableCallNumber = 0;
 
             string strConfigInfoSubKey = @"Software\Talvalio\BTConfig\Devices\";
@@ -347,12 +347,12 @@ namespace BTWUIExt
             RegistryKey rk_sub = rk_localMachine.OpenSubKey(format_dev_str);
             if (rk_sub != null)
             {
-                Object obj = rk_sub.GetValue(strWindowsStateValName);
-                if (obj != null)
+                Object regValue = rk_sub.GetValue(strValueName);
+                if (regValue != null)
                 {
                     // Any non-zero DWORD hides the call number. A missing key or value keeps the
                     // default of showing it.
-                    disableCallNumber = (int)obj;
+                    disableCallNumber = (int)regValue;
                     if (disableCallNumber != 0)
                     {
                         m_btwConfig.ODS(false, "MainWindow.IsOKToShowCallNumber - returning false");
@@ -577,11 +577,11 @@ namespace BTWUIExt
             listItemSMSGroup.Background = new LinearGradientBrush(Colors.White, topLeftGreyColor, 0.0);
             listItemRemoteHidGroup.Background = new LinearGradientBrush(Colors.White, topLeftGreyColor, 0.0);
 
-            SolidColorBrush b = new SolidColorBrush();
-            b.Color = Colors.White;
+            SolidColorBrush whiteBrush = new SolidColorBrush();
+            whiteBrush.Color = Colors.White;
 
             string settingText = expanderSCMSSettings.Header.ToString();
-            Hyperlink hlSettings = SetHyperLinkText(txtSCMSTSettings, settingText, b);
+            Hyperlink hlSettings = SetHyperLinkText(txtSCMSTSettings, settingText, whiteBrush);
             hlSettings.Click += new System.Windows.RoutedEventHandler(onClickSCMSTSettings);
 
             // There is no default case, so device types not listed keep only the common setup
