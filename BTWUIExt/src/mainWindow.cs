@@ -791,13 +791,13 @@ namespace BTWUIExt
         {
             m_btwConfig.ODS(false, "+MainWindow.ShowServiceIconsonUI");
             // Service icon images
-            System.Windows.Media.Imaging.BitmapImage bi;
-            bi = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_IRMC_SYNC, "sync");
-             iconBackupAddressBook.Source = bi;
+            System.Windows.Media.Imaging.BitmapImage syncImage;
+            syncImage = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_IRMC_SYNC, "sync");
+             iconBackupAddressBook.Source = syncImage;
 
-             System.Windows.Media.Imaging.BitmapImage bi2;
-             bi2 = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_OBEX_FILE_TRANSFER, "FTP");
-            iconBrowseFiles.Source = bi2;
+             System.Windows.Media.Imaging.BitmapImage ftpImage;
+             ftpImage = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_OBEX_FILE_TRANSFER, "FTP");
+            iconBrowseFiles.Source = ftpImage;
 
              System.Windows.Media.Imaging.BitmapImage bi3;
              bi3 = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_AUDIO_SOURCE, "AudioSource");
@@ -820,14 +820,14 @@ namespace BTWUIExt
 
             // Image objects are shared between controls: restore and sync reuse the sync image,
             // and send reuses the file-transfer image.
-            iconRestoreAddressBook.Source = bi;
-            iconSendFiles.Source = bi2;
+            iconRestoreAddressBook.Source = syncImage;
+            iconSendFiles.Source = ftpImage;
 
             System.Windows.Media.Imaging.BitmapImage bi7;
              bi7 = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_SERIAL_PORT, "SPP");
             iconSPP.Source = bi7;
 
-            iconsynctoComputer.Source = bi;
+            iconsynctoComputer.Source = syncImage;
 
             m_btwConfig.ODS(false, "MainWindow.ShowServiceIconsonUI t");
             //------- Icons required for Dialup ------//
@@ -852,28 +852,28 @@ namespace BTWUIExt
             iconSMS.Source = bi12;
 
             //---FindMe icon ---//
-            System.Windows.Media.Imaging.BitmapImage bi13;
-            bi13 = new System.Windows.Media.Imaging.BitmapImage();
-            bi13.BeginInit();
-            bi13.UriSource = new Uri("pack://application:,,/Resources/findme.ico", UriKind.RelativeOrAbsolute);
-            bi13.EndInit();
-            iconFindMe.Source = bi13;
+            System.Windows.Media.Imaging.BitmapImage findMeImage;
+            findMeImage = new System.Windows.Media.Imaging.BitmapImage();
+            findMeImage.BeginInit();
+            findMeImage.UriSource = new Uri("pack://application:,,/Resources/findme.ico", UriKind.RelativeOrAbsolute);
+            findMeImage.EndInit();
+            iconFindMe.Source = findMeImage;
 
             //---ActiveSync icon ---//
-            System.Windows.Media.Imaging.BitmapImage bi14 = new System.Windows.Media.Imaging.BitmapImage();
-            bi14.BeginInit();
-            bi14.UriSource = new Uri("pack://application:,,/Resources/activesync.ico", UriKind.RelativeOrAbsolute);
-            bi14.EndInit();
-            iconActiveSync.Source = bi14;
+            System.Windows.Media.Imaging.BitmapImage activeSyncImage = new System.Windows.Media.Imaging.BitmapImage();
+            activeSyncImage.BeginInit();
+            activeSyncImage.UriSource = new Uri("pack://application:,,/Resources/activesync.ico", UriKind.RelativeOrAbsolute);
+            activeSyncImage.EndInit();
+            iconActiveSync.Source = activeSyncImage;
             
             //---Remote Hid icon ---//
             m_btwConfig.ODS(false, "MainWindow.ShowServiceIconsonUI y");
-            System.Windows.Media.Imaging.BitmapImage bi15;
-            bi15 = new System.Windows.Media.Imaging.BitmapImage();
-            bi15.BeginInit();
-            bi15.UriSource = new Uri("pack://application:,,/Resources/hid_reg.ico", UriKind.RelativeOrAbsolute);
-            bi15.EndInit();
-            iconRemoteHid.Source = bi15;
+            System.Windows.Media.Imaging.BitmapImage remoteHidImage;
+            remoteHidImage = new System.Windows.Media.Imaging.BitmapImage();
+            remoteHidImage.BeginInit();
+            remoteHidImage.UriSource = new Uri("pack://application:,,/Resources/hid_reg.ico", UriKind.RelativeOrAbsolute);
+            remoteHidImage.EndInit();
+            iconRemoteHid.Source = remoteHidImage;
             m_btwConfig.ODS(false, "-MainWindow.ShowServiceIconsonUI");
         }
         #endregion
