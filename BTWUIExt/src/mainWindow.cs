@@ -799,33 +799,23 @@ namespace BTWUIExt
              ftpImage = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_OBEX_FILE_TRANSFER, "FTP");
             iconBrowseFiles.Source = ftpImage;
 
-             System.Windows.Media.Imaging.BitmapImage bi3;
-             bi3 = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_AUDIO_SOURCE, "AudioSource");
-             iconConnectDisconnectAudioSource.Source = bi3;
+             iconConnectDisconnectAudioSource.Source = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_AUDIO_SOURCE, "AudioSource");
 
-             System.Windows.Media.Imaging.BitmapImage bi4;
              // Same service icon as above, but saved under a separate name so each label has its
              // own file.
-             bi4 = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_AUDIO_SOURCE, "Audio");
-             iconConnectDisconnectBTDevice.Source = bi4;
+             iconConnectDisconnectBTDevice.Source = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_AUDIO_SOURCE, "Audio");
 
 
-              System.Windows.Media.Imaging.BitmapImage bi5;
-              bi5 = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_DIALUP_NETWORKING, "dialup");
-            iconConnectDisconnectDialup.Source = bi5;
+            iconConnectDisconnectDialup.Source = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_DIALUP_NETWORKING, "dialup");
 
-            System.Windows.Media.Imaging.BitmapImage bi6;
-              bi6 = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_HANDSFREE, "btdevice");
-            iconConnectDisconnectHeadset.Source = bi6;
+            iconConnectDisconnectHeadset.Source = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_HANDSFREE, "btdevice");
 
             // Image objects are shared between controls: restore and sync reuse the sync image,
             // and send reuses the file-transfer image.
             iconRestoreAddressBook.Source = syncImage;
             iconSendFiles.Source = ftpImage;
 
-            System.Windows.Media.Imaging.BitmapImage bi7;
-             bi7 = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_SERIAL_PORT, "SPP");
-            iconSPP.Source = bi7;
+            iconSPP.Source = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_SERIAL_PORT, "SPP");
 
             iconsynctoComputer.Source = syncImage;
 
@@ -833,23 +823,15 @@ namespace BTWUIExt
             //------- Icons required for Dialup ------//
             GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_AUDIO_SINK, "DialModem");
 
-            System.Windows.Media.Imaging.BitmapImage bi8;
-             bi8 = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_PANU, "PAN");
-            icontxtLAP.Source = bi8;
+            icontxtLAP.Source = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_PANU, "PAN");
 
-             System.Windows.Media.Imaging.BitmapImage bi9;
-             bi9 = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_HANDSFREE, "speakerphone");
-            icontxtspeakerPhone.Source = bi9;
+            icontxtspeakerPhone.Source = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_HANDSFREE, "speakerphone");
 
-            System.Windows.Media.Imaging.BitmapImage bi10;
-             bi10 = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_VIDEO_SOURCE, "videosource");
-            icontxtVDPSource.Source = bi10;
+            icontxtVDPSource.Source = GetServiceBitmap(BTW_SRVICE_UUID.UUID_SERVCLASS_VIDEO_SOURCE, "videosource");
 
-            System.Windows.Media.Imaging.BitmapImage bi11 = GetProximityBmp();
-            iconProximity.Source = bi11;
+            iconProximity.Source = GetProximityBmp();
 
-            System.Windows.Media.Imaging.BitmapImage bi12 = GetSMSBmp();
-            iconSMS.Source = bi12;
+            iconSMS.Source = GetSMSBmp();
 
             //---FindMe icon ---//
             System.Windows.Media.Imaging.BitmapImage findMeImage;
