@@ -173,13 +173,13 @@ namespace BTWUIExt
         private void TimerDelegate()
         {
             m_btwConfig.ODS(false, "+MainWindow.TimerDelegate");
-            BitmapImage b1 = new BitmapImage();
-            b1.BeginInit();
+            BitmapImage logoFrame = new BitmapImage();
+            logoFrame.BeginInit();
             // Frames are named bt_logo1 through bt_logo20, so the counter is expected to stay in
             // that range.
-            b1.UriSource = new Uri("pack://application:,,/Resources/bt_logo" + m_nElapsedCount.ToString() + ".bmp", UriKind.RelativeOrAbsolute);
-            b1.EndInit();
-            imageLink2.Source = b1;
+            logoFrame.UriSource = new Uri("pack://application:,,/Resources/bt_logo" + m_nElapsedCount.ToString() + ".bmp", UriKind.RelativeOrAbsolute);
+            logoFrame.EndInit();
+            imageLink2.Source = logoFrame;
             m_nElapsedCount++;
             // The counter wraps after the last frame: once bt_logo20 has been shown it reaches 21
             // and is reset to 1.
@@ -640,8 +640,8 @@ namespace BTWUIExt
                     // unlock; re-enabling the same device goes through without one.
                     if (addr != g_prox_addr)
                     {
-                        String lasDevName = m_btwConfig.getDeviceName();
-                        String newDevName = m_btwConfig.getDeviceName(g_prox_addr);
+                        String thisDevName = m_btwConfig.getDeviceName();
+                        String proxDevName = m_btwConfig.getDeviceName(g_prox_addr);
 
                         if (g_strEnableCfrm == "")
                         {
@@ -653,7 +653,7 @@ namespace BTWUIExt
                             }
                         }
 
-                        MessageBoxResult result = App.ShowMessage(this, App.GetString(App.BTWUIExtResourceIDS.stringGeneralMessageCaption), String.Format(g_strEnableCfrm, lasDevName, newDevName), MessageBoxButton.YesNo);
+                        MessageBoxResult result = App.ShowMessage(this, App.GetString(App.BTWUIExtResourceIDS.stringGeneralMessageCaption), String.Format(g_strEnableCfrm, thisDevName, proxDevName), MessageBoxButton.YesNo);
 
                         // Closing the box without choosing counts as No and unchecks the box.
                         if (result.Equals(MessageBoxResult.No) || result.Equals(MessageBoxResult.None))
@@ -723,22 +723,22 @@ namespace BTWUIExt
             }
             else
             {
-                BitmapImage b1 = new BitmapImage();
-                b1.BeginInit();
+                BitmapImage actionImage = new BitmapImage();
+                actionImage.BeginInit();
                 if (selected == 1)
                 {
-                    b1.UriSource = new Uri("pack://application:,,/Resources/display_off.jpg", UriKind.RelativeOrAbsolute);
+                    actionImage.UriSource = new Uri("pack://application:,,/Resources/display_off.jpg", UriKind.RelativeOrAbsolute);
                 }
                 else if (selected == 2)
                 {
-                    b1.UriSource = new Uri("pack://application:,,/Resources/sleep.jpg", UriKind.RelativeOrAbsolute);
+                    actionImage.UriSource = new Uri("pack://application:,,/Resources/sleep.jpg", UriKind.RelativeOrAbsolute);
                 }
                 else if (selected == 3)
                 {
-                    b1.UriSource = new Uri("pack://application:,,/Resources/hibernate.jpg", UriKind.RelativeOrAbsolute);
+                    actionImage.UriSource = new Uri("pack://application:,,/Resources/hibernate.jpg", UriKind.RelativeOrAbsolute);
                 }
-                b1.EndInit();
-                this.ProximityLockImage.Source = b1;
+                actionImage.EndInit();
+                this.ProximityLockImage.Source = actionImage;
             }
         }
 
@@ -823,8 +823,8 @@ namespace BTWUIExt
                     if (BDAddr != g_prox_addr)
                     {
                         ProxODS("Proximity state set, Unlock enabled");
-                        String lasDevName = m_btwConfig.getDeviceName();
-                        String newDevName = m_btwConfig.getDeviceName(g_prox_addr);
+                        String thisDevName = m_btwConfig.getDeviceName();
+                        String proxDevName = m_btwConfig.getDeviceName(g_prox_addr);
 
                         if (g_strEnableCfrm == "")
                         {
@@ -836,7 +836,7 @@ namespace BTWUIExt
                             }
                         }
 
-                        MessageBoxResult result = App.ShowMessage(this, App.GetString(App.BTWUIExtResourceIDS.stringGeneralMessageCaption), String.Format(g_strEnableCfrm, lasDevName, newDevName), MessageBoxButton.YesNo);
+                        MessageBoxResult result = App.ShowMessage(this, App.GetString(App.BTWUIExtResourceIDS.stringGeneralMessageCaption), String.Format(g_strEnableCfrm, thisDevName, proxDevName), MessageBoxButton.YesNo);
                     
                         if (result.Equals(MessageBoxResult.No) || result.Equals(MessageBoxResult.None))
                         {

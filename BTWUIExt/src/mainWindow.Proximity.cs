@@ -94,7 +94,7 @@ namespace BTWUIExt
             }
             else
             {
-                m_btwConfig.ODS(false, "bUnlockockAllowed = true");
+                m_btwConfig.ODS(false, "bUnlockAllowed = true");
             }
             m_btwConfig.ODS(false, "-MainWindow.UICustomizeforProximityFob");
         }
@@ -441,18 +441,18 @@ namespace BTWUIExt
                 {
                     chkProximityEnableUnlock.Visibility = Visibility.Hidden;
                 }
-                double val = 2;
-                // The callee assigns val. A reported 2 collapses the lock expander, and any other
-                // value becomes the slider's lower value.
-                m_btw_prox.ProximityGetRSSILock(dev_addr, out val);
-                if (val == 2)
+                double rssiLock = 2;
+                // The callee assigns rssiLock. A reported 2 collapses the lock expander, and any
+                // other value becomes the slider's lower value.
+                m_btw_prox.ProximityGetRSSILock(dev_addr, out rssiLock);
+                if (rssiLock == 2)
                 {
                     ProxExpander.Visibility = Visibility.Collapsed;
                 }
                 else
                 {
                     Lock_SliderUsrCtrl.IsEnabled = true;
-                    Lock_SliderUsrCtrl.LowerSlider.Value = val;
+                    Lock_SliderUsrCtrl.LowerSlider.Value = rssiLock;
                 }
                 // These are stored only in lock modes. In unlock-only mode they keep their earlier
                 // values.
