@@ -67,12 +67,10 @@ namespace BTWUIExt
             }
             txtTasks.Text = OSUtils.GetStringFromBtrez(34944);
 
-            string s = this.txtBlkRB_3.Text;
-
             // The current text of txtBlkRB_3 is used as the format string, so the first call uses
             // up its placeholder. A second call would format the already filled-in text and could
             // not put in a new device name.
-            this.txtBlkRB_3.Text = String.Format(s, m_btwConfig.getDeviceName());
+            this.txtBlkRB_3.Text = String.Format(this.txtBlkRB_3.Text, m_btwConfig.getDeviceName());
             this.txtBlkRB_4.Text = OSUtils.GetStringFromBtrez(14935);
             
             try
