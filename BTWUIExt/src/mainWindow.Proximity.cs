@@ -31,7 +31,7 @@ namespace BTWUIExt
             txtOperationsCaption.Text = App.GetString(App.BTWUIExtResourceIDS.stringCameraMainWindowOperationsCaption);
             txtFTPFolderCaption.Text = App.GetString(App.BTWUIExtResourceIDS.stringFTPFolderCaptionCamera);
             //Update FTP File Transfer Operations
-            System.Windows.Media.Color hyperlinkColor = System.Windows.Media.Color.FromRgb(Convert.ToByte(71), Convert.ToByte(117), Convert.ToByte(151));
+            System.Windows.Media.Color hyperlinkColor = System.Windows.Media.Color.FromRgb(71, 117, 151);
             // The link colour is RGB 71, 117, 151, or #477597, and all five links share this one
             // brush.
             System.Windows.Media.Brush textForegroundBrush = new System.Windows.Media.SolidColorBrush(hyperlinkColor);
@@ -110,7 +110,7 @@ namespace BTWUIExt
             txtOperationsCaption.Text = App.GetString(App.BTWUIExtResourceIDS.stringUnknownDeviceMainWindowOperationsCaption);
             txtFTPFolderCaption.Text = App.GetString(App.BTWUIExtResourceIDS.stringFTPFolderCaptionUnknownDevice);
             //Update FTP File Transfer Operations
-            System.Windows.Media.Color hyperlinkColor = System.Windows.Media.Color.FromRgb(Convert.ToByte(71), Convert.ToByte(117), Convert.ToByte(151));
+            System.Windows.Media.Color hyperlinkColor = System.Windows.Media.Color.FromRgb(71, 117, 151);
             System.Windows.Media.Brush textForegroundBrush = new System.Windows.Media.SolidColorBrush(hyperlinkColor);
             string newText = String.Format(App.GetString(App.BTWUIExtResourceIDS.stringSynchronizeItems), App.GetString(App.BTWUIExtResourceIDS.stringUnknownDevice), m_btwConfig.getDeviceName());
             Hyperlink linkDevtoPC = SetHyperLinkText(txtsynctoComputer, newText, textForegroundBrush);
@@ -142,7 +142,7 @@ namespace BTWUIExt
             txtFTPFolderCaption.Text = App.GetString(App.BTWUIExtResourceIDS.stringFTPFolderCaptionPDA);
             txtProximityLockUnlock.Text = App.GetString(App.BTWUIExtResourceIDS.stringUnlockPC);
             //Update FTP File Transfer Operations
-            System.Windows.Media.Color hyperlinkColor = System.Windows.Media.Color.FromRgb(Convert.ToByte(71), Convert.ToByte(117), Convert.ToByte(151));
+            System.Windows.Media.Color hyperlinkColor = System.Windows.Media.Color.FromRgb(71, 117, 151);
             System.Windows.Media.Brush textForegroundBrush = new System.Windows.Media.SolidColorBrush(hyperlinkColor);
             // {0} gets the PDA type name here, but the ActiveSync text below is formatted with the
             // phone type name.
@@ -267,7 +267,7 @@ namespace BTWUIExt
                 {
                     if (chkProximityEnableUnlock.IsChecked == false)
                     {
-                        chkProximityEnableUnlock.IsChecked = (bool?)true;
+                        chkProximityEnableUnlock.IsChecked = true;
                     }
                 }
             }
@@ -303,7 +303,7 @@ namespace BTWUIExt
                             txtProximityInactive.Visibility = Visibility.Collapsed;
                             btnProximityReconnect.Visibility = Visibility.Collapsed;
                         }
-                        chkEnableDisableProximity.IsChecked = (bool?)true;
+                        chkEnableDisableProximity.IsChecked = true;
                     }
                 }
                 // Address and state are stored for every remaining state, whichever device sent
@@ -468,7 +468,7 @@ namespace BTWUIExt
                 // reconnect controls show only while that device is reconnecting.
                 if (prox_addr == dev_addr && state != BTWConfig.BTW_PROXIMITY_CONNECTION_STATE_OFF)
                 {
-                    chkEnableDisableProximity.IsChecked = (bool?)true;
+                    chkEnableDisableProximity.IsChecked = true;
                     if (state == BTWConfig.BTW_PROXIMITY_CONNECTION_STATE_RECONNECTING)
                     {
                         txtProximityInactive.Visibility = Visibility.Visible;

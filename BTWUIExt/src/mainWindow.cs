@@ -703,7 +703,7 @@ namespace BTWUIExt
             System.Drawing.Icon ico;
             try
             {
-                hicon = (IntPtr)m_wbtosUtils.LoadIconFrombtrez(16001);
+                hicon = m_wbtosUtils.LoadIconFrombtrez(16001);
 
                 ico = System.Drawing.Icon.FromHandle(hicon);
                 // The icon is written to the application folder, the site of origin it is read back
@@ -737,7 +737,7 @@ namespace BTWUIExt
             System.Drawing.Icon ico;
             try
             {
-                hicon = (IntPtr)m_wbtosUtils.LoadIconFrombtrez(20758);
+                hicon = m_wbtosUtils.LoadIconFrombtrez(20758);
 
                 ico = System.Drawing.Icon.FromHandle(hicon);
                 ico.ToBitmap().Save(AppDomain.CurrentDomain.BaseDirectory + "resources\\SMSicon.bmp");
@@ -765,7 +765,7 @@ namespace BTWUIExt
         // ---- Overlaying of text is not possible; so taking a different approach of building different BMP files to show different texts in service icons -/
         private System.Windows.Media.Imaging.BitmapImage GetServiceBitmap(wbtapiM.BTW_SRVICE_UUID UUID, string strService)
         {           
-            IntPtr hicon = (IntPtr)m_wbtosUtils.GetServiceIcon(UUID);
+            IntPtr hicon = m_wbtosUtils.GetServiceIcon(UUID);
             System.Drawing.Icon ico = System.Drawing.Icon.FromHandle(hicon);
 
             try
