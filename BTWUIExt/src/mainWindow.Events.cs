@@ -632,7 +632,7 @@ namespace BTWUIExt
             if (chkProximityEnableUnlock.IsChecked == true)
             {
                 //Check whether device is alredy used
-                if ((g_prox_state != 0) || (g_nUnlockEnabled == 1))
+                if ((g_prox_state != BTWConfig.BTW_PROXIMITY_CONNECTION_STATE_OFF) || (g_nUnlockEnabled == 1))
                 {
                     // The prompt appears only when another device already holds proximity or
                     // unlock; re-enabling the same device goes through without one.
@@ -816,7 +816,7 @@ namespace BTWUIExt
                 //Check the device we are configuring.
                 long BDAddr = (long)UInt64.Parse(App.m_sdeviceAddr, NumberStyles.AllowHexSpecifier);
                 //Check whether device is alredy used
-                if ((g_prox_state != 0) || (g_nUnlockEnabled == 1))
+                if ((g_prox_state != BTWConfig.BTW_PROXIMITY_CONNECTION_STATE_OFF) || (g_nUnlockEnabled == 1))
                 {
                     if (BDAddr != g_prox_addr)
                     {

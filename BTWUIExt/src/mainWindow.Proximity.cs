@@ -481,7 +481,7 @@ namespace BTWUIExt
                 }
                 // Support levels 1 and 2 replace the caption with audio or headset text, and other
                 // levels keep the generic caption.
-                if (g_nProxSupported == 1)
+                if (g_nProxSupported == (int)PROXIMITY_SUPPORTED.LINKLOSS)
                 {
                     String str_newText = String.Format(App.GetString(App.BTWUIExtResourceIDS.stringProximityDeviceAndAudioConnect),m_btwConfig.getDeviceName());
                     if (!String.IsNullOrEmpty(str_newText))

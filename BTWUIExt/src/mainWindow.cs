@@ -650,13 +650,13 @@ namespace BTWUIExt
             // only the hands-free box. Any other value checks both and leaves them editable.
             switch (SupportedAudioService())
             {
-                case 1:
+                case (int)BTM_BR_SUPPORTED_SERVICES.BTM_AUDIO_AV:
                     chkEnableDisableHF.IsChecked = false;
                     chkEnableDisableStereoHS.IsChecked = true;
                     this.chkEnableDisableStereoHS.IsEnabled = false;
                     break;
 
-                case 2:
+                case (int)BTM_BR_SUPPORTED_SERVICES.BTM_AUDIO_HF:
                     chkEnableDisableHF.IsChecked = true; this.chkEnableDisableHF.IsEnabled = false;
                     chkEnableDisableStereoHS.IsChecked = false;
                     break;
