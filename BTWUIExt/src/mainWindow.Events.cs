@@ -154,11 +154,11 @@ namespace BTWUIExt
             m_btwConfig.ODS(false, "-MainWindow.OnTimedEvent");
         }
 
-        private void OnHeadestTimedEvent(Object source, System.Timers.ElapsedEventArgs e)
+        private void OnHeadsetTimedEvent(Object source, System.Timers.ElapsedEventArgs e)
         {
-            m_btwConfig.ODS(false, "+MainWindow.OnHeadestTimedEvent");
+            m_btwConfig.ODS(false, "+MainWindow.OnHeadsetTimedEvent");
             imageLink1.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new UpdateHeadSetStatusDelegate(UISetDeviceState));
-            m_btwConfig.ODS(false, "-MainWindow.OnHeadestTimedEvent");
+            m_btwConfig.ODS(false, "-MainWindow.OnHeadsetTimedEvent");
         }
 
         private void OnHelpImageTimedEvent(Object source, System.Timers.ElapsedEventArgs e)

@@ -177,7 +177,7 @@ namespace BTWUIExt
             m_animationTimer = new System.Timers.Timer();
             m_animationTimer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
             m_headsetTimer = new System.Timers.Timer();
-            m_headsetTimer.Elapsed += new ElapsedEventHandler(OnHeadestTimedEvent);
+            m_headsetTimer.Elapsed += new ElapsedEventHandler(OnHeadsetTimedEvent);
             m_HelpImageTimer = new System.Timers.Timer();
             // 14 ticks of 0.05 fade the icon to 0.30, so a fade takes about 0.7 s.
             m_HelpImageTimer.Interval = 50;
