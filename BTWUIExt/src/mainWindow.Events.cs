@@ -514,17 +514,17 @@ namespace BTWUIExt
         public void  onClickRB(Object sender, RoutedEventArgs e)
         {
             m_btwConfig.ODS(false, "+MainWindow.onClickRB");
-            if (sender == rb3 || sender == rb4 || sender == chkchkRB4)
+            if (sender == rb3 || sender == rb4 || sender == chkRB4)
             {
-                // chkchkRB4 can be used only while rb4 is selected. Any change in this group
+                // chkRB4 can be used only while rb4 is selected. Any change in this group
                 // enables its Apply button.
                 if (rb4.IsChecked == true)
                 {
-                    chkchkRB4.IsEnabled = true;
+                    chkRB4.IsEnabled = true;
                 }
                 else
                 {
-                    chkchkRB4.IsEnabled = false;
+                    chkRB4.IsEnabled = false;
                 }
                 btnApplyTypeInfo.IsEnabled = true;
             }

@@ -185,10 +185,10 @@ namespace BTWUIExt {
 			// but the config is still saved.
 			if (rb3.IsChecked == true) {
 				m_btwConfig.SetContactAccess(BTW_HEADSET_CONTACT_ACCESS.BTW_CONTACT_ACCESS_ALL);
-				chkchkRB4.IsChecked = false;
+				chkRB4.IsChecked = false;
 			}
 			else if (rb4.IsChecked == true) {
-				if (chkchkRB4.IsChecked == true) {
+				if (chkRB4.IsChecked == true) {
 					m_btwConfig.SetContactAccess(BTW_HEADSET_CONTACT_ACCESS.BTW_CONTACT_ACCESS_MISSED);
 				}
 				else
@@ -313,14 +313,14 @@ namespace BTWUIExt {
 
 			if (access == BTW_HEADSET_CONTACT_ACCESS.BTW_CONTACT_ACCESS_ALL) {
 				rb3.IsChecked = true;
-				chkchkRB4.IsEnabled = false;
+				chkRB4.IsEnabled = false;
 			}
 			else if (access == BTW_HEADSET_CONTACT_ACCESS.BTW_CONTACT_ACCESS_DIALED) {
-				chkchkRB4.IsChecked = false;
+				chkRB4.IsChecked = false;
 				rb4.IsChecked = true;
 			}
 			else {
-				chkchkRB4.IsEnabled = true;
+				chkRB4.IsEnabled = true;
 				rb4.IsChecked = true;
 			}
 
