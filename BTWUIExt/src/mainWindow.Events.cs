@@ -805,11 +805,11 @@ namespace BTWUIExt
                 // device 1 again.
                 if (m_btwConfig.getAGServiceState() == BTW_ITEM_STATE.ITEM_STATE_ENALBED) 
                 {
-                    App.m_btwConfig.NeedSCO(1);
+                    App.m_btwConfig.NeedSCO((uint)App.NeedSCOOption.SCO_NEEDED);
                 }
                 else if (m_devType == BTW_DEVICE_TYPE.BTW_HANDS_FREE_DEVICE)
                 {
-                    App.m_btwConfig.NeedSCO(0);
+                    App.m_btwConfig.NeedSCO((uint)App.NeedSCOOption.SCO_NOT_NEEDED);
                 }
 
 
@@ -851,7 +851,7 @@ namespace BTWUIExt
             {
                 if (m_devType == BTW_DEVICE_TYPE.BTW_HANDS_FREE_DEVICE)
                 {
-                    App.m_btwConfig.NeedSCO(1);
+                    App.m_btwConfig.NeedSCO((uint)App.NeedSCOOption.SCO_NEEDED);
                 }
                 m_btw_prox.ProximityDisable(0);
                 btnProximityReconnect.Visibility = Visibility.Collapsed;
