@@ -19,7 +19,7 @@ namespace BTWUIExt.Tests
             dragDSFormat format = m_allowed.getAllowedFormat(offered);
 
             Assert.Equal(dragDSFormat.dsOutlook, format);
-            Assert.Equal(1u, (uint)(int)format);
+            Assert.Equal(1u, (uint)format);
             Assert.Contains(m_allowed.getDragReadFormat(format), offered);
         }
 
@@ -31,7 +31,7 @@ namespace BTWUIExt.Tests
             dragDSFormat format = m_allowed.getAllowedFormat(offered);
 
             Assert.Equal(dragDSFormat.dsCSV, format);
-            Assert.Equal(2u, (uint)(int)format);
+            Assert.Equal(2u, (uint)format);
             Assert.Equal("csv", m_allowed.getDragReadFormat(format).ToLowerInvariant());
         }
 
