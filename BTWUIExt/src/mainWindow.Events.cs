@@ -354,7 +354,7 @@ namespace BTWUIExt
             {
                 Application.Current.Shutdown();
             }
-            m_btwConfig.ODS(false, "+MainWindow.UIShutdown");
+            m_btwConfig.ODS(false, "-MainWindow.UIShutdown");
         }
         private void UIShowMessage()
         {

@@ -758,7 +758,7 @@ namespace BTWUIExt
             }
             catch (Exception ex)
             {
-                m_btwConfig.ODS(false, "MainWindow.GetProximityBmp error");
+                m_btwConfig.ODS(false, "MainWindow.GetSMSBmp error");
             }
             return bi;
         }

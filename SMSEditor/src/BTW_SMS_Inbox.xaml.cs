@@ -683,7 +683,7 @@ namespace SMSEditor
                     SetPhoneSignalStrengthImage(new Uri("Resources/Buttons30_30/SMS_Editor_Icons3_Signal_1.png", UriKind.RelativeOrAbsolute));
                     break;
             }
-            App.LogTrace(false, "+BTW_SMS_Inbox.SetPhoneSignalStrength", false);
+            App.LogTrace(false, "-BTW_SMS_Inbox.SetPhoneSignalStrength", false);
         }
 
         private void SetVisibilityOfPhoneSignalControls(Visibility v0, Visibility v1, Visibility v2, Visibility v3, Visibility v4, Visibility v5)
@@ -1476,7 +1476,7 @@ namespace SMSEditor
         /// </summary>
         private void InboxMessageMaximizeButton_Click(object sender, RoutedEventArgs e)
         {
-            App.LogTrace(false, "+BTW_SMS_Inbox.InboxMessageMinimizeButton_Click", false);
+            App.LogTrace(false, "+BTW_SMS_Inbox.InboxMessageMaximizeButton_Click", false);
             if (WindowState.Equals(WindowState.Maximized))
             {
 
@@ -1494,7 +1494,7 @@ namespace SMSEditor
                 this.Left = 0;
                 this.WindowState = WindowState.Maximized;
             }
-            App.LogTrace(false, "-BTW_SMS_Inbox.InboxMessageMinimizeButton_Click", false);
+            App.LogTrace(false, "-BTW_SMS_Inbox.InboxMessageMaximizeButton_Click", false);
         }
 
         private void InboxMessageHelpButton_Click(object sender, RoutedEventArgs e)
